@@ -1,0 +1,50 @@
+using System;
+using System.Collections.ObjectModel;
+using MvvmCross.Platform.Core;
+using Lantano.Maintenance.Core.Entities;
+
+namespace Lantano.Maintenance.Core.ViewModels
+{
+	public class CriticalListViewModel : BaseViewModel
+	{
+		public override void Refresh(bool isNew)
+		{
+			Action action = async () =>
+			{				
+				try
+				{
+					await Service.CheckAccessibility();
+					var result = await Service.GetCriticalList();
+					// Each entry gets this delegate to open its detail page by id.
+					Action<string> show = i => ShowViewModelEx<CriticalDetailViewModel>(new { Id = i });
+
+					foreach (var item in result)
+					{
+						ListItems.Add(new CriticalEntity(item, show));
+					}
+				}
+				catch (Exception e)
+				{
+					HandleException(e, isNew);
+				}
+				finally
+				{
+					IsLoading = false;
+				}
+			};
+
+			IsLoading = true;
+			// Cleared synchronously before loading so a refresh rebuilds rather than appends;
+			// reloads whatever isNew is.
+			ListItems.Clear();
+			action();
+		}
+
+		public void ShowAddCriticalView()
+		{
+			ShowViewModelEx<CriticalNewViewModel>();
+		}
+
+		public ObservableCollection<CriticalEntity> ListItems { get; } = new ObservableCollection<CriticalEntity>();
+	}
+}

@@ -1,0 +1,49 @@
+using System;
+using System.Collections.ObjectModel;
+using MvvmCross.Platform.Core;
+using Lantano.Maintenance.Core.Entities;
+
+namespace Lantano.Maintenance.Core.ViewModels
+{
+	public class DowntimeListViewModel : BaseViewModel
+	{
+		public override void Refresh(bool isNew)
+		{
+			Action action = async () =>
+			{				
+				try
+				{
+					await Service.CheckAccessibility();
+					var result = await Service.GetDowntimeList();
+					// Each entry gets this delegate to open its detail page by id.
+					Action<string> show = i => ShowViewModelEx<DowntimeDetailViewModel>(new { Id = i });
+					foreach (var item in result)
+					{
+						ListItems.Add(new DowntimeEntity(item, show));
+					}
+				}
+				catch (Exception e)
+				{
+					HandleException(e, isNew);
+				}
+				finally
+				{
+					IsLoading = false;
+				}
+			};
+
+			IsLoading = true;
+			// Cleared synchronously before loading so a refresh rebuilds rather than appends;
+			// reloads whatever isNew is.
+			ListItems.Clear();
+			action();
+		}
+
+		public void ShowAddDowntimeView()
+		{
+			ShowViewModelEx<DowntimeNewViewModel>();
+		}
+
+		public ObservableCollection<DowntimeEntity> ListItems { get; } = new ObservableCollection<DowntimeEntity>();
+	}
+}

@@ -1,0 +1,129 @@
+using Lantano.Maintenance.Core.Entities;
+using System;
+using System.Linq;
+using System.Collections.Generic;
+
+namespace Lantano.Maintenance.Core.ViewModels
+{
+    public class FillDurationViewModel : BaseViewModel
+    {
+        public override void Refresh(bool isNew)
+        {
+            if (!isNew)
+            {
+                RaisePropertyChanged(() => ListItems);
+            }
+            else
+            {
+                AllowEditPrice = Settings.IsPriceEditable;
+                // An async lambda assigned to Action runs as fire-and-forget, so Refresh returns
+                // before the list is loaded.
+                Action action = async () =>
+                {
+                    try
+                    {
+                        await Service.CheckAccessibility();
+
+                        var dateRange = await Service.GetStartedMaintenanceDuration();
+                        // Convert.ToInt32 rounds the double minutes to the nearest whole number
+                        // rather than truncating, so 90.6 minutes becomes 91.
+                        int durationTotalMinutes = Convert.ToInt32(dateRange.Item2.Subtract(dateRange.Item1).TotalMinutes);
+
+                        // 1439 minutes is 23 h 59 min, so the duration stays under one day: a
+                        // start at 08:00 and an end at 09:30 the next day (1530 minutes) becomes
+                        // 1439.
+                        if (durationTotalMinutes > 1439)
+                            durationTotalMinutes = 1439;
+
+                        // Only selected tasks are grouped by worker, and every group gets the same
+                        // capped duration.
+                        ListItems = EntityCache<FinishTaskEntity>.Instance.Where(i => i.IsSelected).GroupBy(i => i.GroupByWorker)
+                                    .Select(g => new DurationGroupEntity(g.Key, durationTotalMinutes, g.Select(r => r).ToList())).OrderBy(i => i.GroupName).ToList();
+
+                        RaisePropertyChanged(() => ListItems);
+                    }
+                    catch (Exception ex)
+                    {
+                        HandleException(ex, isNew);
+                    }
+                    finally
+                    {
+                        IsLoading = false;
+                    }
+                };
+                // The flag is set before the async lambda starts, and the finally always clears
+                // it, even when a call throws.
+                IsLoading = true;
+                action();
+            }
+        }
+
+        public bool AllowEditPrice { get; private set; }
+
+        public List<DurationGroupEntity> ListItems { get; private set; }
+
+        public bool FinishAllowed
+        {
+            get
+            {
+                // ListItems is null until the first load completes, so this getter must not be
+                // read before then.
+                return ListItems.All(i => i.FinishAllowed());
+            }
+        }
+
+        public void FinishMaintenance(Action successfullyFinished)
+        {
+            Action action = async () =>
+            {
+                try
+                {
+                    await Service.CheckAccessibility();
+
+                    foreach (var group in ListItems)
+                    {
+                    foreach (var task in group.ListItems)
+                    {
+                            await Service.FinishMaintenance(task.ID, task.Quantity, task.DefinedPartID, task.VariantID, task.Note, task.CatQuantity, task.Duration, task.MetricsReadingValue, task.MetricsReadingReset, task.WorkType?.ID, task.WorkReason?.ID, task.Price, task.ApproveById, task.SerialNo, task.LocationItem?.ID, task.NewLocationItem?.ID, task.EndDowntime, task.TaskParts);
+
+                            foreach (var rTask in task.SelectedRelatedTaskList)
+                            {
+                                // A related task with no defined parts is reported once with its
+                                // own variant and readings; otherwise there is one call per part,
+                                // with no variant, reading, work type or reason.
+                                if (rTask.DefinedPartList.Count == 0)                       
+                                {
+                                    await Service.FinishMaintenanceRelated(task.ID, rTask.ID, rTask.VariantID, null, null, rTask.Duration, rTask.MetricsReadingValue, rTask.MetricsReadingReset, rTask.Price, task.ApproveById, rTask.SerialNo, rTask.LocationItem?.ID, rTask.Note, rTask.WorkType?.ID, rTask.WorkReason?.ID, rTask.TaskParts, rTask.QuantityByTaskParts);
+                            }
+                                else
+                                {
+                                    foreach (var pItem in rTask.DefinedPartList)
+                                    {
+                                        await Service.FinishMaintenanceRelated(task.ID, rTask.ID, null, pItem.ID, pItem.Quantity, pItem.Duration, null, false, pItem.Price, task.ApproveById, pItem.SerialNo, pItem.LocationItem?.ID, rTask.Note, null, null, rTask.TaskParts, rTask.QuantityByTaskParts);
+                                    }
+                                }
+                            }
+                        }
+                    }
+
+                    // The selected tasks leave the cache only after every call has succeeded; a
+                    // failure goes to the catch with them still selected.
+                    EntityCache<FinishTaskEntity>.Instance.Clear(i => i.IsSelected);
+
+                    successfullyFinished();
+                }
+                catch (Exception ex)
+                {
+                    HandleException(ex, false);
+                }
+                finally
+                {
+                    IsBusy = false;
+                }
+            };
+            IsBusy = true;
+            action();
+        }
+
+    }
+}

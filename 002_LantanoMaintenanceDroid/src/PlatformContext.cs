@@ -1,0 +1,13 @@
+using System;
+namespace Lantano.Maintenance.Droid
+{
+	/// <summary>
+	/// Identifies the Android app to the shared core by the fixed code "DROID" and the assembly
+	/// version.
+	/// </summary>
+	internal class PlatformContext : Core.IPlatformContext
+	{
+		public string AppCode { get { return "DROID"; } }
+		public Version Version { get { return AssemblyInfo.Version; } }
+	}
+}
