@@ -98,7 +98,7 @@ namespace Lantano.Maintenance.Core.Entities
       // check.
       if (!string.IsNullOrEmpty(catQty) || IsUndefStockTask)
       {
-        CatQuantityMax = Convert.ToInt32(catQty.StringToDouble(1));
+        CatQuantityMax = Convert.ToInt32(CoreUtils.StringToDouble(catQty, 1));
         CatQuantity = CatQuantityMax;
         CatQtyUom = row.AttributeAsString("CatQtyUom");
       }
@@ -383,7 +383,7 @@ namespace Lantano.Maintenance.Core.Entities
 
         // The constructor always creates MetricsReadingItem when IsMetricsReading is true, so it
         // is not null here.
-        if (IsMetricsReading && MetricsReadingItem.ValueEmpty)
+        if (IsMetricsReading && MetricsReadingItem.IsValueEmpty)
           return false;
 
         if (IsReasonMandatory && WorkReason == null)
@@ -419,6 +419,9 @@ namespace Lantano.Maintenance.Core.Entities
 
       return null;
     }
+
+    // This older screen has no code lookups: a typed code is set as the value itself.
+    public void SetValueByCode(string valueName, string code, System.Action<ValuePickerResult> done) => done(SetValue(valueName, code));
 
     public ValuePickerResult SetValue(string valueName, object value)
     {

@@ -79,7 +79,7 @@ namespace Lantano.Maintenance.Core.Entities
       // The quantity is rounded to a whole number, half to even, so 2.5 shows as 2 and 3.5 as 4.
       // Without CatQty the text stays null.
       if (!string.IsNullOrEmpty(catQty))
-        CatQuantityText = string.Format("{0} {1}", Convert.ToInt32(catQty.StringToDouble(0)), row.AttributeAsString("CatQtyUom"));
+        CatQuantityText = string.Format("{0} {1}", Convert.ToInt32(CoreUtils.StringToDouble(catQty, 0)), row.AttributeAsString("CatQtyUom"));
 
       HasCoaction = row.AttributeAsBool("HasCoaction");
 
@@ -161,6 +161,9 @@ namespace Lantano.Maintenance.Core.Entities
 
       return null;
     }
+
+    // This older screen has no code lookups: a typed code is set as the value itself.
+    public void SetValueByCode(string valueName, string code, System.Action<ValuePickerResult> done) => done(SetValue(valueName, code));
 
     public ValuePickerResult SetValue(string valueName, object value)
     {

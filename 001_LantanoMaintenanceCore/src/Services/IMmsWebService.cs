@@ -67,6 +67,7 @@ namespace Lantano.Maintenance.Core.Services
 
 		Task<IEnumerable<XElement>> GetStartedMaintenanceList();
 		Task<IEnumerable<XElement>> GetMaintenanceFinishList();
+		Task<IEnumerable<XElement>> GetMaintenanceStornoList();
 		Task<IEnumerable<XElement>> GetRelatedTaskList(string taskId);
 		Task<IEnumerable<XElement>> GetVariantList(string parentId);
 		Task<IEnumerable<XElement>> GetWorkTypeList(string taskId);

@@ -83,7 +83,7 @@ namespace Lantano.Maintenance.Core.ViewModels
 
 					// DefinedPart is optional; with no part both its ID and quantity are sent as
 					// null.
-					await service.RequestMaintenance(Task.ID, Priority.ID, WorkType.ID, Note, DefinedPart?.ID, DefinedPart?.Quantity.ToString());
+					await service.RequestMaintenance(System.Guid.NewGuid().ToString(), Task.ID, Priority.ID, WorkType.ID, null, Note, DefinedPart?.ID, DefinedPart?.Quantity.ToString(), null, false, null);
 
 					Task = null;
 					// Single throws unless exactly one priority has ID "1", which the catch turns
@@ -123,6 +123,9 @@ namespace Lantano.Maintenance.Core.ViewModels
 				return DefinedPart.Quantity;
 			else return null;
 		}
+
+		// This older screen has no code lookups: a typed code is set as the value itself.
+		public void SetValueByCode(string valueName, string code, System.Action<ValuePickerResult> done) => done(SetValue(valueName, code));
 
 		public ValuePickerResult SetValue(string valueName, object value)
 		{

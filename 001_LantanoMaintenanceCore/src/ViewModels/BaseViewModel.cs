@@ -56,7 +56,7 @@ namespace Lantano.Maintenance.Core.ViewModels
             }
         }
 
-        public bool ErrorWhileCreating { get; private set; }
+        public bool ErrorWhileCreating { get; protected set; }
 
         public BaseViewModel Self
         {
@@ -66,7 +66,7 @@ namespace Lantano.Maintenance.Core.ViewModels
 
         internal IMmsWebService Service { get; }
 
-        public virtual void Refresh(bool isNew)
+        public virtual void Refresh(bool isNew = false)
         {
             // Do nothing
         }

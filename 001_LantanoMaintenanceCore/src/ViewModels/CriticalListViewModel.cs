@@ -16,7 +16,7 @@ namespace Lantano.Maintenance.Core.ViewModels
 					await Service.CheckAccessibility();
 					var result = await Service.GetCriticalList();
 					// Each entry gets this delegate to open its detail page by id.
-					Action<string> show = i => ShowViewModelEx<CriticalDetailViewModel>(new { Id = i });
+					Action<string> show = i => ShowViewModelEx<CriticalDetailViewModel>(new { id = i });
 
 					foreach (var item in result)
 					{

@@ -1,6 +1,6 @@
 using System;
 using System.Xml.Linq;
-using CoreUtils;
+using static Lantano.Maintenance.Core.CoreUtils;
 using Lantano.Maintenance.Core.Entities;
 using System.Collections;
 using System.Collections.Generic;

@@ -16,7 +16,7 @@ namespace Lantano.Maintenance.Core.ViewModels
 					await Service.CheckAccessibility();
 					var result = await Service.GetDowntimeList();
 					// Each entry gets this delegate to open its detail page by id.
-					Action<string> show = i => ShowViewModelEx<DowntimeDetailViewModel>(new { Id = i });
+					Action<string> show = i => ShowViewModelEx<DowntimeDetailViewModel>(new { id = i });
 					foreach (var item in result)
 					{
 						ListItems.Add(new DowntimeEntity(item, show));

@@ -202,7 +202,7 @@ namespace Lantano.Maintenance.Core.ViewModels
           {
             await Service.CheckAccessibility();
 
-            string path = await Service.GetNodePath(NodeId);
+            string path = await Service.GetNodePath(NodeId, null);
             NodeName = path;
             RaisePropertyChanged(nameof(NodeName));
           }
@@ -278,7 +278,7 @@ namespace Lantano.Maintenance.Core.ViewModels
 
       RaisePropertyChanged(nameof(Changed));
 
-      return new ValuePickerResult(true);
+      return new ValuePickerResult(true, "");
     }
 
     public void SetValueByCode(string valueName, string code, Action<ValuePickerResult> done)

@@ -30,7 +30,7 @@ namespace Lantano.Maintenance.Core.ViewModels
                         EntityCache<FinishTaskEntity>.Instance.Clear();
                         await Service.CheckAccessibility();
                         var xml = await Service.GetMaintenanceFinishList();
-                        Action<string> onEntitySelected = i => ShowViewModelEx<FinishTaskDetailViewModel>(new { entityId = i });
+                        Action<string> onEntitySelected = i => ShowViewModelEx<FinishTaskDetailViewModel>(new { id = i });
                         foreach (var x in xml)
                         {
                             var task = new FinishTaskEntity(x, onEntitySelected);
@@ -65,7 +65,7 @@ namespace Lantano.Maintenance.Core.ViewModels
 
                                     if (relatedTask.HasTaskPart)
                                     {
-                                        var taskPartList = await Service.GetTaskPartList(relatedTask.ID, string.Empty);
+                                        var taskPartList = await Service.GetTaskPartList(relatedTask.ID, string.Empty, false);
                                         foreach (var tp in taskPartList)
                                         {
                                             relatedTask.TaskPartList.Add(new TaskPartEntity(task, tp));
@@ -112,7 +112,7 @@ namespace Lantano.Maintenance.Core.ViewModels
 
                             // Parts for the task itself are always loaded, also for stock-in or
                             // move tasks that skip related tasks.
-                            var taskPartListxx = await Service.GetTaskPartList(task.TaskId, task.ID);
+                            var taskPartListxx = await Service.GetTaskPartList(task.TaskId, task.ID, false);
                             foreach (var tp in taskPartListxx)
                             {
                                 task.TaskPartList.Add(new TaskPartEntity(task, tp));
@@ -204,7 +204,7 @@ namespace Lantano.Maintenance.Core.ViewModels
                 }
                 catch (Exception ex)
                 {
-                    ex.HandleException(failed);
+                    CoreUtils.HandleException(ex, failed);
                 }
                 finally
                 {
@@ -231,7 +231,7 @@ namespace Lantano.Maintenance.Core.ViewModels
             var matchTasks = ListItems.Where(e => e.ApproveNeeded && !e.Approved && e.ApprovingPersonList.Exists(p => p.BarCode == personBarCode)).ToList();
             foreach (var finishTaskEntity in matchTasks)
             {
-                finishTaskEntity.SetValue(nameof(FinishTaskEntity.Approval), personBarCode);
+                finishTaskEntity.SetValue("Approval", personBarCode);
             }
         }
 

@@ -129,7 +129,7 @@ namespace Lantano.Maintenance.Core.ViewModels
 
     public void ShowNewTaskRequest()
     {
-      ShowViewModelEx<RequestNewTaskViewModel>(new { parentId = id, parentDocNo = Item.DocNo, taskId = Item.ParentId });
+      ShowViewModelEx<RequestNewTaskViewModel>(new { trId = id, docNo = Item.DocNo, taskParentPartId = Item.ParentId });
     }
   }
 }

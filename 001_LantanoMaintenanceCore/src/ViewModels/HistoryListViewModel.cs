@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using CoreUtils;
+using static Lantano.Maintenance.Core.CoreUtils;
 using Lantano.Maintenance.Core.Entities;
 
 namespace Lantano.Maintenance.Core.ViewModels
@@ -41,9 +41,9 @@ namespace Lantano.Maintenance.Core.ViewModels
                     OtherHistoryItems.Clear();
                 
                     var otherHistories = await Service.GetHistoryList(false, filterByText);
-                    // Each entity gets a navigation callback that passes myHistory, so the detail
+                    // Each entity gets a navigation callback that passes my, so the detail
                     // view knows which list the row came from.
-                    System.Action<string> action = (id) => ShowViewModelEx<HistoryDetailViewModel>(new { id = id, myHistory = false });
+                    System.Action<string> action = (id) => ShowViewModelEx<HistoryDetailViewModel>(new { id = id, my = false });
                     foreach (var history in otherHistories.Elements("row"))
                     {
                         OtherHistoryItems.Add(new HistoryEntity(history, action));
@@ -53,7 +53,7 @@ namespace Lantano.Maintenance.Core.ViewModels
                     otherHistoryCount = otherHistories.AttributeAsInt("TotalCount");
                 
                     var myHistories = await Service.GetHistoryList(true, filterByText);
-                    action = (id) => ShowViewModelEx<HistoryDetailViewModel>(new { id = id, myHistory = true});
+                    action = (id) => ShowViewModelEx<HistoryDetailViewModel>(new { id = id, my = true});
                     foreach (var history in myHistories.Elements("row"))
                     {
                         MyHistoryItems.Add(new HistoryEntity(history, action));

@@ -77,7 +77,7 @@ namespace Lantano.Maintenance.Core.ViewModels
                         // bound once the list is complete.
                         if (entity.IsReasonMandatory)
                         {
-                            var reasonList = await service.GetWorkReasonList(entity.ID);
+                            var reasonList = await service.GetWorkReasonList(null, entity.TaskId);
                             foreach (var rItem in reasonList)
                             {
                                 var reason = new Item(rItem);

@@ -44,7 +44,7 @@ namespace Lantano.Maintenance.Core.ViewModels
                 try
                 {
                     await service.CheckAccessibility(); // to pro lepsi reakci appky pri zruseni sitoveho pripojeni
-                    string result = await service.GetOrderDetail(id);
+                    string result = new XElement("rows", await service.GetOrderDetail(id)).ToString();
                     var item = new OrderDetailEntity(result);
 
                     // Approvers are fetched separately only when approval is needed and the order
@@ -112,7 +112,7 @@ namespace Lantano.Maintenance.Core.ViewModels
                 {
                     await service.CheckAccessibility(); // to pro lepsi reakci appky pri zruseni sitoveho pripojeni
                     // Orders are checked by the order ID, other tasks by their task ID.
-                    CanStartMaintenanceResult result = (Item.IsOrder) ?
+                    CanStartTaskResult result = (Item.IsOrder) ?
                         await service.CanStartMaintenance(id) :
                         await service.CanStartMaintenanceByCir(Item.TaskID);
                     // A refusal is shown as an info message, not as an error, and nothing is

@@ -36,15 +36,15 @@ namespace Lantano.Maintenance.Core.ViewModels
                     await service.CheckAccessibility();
                     Action<string> viewDetail = delegate (string id)
                     {
-                        ShowViewModelEx<OrderDetailViewModel>(new { entityID = id });
+                        ShowViewModelEx<OrderDetailViewModel>(new { id = id });
                     };
                     // Joint orders load first, so a failure in GetOrderList leaves CoactionItems
                     // filled but no property change raised for it.
-                    foreach (var order in await service.GetCoactionList())
+                    foreach (var order in (await service.GetCoactionList(null)).Elements("row"))
 					{
                         coactionList.Add(new OrderEntity(order, false, viewDetail));
 					}
-                    foreach (var order in await service.GetOrderList())
+                    foreach (var order in (await service.GetOrderList(null)).Elements("row"))
                     {
                         this.orderList.Add(new OrderEntity(order, true, viewDetail));
                     }
@@ -153,7 +153,7 @@ namespace Lantano.Maintenance.Core.ViewModels
                     if (result.Success)
 					{
 						// The approver ID is null when the task has no ApprovedBy.
-						await service.StartMaintenanceByCir(task.ID, task.ApprovedBy?.ID);
+						await service.StartMaintenanceByCir(task.ID, task.ApprovedBy?.ID, null, null, null, null, null, null, null, false);
                         successed.Invoke();
 					}
 					else

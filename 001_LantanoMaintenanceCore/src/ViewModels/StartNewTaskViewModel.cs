@@ -280,7 +280,7 @@ namespace Lantano.Maintenance.Core.ViewModels
                     }
                     catch (Exception e)
                     {
-                        HandleException(e);
+                        HandleException(e, false);
                     }
                     finally
                     {
@@ -343,7 +343,7 @@ namespace Lantano.Maintenance.Core.ViewModels
                     }
                     catch (Exception e)
                     {
-                        HandleException(e);
+                        HandleException(e, false);
                     }
                     finally
                     {
@@ -533,7 +533,7 @@ namespace Lantano.Maintenance.Core.ViewModels
                 }
                 catch (Exception e)
                 {
-                    HandleException(e);
+                    HandleException(e, false);
                 }
                 finally
                 {

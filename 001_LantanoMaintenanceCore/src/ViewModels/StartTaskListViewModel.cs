@@ -35,7 +35,7 @@ namespace Lantano.Maintenance.Core.ViewModels
 
 					Action<string, bool> showMethod = (i, b) =>
 					{
-						ShowViewModelEx<StartTaskDetailViewModel>(new { taskID = i, isCoaction = b });
+						ShowViewModelEx<StartTaskDetailViewModel>(new { id = i, asCoaction = b });
 					};
 
 
@@ -258,7 +258,7 @@ namespace Lantano.Maintenance.Core.ViewModels
 					}
 
 					foreach (StartTaskEntity entity in OrderItems.Where(i => i.IsSelected))
-						await Service.StartMaintenance(entity.ID, ApprovedBy?.ID);
+						await Service.StartMaintenance(entity.ID, ApprovedBy?.ID, null);
 					foreach (StartTaskEntity entity in CoactionItems.Where(i => i.IsSelected))
 						await Service.StartCoaction(entity.ID, ApprovedBy?.ID);
 

@@ -61,7 +61,7 @@ namespace Lantano.Maintenance.Core.ViewModels
                     {
                         await service.CheckAccessibility();
 
-                        string xml = await service.GetStartedMaintenanceDetail(id);
+                        string xml = new System.Xml.Linq.XElement("rows", await service.GetStartedMaintenanceDetail(id)).ToString();
 
                         Item = new StartedMaintenanceDetailEntity(id, xml);
 

@@ -1,5 +1,5 @@
 using System.Collections.ObjectModel;
-using CoreUtils;
+using static Lantano.Maintenance.Core.CoreUtils;
 using Lantano.Maintenance.Core.Entities;
 using System.Collections.Generic;
 using System.Linq;

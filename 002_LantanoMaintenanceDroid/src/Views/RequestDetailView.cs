@@ -310,7 +310,7 @@ namespace Lantano.Maintenance.Droid.Views
             if (ViewModel.Item != null)
             {
                 bool enable = !ViewModel.MainViewModel.IsBusy && !ViewModel.MainViewModel.IsLoading && ViewModel.MainViewModel.EnableButton;
-                bool showOrder = ViewModel.Item.ExtState == ExternalStates.Started;
+                bool showOrder = ViewModel.Item.ExtState == ExternalStates.Requested;
 
                 DroidUtils.SetButtonEnabled(ParentTabActivity, enable, startButton, showOrder ? Resource.Drawable.buttonGreen : Resource.Drawable.buttonBlue);
 

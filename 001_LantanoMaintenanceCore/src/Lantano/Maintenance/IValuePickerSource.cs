@@ -1,5 +1,6 @@
 using System;
 using System.Windows;
+using Lantano.Maintenance.Core;
 
 namespace Lantano.Maintenance
 {
