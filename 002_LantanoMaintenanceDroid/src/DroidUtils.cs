@@ -103,6 +103,8 @@ namespace Lantano.Maintenance.Droid
             button.SetTextColor(enabled ? ThemeSelector.TextEnabledColor : ThemeSelector.TextDisabledColor);
         }
 
+        internal static void SetButtonEnabled(Context ctxt, bool enabled, Button button) => SetButtonEnabled(ctxt, enabled, button, 0);
+
         internal static void SetImageViewEnabled(Activity ctxt, bool enabled, int imageViewResId, int iconResId)
         {
             var image = ctxt.FindViewById<ImageView>(imageViewResId);

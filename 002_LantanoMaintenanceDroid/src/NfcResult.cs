@@ -4,7 +4,7 @@ namespace Lantano.Maintenance.Droid
     /// Values from NfcWrongState through CannotFormat are failures numbered from 0; successes start
     /// at 52, so a check for a value of 52 or above also takes in UnknownError.
     /// </summary>
-    internal enum NfcResult
+    public enum NfcResult
     {
         NfcWrongState, // The NFC controller on the device is in the wrong state (turning on or off)
         NotSupported, // NFC is not supported on the device

@@ -51,6 +51,8 @@ namespace Lantano.Maintenance.Droid.ValuePickers
       context.StartActivity(typeof(CatValuePickerPage));
     }
 
+    public static void PickValue(Context context, IValuePickerSource source, string valueName) => PickValue(context, new CatValuePickerParams(source, valueName));
+
     protected override void OnCreate(Bundle bundle)
     {
       base.OnCreate(bundle);

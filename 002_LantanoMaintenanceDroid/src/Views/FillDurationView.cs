@@ -51,7 +51,7 @@ namespace Lantano.Maintenance.Droid.Views
                                                                              ((IDurationHolder)dataContext).Duration = new TimeSpan(tsArgs.HourOfDay,tsArgs.Minute,0);
 					                                                         // Refresh updates totals shown after a duration
 					                                                         // change.
-					                                                         this.ViewModel.Refresh();
+					                                                         this.ViewModel.Refresh(false);
                                                                          }, 
 					                                                     duration.Hours, duration.Minutes, true);
 					                                                 timePicker.SetTitle(Resources.GetString(Resource.String.FillDuration_DurationPickerTitle));

@@ -388,5 +388,7 @@ namespace Lantano.Maintenance.Droid.Views
 			// Unrecognised value names also report success.
 			return new ValuePickerResult(true, "");
 		}
+
+		public void SetValueByCode(string valueName, string code, Action<ValuePickerResult> done) { }
 	}
 }

@@ -48,7 +48,7 @@ namespace Lantano.Maintenance.Droid.Views
 			var mySwipeRefreshLayout = this.FindViewById<MySwipeRefreshLayout>(Resource.Id.swiperefresh);
 			mySwipeRefreshLayout.OnRefresh += (sender, args) => 
                                               {
-                                                  this.ViewModel.Refresh();
+                                                  this.ViewModel.Refresh(false);
                                               };
 
 			var scanButton = this.FindViewById<Button>(Resource.Id.RequestListScanButton);

@@ -55,7 +55,7 @@ namespace Lantano.Maintenance.Droid.Views
             tAppCopyright.Text = "\u00a9 2022 Lantano s.r.o.";
             tAppVersion.Text = $"Verze {AssemblyInfo.Version.Major}.{AssemblyInfo.Version.Minor}.{AssemblyInfo.Version.Build}";
 
-            bool userEmpty = ParentTabActivity.ViewModel.ConnectionViewModel.IsUserEmpty;
+            bool userEmpty = ((SettingsViewModel)ParentTabActivity.ViewModel).ConnectionViewModel.IsUserEmpty;
 
             // Tag writing is hidden when the device has no NFC or no user is stored; in that case
             // the upload button gets no click handler.

@@ -15,7 +15,7 @@ namespace Lantano.Maintenance.Droid.Views
 			var refreshLayout = this.FindViewById<MySwipeRefreshLayout>(Resource.Id.swiperefresh);
 			refreshLayout.OnRefresh += (sender, args) =>
             {
-                this.ViewModel.Refresh();
+                this.ViewModel.Refresh(false);
             };
 		}
 
