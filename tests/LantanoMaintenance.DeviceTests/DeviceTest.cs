@@ -1,0 +1,64 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using Lantano.Maintenance.Core;
+using Lantano.Maintenance.Device;
+using Microsoft.AspNetCore.Builder;
+using MmsServer;
+using Xunit;
+
+// One phone a process: the jobs run one after another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace LantanoMaintenance.DeviceTests
+{
+    /// <summary>
+    /// A job's test: the server replacement on a free loopback port with fresh tables, a settings file and device
+    /// storage of the test's own, and the app started on the device.
+    /// </summary>
+    public abstract class DeviceTest : IDisposable
+    {
+        protected const string NovakId = "11111111-1111-1111-1111-000000000001";
+        readonly string folder = Path.Combine(Path.GetTempPath(), "lantano-device-" + Guid.NewGuid().ToString("N"));
+        protected readonly WebApplication Server;
+        protected readonly Plant Plant;
+        protected readonly string Site;
+        protected Phone Phone;
+
+        protected DeviceTest()
+        {
+            Directory.CreateDirectory(folder);
+            Environment.SetEnvironmentVariable("LANTANO_SETTINGS", Path.Combine(folder, "settings.xml"));
+            Server = MmsServerHost.Start("http://127.0.0.1:0");
+            Plant = Server.Plant();
+            Site = Server.Urls.First();
+        }
+
+        /// <summary>Starts the app; with no user stored (a new test) it opens on the settings screen.</summary>
+        protected string StartApp()
+        {
+            Phone = Phone.Start(Path.Combine(folder, "storage"));
+            return Phone.Screen();
+        }
+
+        /// <summary>Starts the app as a user who logged in before (the stored settings the login leaves): the main screen.</summary>
+        protected string StartAs(string userId = NovakId, string login = "novak", string sid = "DEMO")
+        {
+            Settings.ServiceSite = Site;
+            Settings.ServiceID = sid;
+            Settings.UserID = userId;
+            Settings.UserLogin = login;
+            Settings.UserName = (string)Plant.T("persons").First(p => (string)p.Attribute("ID") == userId).Attribute("Name");
+            return StartApp();
+        }
+
+        protected string Run(string command) => Phone.Run(command);
+
+        public void Dispose()
+        {
+            Server.DisposeAsync().AsTask().Wait();
+            try { Directory.Delete(folder, true); } catch (IOException) { }
+        }
+    }
+}
