@@ -34,7 +34,7 @@ namespace Lantano.Maintenance.Droid
 
         public string ValueEmpty => appContext.Resources.GetString(Resource.String.errValueIsEmpty);
 
-        public string NumGreatherThan => appContext.Resources.GetString(Resource.String.errValueIsEmpty);
+        public string NumGreatherThan => appContext.Resources.GetString(Resource.String.errNumGreatherThan);
 
         public string First50 => appContext.Resources.GetString(Resource.String.errFirst50);
 

@@ -301,9 +301,9 @@ namespace Android.App
         {
             Post(() =>
             {
-                int index = activities.IndexOf(a);
-                for (int i = activities.Count - 1; i >= 0 && i <= index; i--)
-                    Destroy(activities[i]);
+                // Bottom first, so none below comes back to the front on the way (Android resumes none of them).
+                foreach (var below in activities.Take(activities.IndexOf(a) + 1).ToList())
+                    Destroy(below);
             });
         }
 
@@ -361,7 +361,14 @@ namespace Android.App
         }
 
         /// <summary>The phone has started.</summary>
-        public static void Boot() => SendBroadcast(new Intent("android.intent.action.BOOT_COMPLETED"));
+        public static void Boot()
+        {
+            // A restart forgets scheduled jobs, alarms and pending intents.
+            Jobs.Clear();
+            Alarms.Clear();
+            PendingIntents.Clear();
+            SendBroadcast(new Intent("android.intent.action.BOOT_COMPLETED"));
+        }
 
         internal static ComponentName StartService(Intent intent)
         {

@@ -170,6 +170,8 @@ namespace Android.Widget
         public ProgressBar(Context context) : base(context) { }
 
         public ProgressBar(Context context, IAttributeSet attrs) : base(context, attrs) { }
+
+        public int Progress { get; set; }
     }
 
     /// <summary>Month is 0-based, as in Android.</summary>

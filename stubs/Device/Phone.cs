@@ -59,9 +59,12 @@ namespace Lantano.Maintenance.Device
             CrossFilePicker.ChooseFile = phone.ChooseFile;
             // Bottom first, so no activity below comes back to the front while the app closes.
             phone.Do(() => AndroidPlatform.Activities.ToList().ForEach(a => a.Finish()));
+            // Dismissed, not just dropped: the app keeps what it knows of an open dialog in statics.
+            phone.Do(() => AndroidPlatform.Dialogs.ToList().ForEach(d => d.Dismiss()));
             AndroidPlatform.Dialogs.Clear();
             AndroidPlatform.Toasts.Clear();
             phone.intentsSeen = AndroidPlatform.ExternalIntents.Count;
+            MvvmCross.Droid.Platform.MvxAndroidSetupSingleton.Restart();
             AndroidPlatform.Launch(typeof(Lantano.Maintenance.Droid.Setup).Assembly);
             phone.Settle();
             return phone;
@@ -146,6 +149,7 @@ namespace Lantano.Maintenance.Device
                 case "show": Settle(); break;
                 case "tap": Input(a, v => v.PerformClick(), "tap: nothing happened (disabled or no handler)"); break;
                 case "long": Input(a, v => v.PerformLongClick(), "long: nothing happened"); break;
+                case "pull": Input(a, v => v is ViewGroup g && Pull(g), "pull: not a layout"); break;
                 case "type": Input(a, v => v is TextView t && t.Enabled && (t.Text = b ?? "") != null, "type: not an enabled text field", false); break;
                 case "check": Input(a, v => v is CompoundButton c && c.PerformClick(), "check: not an enabled check box"); break;
                 case "enter": Input(a, v => v.DispatchKey(Keycode.Enter), "enter: not handled", false); break;
@@ -201,8 +205,22 @@ namespace Lantano.Maintenance.Device
                     break;
                 case "jobs": Do(AndroidPlatform.RunJobs); break;
                 case "boot": Do(AndroidPlatform.Boot); break;
+                case "notify":
+                    var shown = AndroidPlatform.Notifications.Keys.ToList();
+                    int key = int.TryParse(a, out int k) && shown.Contains(k) ? k : k >= 1 && k <= shown.Count ? shown[k - 1] : throw new DeviceException("no notification " + a);
+                    Do(() => AndroidPlatform.TapNotification(key));
+                    break;
                 default: throw new DeviceException("unknown command " + verb);
             }
+        }
+
+        /// <summary>A finger drags down over the layout and lets go (pull-to-refresh): down, move, up as the layout
+        /// sees them before its children.</summary>
+        static bool Pull(ViewGroup g)
+        {
+            foreach (var (action, y) in new[] { (MotionEventActions.Down, 0f), (MotionEventActions.Move, 1000f), (MotionEventActions.Up, 1000f) })
+                g.OnInterceptTouchEvent(new MotionEvent(action, y));
+            return true;
         }
 
         T Shown<T>() where T : View => Views(Top?.ContentView).OfType<T>().FirstOrDefault(v => IsShown(v));

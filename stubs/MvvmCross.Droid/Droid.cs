@@ -68,6 +68,9 @@ namespace MvvmCross.Droid.Platform
 
         MvxAndroidSetupSingleton(MvxAndroidSetup setup) { this.setup = setup; }
 
+        /// <summary>For the device: a restart of the phone is a new process, so the next start makes and runs Setup anew.</summary>
+        public static void Restart() => instance = null;
+
         public static MvxAndroidSetupSingleton EnsureSingletonAvailable(Context applicationContext)
         {
             if (instance != null)

@@ -84,6 +84,10 @@ namespace Lantano.Maintenance.Core.Entities
 
         public object GetValue(string valueName)
         {
+            if (string.Compare(valueName, nameof(FromTime), StringComparison.OrdinalIgnoreCase) == 0)
+                return FromTime;
+            if (string.Compare(valueName, nameof(TillTime), StringComparison.OrdinalIgnoreCase) == 0)
+                return TillTime;
             if (string.Compare(valueName, nameof(Note), StringComparison.OrdinalIgnoreCase) == 0)
                 return Note;
             if (string.Compare(valueName, nameof(NodeId), StringComparison.OrdinalIgnoreCase) == 0)

@@ -647,7 +647,8 @@ namespace Lantano.Maintenance.Core.Entities
                 if (IsUndefPart && DefinedPartItem != null)
                 {
                     int pos = DefinedPartItem.Name.LastIndexOf('(');
-                    addInfo = "\r\n" + DefinedPartItem.Name.Substring(pos).Trim();
+                    if (pos >= 0)
+                        addInfo = "\r\n" + DefinedPartItem.Name.Substring(pos).Trim();
                 }
                 return CirTask + addInfo + ((price.HasValue) ? (string.Format(" ({0} Kč)", price.Value)) : "");
             }

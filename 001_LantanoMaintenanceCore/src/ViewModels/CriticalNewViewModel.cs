@@ -65,6 +65,7 @@ namespace Lantano.Maintenance.Core.ViewModels
 					RaisePropertyChanged(() => Machine);
 					RaisePropertyChanged(() => Shift);
 					RaisePropertyChanged(() => ErrorTime);
+					RaisePropertyChanged(() => ErrorTimeText);
 					RaisePropertyChanged(() => ErrorType);
 					RaisePropertyChanged(() => ReportedByName);
 					RaisePropertyChanged(() => Comment);
@@ -149,6 +150,7 @@ namespace Lantano.Maintenance.Core.ViewModels
 					this.RaisePropertyChanged(() => this.Machine);
 					this.RaisePropertyChanged(() => this.Shift);
 					this.RaisePropertyChanged(() => this.ErrorTime);
+					this.RaisePropertyChanged(() => this.ErrorTimeText);
 					this.RaisePropertyChanged(() => this.ErrorType);
 					this.RaisePropertyChanged(() => this.ReportedByName);
 					this.RaisePropertyChanged(() => this.Comment);

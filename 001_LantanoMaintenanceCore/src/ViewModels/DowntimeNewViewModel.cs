@@ -40,7 +40,9 @@ namespace Lantano.Maintenance.Core.ViewModels
           TillTime = DateTime.Now;
 
           RaisePropertyChanged(nameof(FromTime));
+          RaisePropertyChanged(nameof(FromTimeText));
           RaisePropertyChanged(nameof(TillTime));
+          RaisePropertyChanged(nameof(TillTimeText));
           RaisePropertyChanged(nameof(NodeId));
           RaisePropertyChanged(nameof(NodeName));
           RaisePropertyChanged(nameof(SubnodeId));
@@ -113,7 +115,9 @@ namespace Lantano.Maintenance.Core.ViewModels
           Note = null;
 
           RaisePropertyChanged(nameof(FromTime));
+          RaisePropertyChanged(nameof(FromTimeText));
           RaisePropertyChanged(nameof(TillTime));
+          RaisePropertyChanged(nameof(TillTimeText));
           RaisePropertyChanged(nameof(NodeId));
           RaisePropertyChanged(nameof(NodeName));
           RaisePropertyChanged(nameof(SubnodeId));

@@ -55,8 +55,7 @@ namespace Lantano.Maintenance.Droid.ValuePickers
 
             FindViewById<Button>(Resource.Id.okButton).Click += (sender, args) =>
             {
-                // After a reset the counter starts again from zero, so the previous value is no bound.
-                CoreUtils.CheckLastMetrics(valueText.Text, resetCheck.Checked ? new MetricsReading(reading.Uom, reading.TaskId, false) : reading,
+                CoreUtils.CheckLastMetrics(valueText.Text, reading,
                     value =>
                     {
                         reading.Value = value;

@@ -1,0 +1,174 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Xml.Linq;
+using Android.App;
+using Android.Widget;
+using Lantano.Maintenance.Core;
+using Xunit;
+using Xunit.Abstractions;
+
+namespace LantanoMaintenance.DeviceTests
+{
+    /// <summary>Documents of started work (J25, J26), the new-version download (J07) and background notifications (N1–N5).</summary>
+    public class DocumentNotifyJobTests : DeviceTest
+    {
+        const string MeterWork = "66666666-6666-6666-6666-000000000002", MeterJob = "55555555-5555-5555-5555-000000000008";
+        readonly ITestOutputHelper log;
+
+        public DocumentNotifyJobTests(ITestOutputHelper log) => this.log = log;
+
+        string Do(string command)
+        {
+            var screen = Run(command);
+            log.WriteLine("> " + command + "\n" + screen);
+            return screen;
+        }
+
+        string Download => Path.Combine(AndroidPlatform.StoragePath, "Download");
+
+        string TempFile(string name, long size)
+        {
+            var path = Path.Combine(Path.GetTempPath(), "j11-" + Guid.NewGuid().ToString("N") + "-" + name);
+            using (var f = File.Create(path))
+                f.SetLength(size);
+            return path;
+        }
+
+        /// <summary>Novák's started PZ-0008, its documents tab.</summary>
+        string OpenMeterDocuments()
+        {
+            StartAs();
+            Do("tap startedItem");
+            Assert.Contains("startedDocNo TextView \"PZ-0008\"", Do("item startedTaskList 2"));
+            return Do("tab dms");
+        }
+
+        int Progress(string id) => ((ProgressBar)Phone.Find(id)).Progress;
+
+        [Fact]
+        public void AttachesADocumentWithProgressRefusingOversizeAndASecondTransfer()
+        {
+            OpenMeterDocuments();
+            Do("tap UploadDmsButton");
+            Assert.Contains("dialog: \"Soubor je příliš velký\"", Do("file " + TempFile("velky.jpg", 40L * 1024 * 1024 + 1)));
+            Do("dialog ok");
+
+            Do("tap UploadDmsButton");
+            var photo = TempFile("foto.jpg", 300000);
+            Assert.Contains("dialog: \"Nahrát soubor " + Path.GetFileName(photo) + "?\" [Ano] [Ne]", Do("file " + photo));
+            var s = Do("dialog 1");
+            string name = Path.GetFileNameWithoutExtension(photo);
+            Assert.Contains("1. dmsName \"" + name + ".jpg\"", s);
+            Assert.Contains("toast: \"Soubor " + name + ".jpg byl nahrán\"", s);
+            Assert.Equal(100, Progress("dmsProgress"));
+            var doc = Plant.T("documents").Single(d => (string)d.Attribute("Name") == name);
+            Assert.Equal(MeterWork, (string)doc.Attribute("ParentID"));
+
+            // A second pick while an upload waits for the server is refused with the running file's name.
+            Do("tap UploadDmsButton");
+            var second = TempFile("druhy.jpg", 1000);
+            Do("file " + second);
+            Phone.Timeout = TimeSpan.FromSeconds(1);
+            lock (Plant.Db)
+                Do("dialog 1");
+            Thread.Sleep(500);
+            lock (Plant.Db)
+                s = Do("tap UploadDmsButton");
+            Phone.Timeout = TimeSpan.FromSeconds(60);
+            Assert.Contains("dialog: \"Již se stahuje dokument " + Path.GetFileName(second) + "\"", s);
+            Do("dialog ok");
+            s = Do("show");
+            Assert.Contains("2. dmsName \"" + Path.GetFileName(second) + "\"", s);
+            Assert.Equal(2, Plant.T("documents").Count(d => (string)d.Attribute("ParentID") == MeterWork));
+        }
+
+        [Fact]
+        public void DownloadsAndOpensADocumentReusingOneAlreadyThere()
+        {
+            Plant.T("documents").First().SetAttributeValue("ParentID", MeterJob);
+            Assert.Contains("1. dmsName \"navod-mazani.txt\", dmsInfo \"Návody\"", OpenMeterDocuments());
+
+            var s = Do("item DmsListView 1 DownloadDmsButton");
+            const string local = "navod-mazani.20250105080000.txt";
+            Assert.Contains("intent: android.intent.action.VIEW content://lantano.maintenance.droid.provider/" + local + " text/plain", s);
+            var path = Path.Combine(Download, local);
+            Assert.Equal(Plant.File(local), File.ReadAllBytes(path));
+            Assert.Equal(100, Progress("dmsProgress"));
+
+            // One of the right size is opened as it is; one of another size is fetched again.
+            File.WriteAllBytes(path, new byte[Plant.File(local).Length]);
+            Assert.Contains("intent: android.intent.action.VIEW", Do("item DmsListView 1 DownloadDmsButton"));
+            Assert.All(File.ReadAllBytes(path), b => Assert.Equal(0, b));
+            File.WriteAllBytes(path, new byte[3]);
+            Do("item DmsListView 1 DownloadDmsButton");
+            Assert.Equal(Plant.File(local), File.ReadAllBytes(path));
+        }
+
+        [Fact]
+        public void ShowsTheNewerVersionAndDownloadsIt()
+        {
+            StartAs();
+            Do("tap settingsButton");
+            var s = Do("tab about");
+            Assert.Contains("IDNewVersion TextView \"Je k dispozici nová verze", s);
+            Do("tap IDDownloadButton");
+            var apk = Path.Combine(Download, "MMSv1.29.0.0.apk");
+            Assert.Equal(Plant.File("MMSv1.29.0.0.apk"), File.ReadAllBytes(apk));
+            Assert.Equal(100, Progress("IDDownloadProgress"));
+        }
+
+        /// <summary>An approver orders a request to Novák on the server.</summary>
+        void Order(string jobId)
+        {
+            Plant.Call("OrderRequest", new Dictionary<string, string[]>
+            {
+                ["sid"] = new[] { "DEMO" }, ["user"] = new[] { "11111111-1111-1111-1111-000000000002" }, ["id"] = new[] { jobId }, ["whom"] = new[] { NovakId },
+            }, null);
+        }
+
+        string Notifications(string screen) => string.Join("\n", screen.Replace("\r", "").Split('\n').Where(l => l.StartsWith("notification ")));
+
+        string Notify(string notifications)
+        {
+            var s = Do("jobs");
+            Assert.Equal(notifications, string.Join(" ", Notifications(s).Split('\n').Where(l => l.Length > 0).Select(l => l.Split('"')[1].Split(' ')[0])));
+            return s;
+        }
+
+        [Fact]
+        public void NotifiesNewOrdersInTheBackgroundAndOpensThem()
+        {
+            StartAs();
+            Do("tap settingsButton");
+            Do("tab about");
+            Assert.Contains("toast: \"Upozornění zapnuta\"", Do("check IDServiceNotify"));
+            Do("back");
+            Notify("[PZ-0001] [PZ-0002] [PZ-0004]");
+            var s = Do("notify 2");
+            Assert.Contains("StartTaskDetailView", s);
+            Assert.Contains("docNo TextView \"PZ-0002\"", s);
+            Assert.Contains("(no activity: the app is closed)", Do("back"));
+            StartApp();
+
+            // Off: nothing is scheduled, not even after a restart.
+            Do("tap settingsButton");
+            Do("tab about");
+            Assert.Contains("toast: \"Upozornění vypnuta\"", Do("check IDServiceNotify"));
+            Order("55555555-5555-5555-5555-000000000005");
+            Settings.LastNotifyCheckLocal = DateTime.Now.AddMinutes(-2);
+            Do("boot");
+            Notify("[PZ-0001] [PZ-0004]");
+
+            // On again: only what was ordered since the last check; after a restart the polling goes on.
+            Do("check IDServiceNotify");
+            Notify("[PZ-0001] [PZ-0004] [PZ-0005]");
+            Order("55555555-5555-5555-5555-000000000006");
+            Settings.LastNotifyCheckLocal = DateTime.Now.AddMinutes(-2);
+            Do("boot");
+            Notify("[PZ-0001] [PZ-0004] [PZ-0005] [PZ-0006]");
+        }
+    }
+}

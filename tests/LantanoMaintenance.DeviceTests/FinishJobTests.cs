@@ -1,0 +1,253 @@
+using System;
+using System.Linq;
+using System.Xml.Linq;
+using Xunit;
+using Xunit.Abstractions;
+
+namespace LantanoMaintenance.DeviceTests
+{
+    /// <summary>Finishing, cancelling and viewing started work (J13–J18), reached from the main screen.</summary>
+    public class FinishJobTests : DeviceTest
+    {
+        const string MeterWork = "66666666-6666-6666-6666-000000000002", StockInWork = "66666666-6666-6666-6666-000000000003";
+        readonly ITestOutputHelper log;
+
+        public FinishJobTests(ITestOutputHelper log) => this.log = log;
+
+        string Do(string command)
+        {
+            var screen = Run(command);
+            log.WriteLine("> " + command + "\n" + screen);
+            return screen;
+        }
+
+        /// <summary>Novák's started work of a task (no order unless jobId), started minutes ago.</summary>
+        void Started(string id, string taskId, string jobId = "", int minutesAgo = 5, string catQty = null)
+        {
+            var w = new XElement("work", new XAttribute("ID", id), new XAttribute("JobID", jobId), new XAttribute("TaskID", "22222222-2222-2222-2222-0000000000" + taskId),
+                new XAttribute("UserID", NovakId), new XAttribute("StartTime", DateTime.Now.AddMinutes(-minutesAgo).ToString("s")), new XAttribute("Note", ""));
+            if (catQty != null)
+                w.SetAttributeValue("CatQty", catQty);
+            Plant.Db.Element("started").Add(w);
+        }
+
+        XElement Work(string id) => Plant.T("started").FirstOrDefault(w => (string)w.Attribute("ID") == id);
+        XElement History(string id) => Plant.T("history").FirstOrDefault(w => (string)w.Attribute("ID") == id);
+
+        /// <summary>Types into the open text or metrics picker and taps OK; a refusal stays on the picker with its dialog.</summary>
+        string Enter(string text, string refusal = null)
+        {
+            Do("type valueText " + text);
+            var screen = Do("tap okButton");
+            if (refusal != null)
+            {
+                Assert.Contains("dialog: \"" + refusal + "\"", screen);
+                Do("dialog ok");
+            }
+            return screen;
+        }
+
+        [Fact]
+        public void ListsStartedWorkForReportingAndSelectsIt()
+        {
+            StartAs();
+            var s = Do("tap finishItem");
+            Assert.Contains("1. taskDocNo \"PZ-0008\", taskCirTask \"Odečet motohodin\", taskCoaction \"Petr Svoboda\", taskNotReady \"Nevyplněno\"", s);
+            Assert.Contains("2. taskDocNo \"ZP-0001\", taskCirTask \"Příjem na sklad\", taskCoaction \"\"\n", s.Replace("\r", ""));
+            Assert.Contains("finishButton Button \"Dokončit\" disabled", s);
+
+            s = Do("tap selectSwitchButton");
+            Assert.Contains("1. taskSelected \"\" unchecked", s);
+            Assert.Contains("2. taskSelected \"\" unchecked", s);
+            s = Do("item finishTaskList 2 taskSelected");
+            Assert.Contains("2. taskSelected \"\" checked", s);
+            Assert.Contains("finishButton Button \"Dokončit\" enabled", s);
+            s = Do("item finishTaskList 1 taskSelected");
+            Assert.Contains("finishButton Button \"Dokončit\" disabled", s);
+
+            Do("item finishTaskList 2");
+            Do("tap btnRemarks");
+            Enter("Dodáno 10 ks");
+            s = Do("back");
+            Assert.Contains("FinishTaskListView", s);
+            s = Do("back");
+            Assert.Contains("dialog: \"Opravdu", s);
+            s = Do("dialog cancel");
+            Assert.Contains("FinishTaskListView", s);
+            Do("back");
+            Assert.StartsWith("MainView", Do("dialog ok"));
+        }
+
+        [Fact]
+        public void EntersTheFinishDetailsOfATask()
+        {
+            Started("66666666-6666-6666-6666-000000000009", "13", "55555555-5555-5555-5555-000000000002");
+            StartAs();
+            Do("tap finishItem");
+            var s = Do("item finishTaskList 3");
+            Assert.Contains("btnApprovedByText TextView \"Petr Svoboda, Eva Černá\"", s);
+            Assert.Contains("detailNotReady", s);
+
+            Do("tap btnWorkType");
+            s = Do("item listView 1");
+            Assert.Contains("btnWorkReasonText TextView \"\"", s);
+            Do("tap btnWorkReason");
+            s = Do("item listView 1");
+            Assert.DoesNotContain("btnWorkReasonText TextView \"\"", s);
+
+            Do("tap btnApprovedBy");
+            Assert.Contains("dialog: \"Chybný kód osoby\"", Do("nfc B1001"));
+            Do("dialog ok");
+            s = Do("nfc B1005");
+            Assert.Contains("btnApprovedByText TextView \"Eva Černá\"", s);
+
+            Do("tap btnAttendance");
+            s = Do("nfc 44444444-4444-4444-4444-000000000003");
+            Assert.Contains("btnAttendanceText TextView \"Docházka potvrzena\"", s);
+            Assert.Contains("detailNotReady", s);
+            s = Do("item taskParts 1 taskPartSelected");
+            Assert.DoesNotContain("detailNotReady", s);
+            s = Do("back");
+            Assert.Contains("3. taskDocNo \"PZ-0002\", taskCirTask \"Mazání ložisek\", taskCoaction \"\"\n", s.Replace("\r", ""));
+
+            // The meter may not go back below its last reading.
+            Do("item finishTaskList 1");
+            Do("tap btnMetricsReading");
+            Enter("100", "Hodnota nesmí být menší než poslední odečet 3980");
+            Enter("abc", "Hodnota není číslo");
+            s = Enter("4000");
+            Assert.Contains("btnMetricsReadingText TextView \"4000\"", s);
+            s = Do("back");
+            Assert.Contains("1. taskDocNo \"PZ-0008\", taskCirTask \"Odečet motohodin\", taskCoaction \"Petr Svoboda\"\n", s.Replace("\r", ""));
+        }
+
+        [Fact]
+        public void RefusesAWrongQuantity()
+        {
+            Started("66666666-6666-6666-6666-000000000009", "04", catQty: "40");
+            StartAs();
+            Do("tap finishItem");
+            Do("item finishTaskList 3");
+            Do("tap btnQuantity");
+            Enter("x", "Hodnota není číslo");
+            Enter("-1", "Hodnota nesmí být záporná");
+            Enter("0", "Hodnota musí být větší než 0");
+            Enter("41", "Nejvyšší povolená hodnota je 40");
+            Assert.Contains("btnQuantityText TextView \"12 l\"", Enter("12"));
+        }
+
+        [Fact]
+        public void AddsEditsAndRemovesRelatedTasks()
+        {
+            Started("66666666-6666-6666-6666-000000000009", "04", catQty: "40");
+            StartAs();
+            Do("tap finishItem");
+            Do("item finishTaskList 3");
+            var s = Do("tab related");
+            Assert.Contains("1. relatedSelected \"Kontrola tlaku\" unchecked", s);
+
+            // Another approval than the task's: refused with the server's reason.
+            Do("tap btnAddRelated");
+            Do("tap upButton");
+            Do("item listView 2");
+            s = Do("item listView 3");
+            Assert.Contains("dialog: \"Souběžná činnost má jiného schvalovatele\"", s);
+            Do("dialog ok");
+
+            Do("tap btnAddRelated");
+            s = Do("item listView 2");
+            Assert.Contains("1. relatedName \"Kontrola tlaku\"", s);
+            Assert.Contains("relatedSelectedText TextView \"Kontrola tlaku\"", s);
+            Do("item relatedTasksWithLine 1 btnRemarks");
+            s = Enter("Tlak 180 bar");
+            Assert.Contains("btnRemarksText \"Tlak 180 bar\"", s);
+            Do("item relatedTasksWithLine 1 btnWorkType");
+            s = Do("item listView 1");
+            Assert.Contains("btnWorkTypeText \"Preventivní údržba\"", s);
+            s = Do("item relatedTasksWithLine 1 btnRemove");
+            Assert.Contains("relatedTasksWithLine MvxLinearLayout (0 items)", s);
+            Assert.Contains("relatedSelectedText TextView \"\"", s);
+        }
+
+        [Fact]
+        public void FinishesWithDurationPriceAndParts()
+        {
+            StartAs();
+            Do("tap finishItem");
+            Do("item finishTaskList 1");
+            Do("tap btnMetricsReading");
+            Enter("4000");
+            Do("back");
+            var s = Do("tap finishButton");
+            Assert.Contains("FillDurationView", s);
+            s = Do("tap setDurationButton");
+            Assert.Contains("time picker", s);
+            Do("time 23:00");
+            Assert.Contains("setDurationButton \"23:00\"", Do("dialog ok"));
+            s = Do("tap Finish");
+            Assert.Contains("dialog: \"Ukončení není povoleno", s);
+            Do("dialog ok");
+            s = Do("long durationItemPriceTextView");
+            Do("menu 1");
+            Enter("abc", "Cena musí být číslo");
+            Enter("0", "Cena musí být větší než 0");
+            s = Enter("150");
+            Assert.Contains("(150 Kč)", s);
+            Do("tap setDurationButton");
+            Do("time 1:00");
+            Do("dialog ok");
+            s = Do("tap Finish");
+            Assert.Contains("toast: \"Údržba ukončena\"", s);
+            Assert.Null(Work(MeterWork));
+            Assert.Null(Work(StockInWork));
+            var done = Plant.T("history").Where(h => (string)h.Attribute("UserID") == NovakId && (string)h.Attribute("FinishTime") != null).ToList();
+            log.WriteLine(string.Join("\n", done));
+        }
+
+        [Fact]
+        public void CancelsStartedWork()
+        {
+            foreach (var w in Plant.T("started"))
+                w.SetAttributeValue("StartTime", DateTime.Now.AddMinutes(-3).ToString("s"));
+            Started("66666666-6666-6666-6666-000000000009", "13", "55555555-5555-5555-5555-000000000002");
+            StartAs();
+            var s = Do("tap finishItem");
+            Assert.Contains("TopRightButton Button \"Storno\" enabled", s);
+            s = Do("tap TopRightButton");
+            Assert.Contains("dialog: \"Opravdu stornovat údržbu?\" [OK] [Storno]", s);
+            s = Do("dialog ok");
+            Assert.Contains("dialog: \"Úkol Odečet motohodin (PZ-0008): u souběžné činnosti Petr Svoboda vyplňte poznámku\"", s);
+            Do("dialog ok");
+
+            Do("tap selectSwitchButton");
+            Do("item finishTaskList 2 taskSelected");
+            Do("item finishTaskList 3 taskSelected");
+            Do("tap TopRightButton");
+            s = Do("dialog ok");
+            Assert.Contains("NfcValuePickerPage", s);
+            s = Do("nfc B1002");
+            Assert.Contains("toast: \"Údržba stornována\"", s);
+            Assert.Contains("finishTaskList MvxLinearLayout (1 items)", s);
+            Assert.NotNull(Work(MeterWork));
+            Assert.Null(Work(StockInWork));
+            Assert.Null(Work("66666666-6666-6666-6666-000000000009"));
+        }
+
+        [Fact]
+        public void ViewsTheWorkStartedNow()
+        {
+            StartAs();
+            var s = Do("tap startedItem");
+            Assert.Contains("startedTaskList MvxLinearLayout (4 items)", s);
+            Assert.Contains("1. startedDocNo \"PZ-0007\", startedCirTask \"Kontrola tlaku\", startedPerson \"Marie Dvořáková\"", s);
+            s = Do("item startedTaskList 1");
+            Assert.Contains("startedNote TextView \"Tlak klesá pod 150 bar\"", s);
+            s = Do("tab dms");
+            Do("back");
+            Started("66666666-6666-6666-6666-000000000009", "13", "55555555-5555-5555-5555-000000000002");
+            s = Do("pull swiperefresh");
+            Assert.Contains("startedTaskList MvxLinearLayout (5 items)", s);
+            Assert.Contains("5. startedDocNo \"PZ-0002\", startedCirTask \"Mazání ložisek\", startedPerson \"Jan Novák\"", s);
+        }
+    }
+}
