@@ -407,14 +407,21 @@ namespace Android.App
             n.ContentIntent?.Send();
         }
 
-        internal static Task<ZXing.Result> Scan()
+        internal static Task<ZXing.Result> Scan(Context context = null)
         {
             PendingScan?.TrySetResult(null);
             PendingScan = new TaskCompletionSource<ZXing.Result>(TaskCreationOptions.RunContinuationsAsynchronously);
+            // The scanner is an activity of its own: the activity that asked goes to the background until it closes.
+            if (context is Activity caller && caller.State == Activity.LifeState.Resumed)
+            {
+                Post(() => SetState(caller, Activity.LifeState.Stopped));
+                PendingScan.Task.ContinueWith(_ => { Thread.Sleep(10); Post(() => { if (caller.State == Activity.LifeState.Stopped) SetState(caller, Activity.LifeState.Resumed); }); });
+            }
             return PendingScan.Task;
         }
 
-        /// <summary>The camera reads a code; null text cancels the scan.</summary>
+        /// <summary>The camera reads a code; null text cancels the scan. The result reaches the app just before the
+        /// scanner closes and the activity below comes back.</summary>
         public static void CompleteScan(string text)
         {
             var scan = PendingScan;

@@ -19,7 +19,7 @@ namespace ZXing.Mobile
 
         public string BottomText { get; set; }
 
-        public Task<Result> Scan(Context context, MobileBarcodeScanningOptions options) => AndroidPlatform.Scan();
+        public Task<Result> Scan(Context context, MobileBarcodeScanningOptions options) => AndroidPlatform.Scan(context);
 
         public Task<Result> Scan() => AndroidPlatform.Scan();
     }

@@ -27,7 +27,7 @@ namespace Lantano.Maintenance.Device
         TaskCompletionSource<string> fileChoice;
         string[] fileTypes;
         int intentsSeen;
-        DateTime lastTap;
+        static DateTime lastTap; // the app's tap guard (SingleClickHelper) is process-wide, so is the pace
 
         Phone() { }
 
@@ -58,9 +58,9 @@ namespace Lantano.Maintenance.Device
                 phone.Timeout = timeout.Value;
             CrossFilePicker.ChooseFile = phone.ChooseFile;
             // Bottom first, so no activity below comes back to the front while the app closes.
-            phone.Do(() => AndroidPlatform.Activities.ToList().ForEach(a => a.Finish()));
-            // Dismissed, not just dropped: the app keeps what it knows of an open dialog in statics.
+            // Dismissed before their activities go, not just dropped: the app keeps what it knows of an open dialog in statics.
             phone.Do(() => AndroidPlatform.Dialogs.ToList().ForEach(d => d.Dismiss()));
+            phone.Do(() => AndroidPlatform.Activities.ToList().ForEach(a => a.Finish()));
             AndroidPlatform.Dialogs.Clear();
             AndroidPlatform.Toasts.Clear();
             phone.intentsSeen = AndroidPlatform.ExternalIntents.Count;

@@ -29,9 +29,10 @@ namespace LantanoMaintenance.DeviceTests
 
         string Download => Path.Combine(AndroidPlatform.StoragePath, "Download");
 
-        string TempFile(string name, long size)
+        /// <summary>A picture of the given size in the phone's storage.</summary>
+        string Picture(string name, long size)
         {
-            var path = Path.Combine(Path.GetTempPath(), "j11-" + Guid.NewGuid().ToString("N") + "-" + name);
+            var path = Path.Combine(AndroidPlatform.StoragePath, name);
             using (var f = File.Create(path))
                 f.SetLength(size);
             return path;
@@ -53,24 +54,22 @@ namespace LantanoMaintenance.DeviceTests
         {
             OpenMeterDocuments();
             Do("tap UploadDmsButton");
-            Assert.Contains("dialog: \"Soubor je příliš velký\"", Do("file " + TempFile("velky.jpg", 40L * 1024 * 1024 + 1)));
+            Assert.Contains("dialog: \"Soubor je příliš velký\"", Do("file " + Picture("velky.jpg", 40L * 1024 * 1024 + 1)));
             Do("dialog ok");
 
             Do("tap UploadDmsButton");
-            var photo = TempFile("foto.jpg", 300000);
-            Assert.Contains("dialog: \"Nahrát soubor " + Path.GetFileName(photo) + "?\" [Ano] [Ne]", Do("file " + photo));
+            Assert.Contains("dialog: \"Nahrát soubor foto.jpg?\" [Ano] [Ne]", Do("file " + Picture("foto.jpg", 300000)));
             var s = Do("dialog 1");
-            string name = Path.GetFileNameWithoutExtension(photo);
-            Assert.Contains("1. dmsName \"" + name + ".jpg\"", s);
-            Assert.Contains("toast: \"Soubor " + name + ".jpg byl nahrán\"", s);
+            Assert.Contains("1. dmsName \"foto.jpg\"", s);
+            Assert.Contains("toast: \"Soubor foto.jpg byl nahrán\"", s);
             Assert.Equal(100, Progress("dmsProgress"));
-            var doc = Plant.T("documents").Single(d => (string)d.Attribute("Name") == name);
+            var doc = Plant.T("documents").Single(d => (string)d.Attribute("Name") == "foto");
             Assert.Equal(MeterWork, (string)doc.Attribute("ParentID"));
 
-            // A second pick while an upload waits for the server is refused with the running file's name.
+            // A pick while an upload waits for a busy server is refused, naming the file on its way. (The server is held
+            // busy while the upload asks for access, then, once that went through, while it sends the file.)
             Do("tap UploadDmsButton");
-            var second = TempFile("druhy.jpg", 1000);
-            Do("file " + second);
+            Do("file " + Picture("druhy.jpg", 1000));
             Phone.Timeout = TimeSpan.FromSeconds(1);
             lock (Plant.Db)
                 Do("dialog 1");
@@ -78,10 +77,10 @@ namespace LantanoMaintenance.DeviceTests
             lock (Plant.Db)
                 s = Do("tap UploadDmsButton");
             Phone.Timeout = TimeSpan.FromSeconds(60);
-            Assert.Contains("dialog: \"Již se stahuje dokument " + Path.GetFileName(second) + "\"", s);
+            Assert.Contains("dialog: \"Již se stahuje dokument druhy.jpg\"", s);
             Do("dialog ok");
-            s = Do("show");
-            Assert.Contains("2. dmsName \"" + Path.GetFileName(second) + "\"", s);
+            Assert.Contains("2. dmsName \"druhy.jpg\"", Do("show"));
+            Assert.Contains(Plant.T("documents"), d => (string)d.Attribute("Name") == "druhy" && (string)d.Attribute("ParentID") == MeterWork);
             Assert.Equal(2, Plant.T("documents").Count(d => (string)d.Attribute("ParentID") == MeterWork));
         }
 
@@ -129,13 +128,12 @@ namespace LantanoMaintenance.DeviceTests
             }, null);
         }
 
-        string Notifications(string screen) => string.Join("\n", screen.Replace("\r", "").Split('\n').Where(l => l.StartsWith("notification ")));
-
-        string Notify(string notifications)
+        /// <summary>Two minutes pass and a due job runs; the notifications shown then (order numbers, sorted).</summary>
+        void Notify(string notifications)
         {
-            var s = Do("jobs");
-            Assert.Equal(notifications, string.Join(" ", Notifications(s).Split('\n').Where(l => l.Length > 0).Select(l => l.Split('"')[1].Split(' ')[0])));
-            return s;
+            Settings.LastNotifyCheckLocal = DateTime.Now.AddMinutes(-2);
+            var shown = Do("jobs").Replace("\r", "").Split('\n').Where(l => l.StartsWith("notification ")).Select(l => l.Split('"')[1].Split(' ')[0]);
+            Assert.Equal(notifications, string.Join(" ", shown.OrderBy(t => t)));
         }
 
         [Fact]
@@ -150,25 +148,25 @@ namespace LantanoMaintenance.DeviceTests
             var s = Do("notify 2");
             Assert.Contains("StartTaskDetailView", s);
             Assert.Contains("docNo TextView \"PZ-0002\"", s);
-            Assert.Contains("(no activity: the app is closed)", Do("back"));
+            Assert.Contains("(no activity: the app is closed)", Do("back")); // the tap cleared the app's task
             StartApp();
+
+            // The next due job asks only for what was ordered since the last check.
+            Order("55555555-5555-5555-5555-000000000005");
+            Notify("[PZ-0001] [PZ-0004] [PZ-0005]");
 
             // Off: nothing is scheduled, not even after a restart.
             Do("tap settingsButton");
             Do("tab about");
             Assert.Contains("toast: \"Upozornění vypnuta\"", Do("check IDServiceNotify"));
-            Order("55555555-5555-5555-5555-000000000005");
-            Settings.LastNotifyCheckLocal = DateTime.Now.AddMinutes(-2);
-            Do("boot");
-            Notify("[PZ-0001] [PZ-0004]");
-
-            // On again: only what was ordered since the last check; after a restart the polling goes on.
-            Do("check IDServiceNotify");
-            Notify("[PZ-0001] [PZ-0004] [PZ-0005]");
             Order("55555555-5555-5555-5555-000000000006");
-            Settings.LastNotifyCheckLocal = DateTime.Now.AddMinutes(-2);
             Do("boot");
-            Notify("[PZ-0001] [PZ-0004] [PZ-0005] [PZ-0006]");
+            Notify("[PZ-0001] [PZ-0004] [PZ-0005]");
+
+            // On again (the check mark is cleared: all open orders come again), and a restart schedules the job anew.
+            Do("check IDServiceNotify");
+            Do("boot");
+            Notify("[PZ-0001] [PZ-0001] [PZ-0002] [PZ-0004] [PZ-0004] [PZ-0005] [PZ-0005] [PZ-0006]");
         }
     }
 }

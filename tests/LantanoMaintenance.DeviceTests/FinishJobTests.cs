@@ -22,12 +22,12 @@ namespace LantanoMaintenance.DeviceTests
         }
 
         /// <summary>Novák's started work of a task (no order unless jobId), started minutes ago.</summary>
-        void Started(string id, string taskId, string jobId = "", int minutesAgo = 5, string catQty = null)
+        void Started(string id, string taskId, string jobId = "", int minutesAgo = 5, string catQty = null, string locationId = null)
         {
             var w = new XElement("work", new XAttribute("ID", id), new XAttribute("JobID", jobId), new XAttribute("TaskID", "22222222-2222-2222-2222-0000000000" + taskId),
                 new XAttribute("UserID", NovakId), new XAttribute("StartTime", DateTime.Now.AddMinutes(-minutesAgo).ToString("s")), new XAttribute("Note", ""));
-            if (catQty != null)
-                w.SetAttributeValue("CatQty", catQty);
+            w.SetAttributeValue("CatQty", catQty);
+            w.SetAttributeValue("LocationID", locationId);
             Plant.Db.Element("started").Add(w);
         }
 
@@ -102,6 +102,8 @@ namespace LantanoMaintenance.DeviceTests
             Assert.Contains("btnApprovedByText TextView \"Eva Černá\"", s);
 
             Do("tap btnAttendance");
+            Assert.Contains("dialog: \"", Do("nfc 44444444-4444-4444-4444-000000000001"));
+            Do("dialog ok");
             s = Do("nfc 44444444-4444-4444-4444-000000000003");
             Assert.Contains("btnAttendanceText TextView \"Docházka potvrzena\"", s);
             Assert.Contains("detailNotReady", s);
@@ -172,36 +174,50 @@ namespace LantanoMaintenance.DeviceTests
         [Fact]
         public void FinishesWithDurationPriceAndParts()
         {
+            const string OilWork = "66666666-6666-6666-6666-000000000009";
+            Started(OilWork, "04", catQty: "10", locationId: "44444444-4444-4444-4444-000000000001");
             StartAs();
             Do("tap finishItem");
-            Do("item finishTaskList 1");
-            Do("tap btnMetricsReading");
-            Enter("4000");
-            Do("back");
-            var s = Do("tap finishButton");
-            Assert.Contains("FillDurationView", s);
-            s = Do("tap setDurationButton");
-            Assert.Contains("time picker", s);
+            Do("tap selectSwitchButton");
+            Do("item finishTaskList 3 taskSelected");
+            Do("item finishTaskList 3");
+            Do("tab related");
+            Do("item relatedTasks 1 relatedSelected");
+            Do("item relatedTasks 1 btnMetricsReading");
+            Enter("185");
+            Do("item relatedTasks 1 btnMore");
+            Do("item relatedTasks 1 taskPartSelected");
+            var s = Do("back");
+            Assert.Contains("3. taskSelected \"\" checked, taskDocNo \"\", taskCirTask \"Výměna oleje\", taskCoaction \"\"\n", s.Replace("\r", ""));
+            s = Do("tap finishButton");
+            Assert.Contains("1. durationGroupName \"Jan Novák\", durationTotal \"Celkem 23:59, vybráno 23:58\", durationItemPriceTextView \"Výměna oleje\", setDurationButton \"11:59\", "
+                + "durationItemPriceTextView \"Kontrola tlaku\", durationItemPrice \"\", setDurationButton \"11:59\"", s);
+
+            Do("tap setDurationButton");
             Do("time 23:00");
             Assert.Contains("setDurationButton \"23:00\"", Do("dialog ok"));
-            s = Do("tap Finish");
-            Assert.Contains("dialog: \"Ukončení není povoleno", s);
+            Assert.Contains("dialog: \"Ukončení není povoleno", Do("tap Finish"));
             Do("dialog ok");
-            s = Do("long durationItemPriceTextView");
+            Do("long durationItemPriceTextView");
             Do("menu 1");
             Enter("abc", "Cena musí být číslo");
             Enter("0", "Cena musí být větší než 0");
-            s = Enter("150");
-            Assert.Contains("(150 Kč)", s);
+            Assert.Contains("\"Výměna oleje (150 Kč)\"", Enter("150"));
             Do("tap setDurationButton");
             Do("time 1:00");
             Do("dialog ok");
             s = Do("tap Finish");
+            Assert.StartsWith("FinishTaskListView", s);
             Assert.Contains("toast: \"Údržba ukončena\"", s);
-            Assert.Null(Work(MeterWork));
-            Assert.Null(Work(StockInWork));
-            var done = Plant.T("history").Where(h => (string)h.Attribute("UserID") == NovakId && (string)h.Attribute("FinishTime") != null).ToList();
-            log.WriteLine(string.Join("\n", done));
+            Assert.Contains("finishTaskList MvxLinearLayout (2 items)", s);
+
+            Assert.Null(Work(OilWork));
+            Assert.NotNull(Work(MeterWork));
+            var oil = History(OilWork);
+            Assert.Equal(("60", "150", "10"), ((string)oil.Attribute("Duration"), (string)oil.Attribute("Price"), (string)oil.Attribute("CatQty")));
+            var related = Plant.T("history").Single(h => (string)h.Attribute("MainHistoryID") == OilWork);
+            Assert.Equal(("22222222-2222-2222-2222-000000000005", "719", "185", "cccccccc-cccc-cccc-cccc-000000000004"),
+                ((string)related.Attribute("TaskID"), (string)related.Attribute("Duration"), (string)related.Attribute("MetricsValue"), (string)related.Attribute("TaskParts")));
         }
 
         [Fact]
@@ -240,14 +256,15 @@ namespace LantanoMaintenance.DeviceTests
             var s = Do("tap startedItem");
             Assert.Contains("startedTaskList MvxLinearLayout (4 items)", s);
             Assert.Contains("1. startedDocNo \"PZ-0007\", startedCirTask \"Kontrola tlaku\", startedPerson \"Marie Dvořáková\"", s);
-            s = Do("item startedTaskList 1");
-            Assert.Contains("startedNote TextView \"Tlak klesá pod 150 bar\"", s);
-            s = Do("tab dms");
-            Do("back");
+
             Started("66666666-6666-6666-6666-000000000009", "13", "55555555-5555-5555-5555-000000000002");
             s = Do("pull swiperefresh");
-            Assert.Contains("startedTaskList MvxLinearLayout (5 items)", s);
             Assert.Contains("5. startedDocNo \"PZ-0002\", startedCirTask \"Mazání ložisek\", startedPerson \"Jan Novák\"", s);
+            s = Do("item startedTaskList 5");
+            Assert.Contains("StartedTaskDetailView", s);
+            Assert.Contains("startedCirPath TextView \"Závod Brno / Linka L2 / Dopravník\"", s);
+            s = Do("tab dms");
+            Assert.Contains("1. dmsName \"navod-mazani.txt\", dmsInfo \"Návody\"", s);
         }
     }
 }

@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Reflection;
 using Android.App;
 using Lantano.Maintenance.Core;
 using Lantano.Maintenance.Droid;
@@ -16,6 +17,9 @@ namespace LantanoMaintenance.DeviceTests
         [Fact]
         public void LogInWithPassword()
         {
+            // A first start: on a real phone a new process, which knows of no main screen opened before.
+            typeof(Setup).Assembly.GetType("Lantano.Maintenance.Droid.DroidUtils")
+                .GetProperty("IsMainViewOpened", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
             Assert.Contains("IDUserName TextView \"Nepřihlášen\"", StartApp());
             Run("type IDServiceSite " + Site);
             Run("type IDServiceID demo");

@@ -295,7 +295,7 @@ namespace Lantano.Maintenance.Droid.Views
         }
 
         /// <summary>
-        /// The button starts the request when it is in the Started state and saves it otherwise.
+        /// The button orders the request when it is in the Requested state and saves it otherwise.
         /// Its text and handler are chosen once, so a later state change updates the colour but not
         /// the action.
         /// </summary>
