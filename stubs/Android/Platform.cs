@@ -426,7 +426,12 @@ namespace Android.App
         {
             var scan = PendingScan;
             PendingScan = null;
-            scan?.TrySetResult(text == null ? null : new ZXing.Result(text, null, null, ZXing.BarcodeFormat.QR_CODE));
+            if (scan == null)
+                return;
+            // The app takes the result on a pool thread and posts back: the UI counts as busy until that had its turn.
+            Ui.OperationStarted();
+            scan.Task.ContinueWith(_ => { Thread.Sleep(10); Post(Ui.OperationCompleted); });
+            scan.TrySetResult(text == null ? null : new ZXing.Result(text, null, null, ZXing.BarcodeFormat.QR_CODE));
         }
 
         /// <summary>A tag with one text record is held to the phone: it goes, as Android dispatches it, to the

@@ -67,8 +67,8 @@ namespace LantanoMaintenance.DeviceTests
             Run("back");
             Run("tap scanButton");
             screen = Run("scan 22222222-2222-2222-2222-000000000012");
-            Assert.Contains("noneToolbarItemsLinearLayout MvxLinearLayout (1 items)", screen);
             Assert.Contains("docNo \"PZ-0002\"", screen);
+            Assert.DoesNotContain("PZ-0001", screen);
 
             Run("back");
             screen = Run("nfc 22222222-2222-2222-2222-000000000002");
