@@ -412,13 +412,13 @@ namespace Android.App
             PendingScan?.TrySetResult(null);
             PendingScan = new TaskCompletionSource<ZXing.Result>(TaskCreationOptions.RunContinuationsAsynchronously);
             // The scanner is an activity of its own: the activity that asked goes to the background until it closes.
+            scanCaller = context as Activity;
             if (context is Activity caller && caller.State == Activity.LifeState.Resumed)
-            {
                 Post(() => SetState(caller, Activity.LifeState.Stopped));
-                PendingScan.Task.ContinueWith(_ => { Thread.Sleep(10); Post(() => { if (caller.State == Activity.LifeState.Stopped) SetState(caller, Activity.LifeState.Resumed); }); });
-            }
             return PendingScan.Task;
         }
+
+        static Activity scanCaller;
 
         /// <summary>The camera reads a code; null text cancels the scan. The result reaches the app just before the
         /// scanner closes and the activity below comes back.</summary>
@@ -428,9 +428,12 @@ namespace Android.App
             PendingScan = null;
             if (scan == null)
                 return;
-            // The app takes the result on a pool thread and posts back: the UI counts as busy until that had its turn.
+            // The app takes the result on a pool thread and posts back: the UI counts as busy until that had its turn
+            // and the scanner has closed (the activity below comes back).
+            var caller = scanCaller;
+            scanCaller = null;
             Ui.OperationStarted();
-            scan.Task.ContinueWith(_ => { Thread.Sleep(10); Post(Ui.OperationCompleted); });
+            scan.Task.ContinueWith(_ => { Thread.Sleep(50); Post(() => { if (caller?.State == Activity.LifeState.Stopped) SetState(caller, Activity.LifeState.Resumed); Ui.OperationCompleted(); }); });
             scan.TrySetResult(text == null ? null : new ZXing.Result(text, null, null, ZXing.BarcodeFormat.QR_CODE));
         }
 

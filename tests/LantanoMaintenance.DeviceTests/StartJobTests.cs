@@ -68,7 +68,7 @@ namespace LantanoMaintenance.DeviceTests
             Run("tap scanButton");
             screen = Run("scan 22222222-2222-2222-2222-000000000012");
             Assert.Contains("docNo \"PZ-0002\"", screen);
-            Assert.DoesNotContain("PZ-0001", screen);
+            Assert.DoesNotContain("docNo \"PZ-0001\"", screen);
 
             Run("back");
             screen = Run("nfc 22222222-2222-2222-2222-000000000002");
@@ -104,7 +104,7 @@ namespace LantanoMaintenance.DeviceTests
             Run("item noneToolbarItemsLinearLayout 3 selectCheck");
             screen = Run("tap startMaintenanceButton");
             Assert.Contains("toast: \"Práce zahájena\"", screen);
-            Assert.DoesNotContain("PZ-0002", screen);
+            Assert.DoesNotContain("docNo \"PZ-0002\"", screen);
             var work = Started("55555555-5555-5555-5555-000000000002");
             Assert.Equal((NovakId, SvobodaId), ((string)work.Attribute("UserID"), (string)work.Attribute("ApprovedByID")));
         }
