@@ -263,7 +263,7 @@ namespace Lantano.Maintenance.Core
             })();
         }
 
-        public static void LoadLocationList(int flag, Action<List<LocationItem>> successed, Action<string> failed)
+        public static void LoadLocationList(int flag, Action<List<LocationItem>> successed, Action<string> failed, string catID = null, string serialNo = null)
         {
             new Action(async () =>
             {
@@ -271,7 +271,7 @@ namespace Lantano.Maintenance.Core
                 {
                     IMmsWebService service = Mvx.Resolve<IMmsWebService>();
                     await service.CheckAccessibility();
-                    var children = await service.GetLocationList(flag, null, null);
+                    var children = await service.GetLocationList(flag, catID, serialNo);
                     List<LocationItem> list = new List<LocationItem>();
                     foreach (XElement el in children)
                     {

@@ -36,10 +36,6 @@ namespace Android.App
 
         public string Title { get; set; }
 
-        public bool IsFinishing { get; private set; }
-
-        public int ThemeResId { get; private set; }
-
         /// <summary>The view given to SetContentView (the screen).</summary>
         public View ContentView { get; private set; }
 
@@ -75,7 +71,6 @@ namespace Android.App
 
         public void Finish()
         {
-            IsFinishing = true;
             AndroidPlatform.Finish(this);
         }
 
@@ -92,8 +87,6 @@ namespace Android.App
                 AndroidPlatform.Post(action);
         }
 
-        public override void SetTheme(int resId) => ThemeResId = resId;
-
         /// <summary>A long press on the view opens this activity's context menu.</summary>
         public void RegisterForContextMenu(View view) => view.ContextMenuActivity = this;
     }
@@ -106,9 +99,7 @@ namespace Android.App
 
         public string Tag { get; internal set; }
 
-        public bool IsHidden { get; internal set; }
-
-        public Bundle Arguments { get; set; }
+        internal int ContainerViewId { get; set; }
 
         public Android.Content.Res.Resources Resources => AndroidPlatform.Resources;
 
@@ -117,6 +108,8 @@ namespace Android.App
         public virtual View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState) => null;
 
         public virtual void OnResume() { }
+
+        public virtual void OnDestroyView() { }
 
         public virtual void OnPause() { }
 
@@ -140,8 +133,8 @@ namespace Android.App
         public FragmentTransaction BeginTransaction() => new FragmentTransaction(activity, this);
     }
 
-    /// <summary>Add creates the fragment's view into the container at once (commit is immediate); Hide/Show
-    /// switch its visibility.</summary>
+    /// <summary>Add creates the fragment's view into the container at once (commit is immediate); Detach destroys
+    /// the view and Attach creates it again.</summary>
     public class FragmentTransaction : Java.Lang.Object
     {
         readonly Activity activity;
@@ -160,38 +153,40 @@ namespace Android.App
             {
                 fragment.Activity = activity;
                 fragment.Tag = tag;
-                manager.Fragments.Add(fragment);
+                fragment.ContainerViewId = containerViewId;
                 fragment.OnCreate(null);
-                var container = activity.FindViewById(containerViewId) as ViewGroup;
-                fragment.View = fragment.OnCreateView(LayoutInflater.From(activity), container, null);
-                if (fragment.View != null)
-                    container?.AddView(fragment.View);
-                if (activity.State == Activity.LifeState.Resumed)
-                    fragment.OnResume();
+                CreateView(fragment);
             });
             return this;
         }
 
-        public FragmentTransaction Hide(Fragment fragment)
+        public FragmentTransaction Detach(Fragment fragment)
         {
             steps.Add(() =>
             {
-                fragment.IsHidden = true;
-                if (fragment.View != null)
-                    fragment.View.Visibility = ViewStates.Gone;
+                manager.Fragments.Remove(fragment);
+                (fragment.View?.Parent as ViewGroup)?.RemoveView(fragment.View);
+                fragment.View = null;
+                fragment.OnDestroyView();
             });
             return this;
         }
 
-        public FragmentTransaction Show(Fragment fragment)
+        public FragmentTransaction Attach(Fragment fragment)
         {
-            steps.Add(() =>
-            {
-                fragment.IsHidden = false;
-                if (fragment.View != null)
-                    fragment.View.Visibility = ViewStates.Visible;
-            });
+            steps.Add(() => CreateView(fragment));
             return this;
+        }
+
+        void CreateView(Fragment fragment)
+        {
+            manager.Fragments.Add(fragment);
+            var container = activity.FindViewById(fragment.ContainerViewId) as ViewGroup;
+            fragment.View = fragment.OnCreateView(LayoutInflater.From(activity), container, null);
+            if (fragment.View != null)
+                container?.AddView(fragment.View);
+            if (activity.State == Activity.LifeState.Resumed)
+                fragment.OnResume();
         }
 
         public int Commit()

@@ -319,9 +319,6 @@ namespace Android.Util
 {
     public interface IAttributeSet
     {
-        int AttributeCount { get; }
-        string GetAttributeName(int index);
-        string GetAttributeValue(int index);
         /// <summary>Null namespace matches any.</summary>
         string GetAttributeValue(string namespaceURI, string name);
     }

@@ -86,8 +86,6 @@ namespace Android.Views
 
         public event EventHandler Click;
 
-        public event EventHandler<LongClickEventArgs> LongClick;
-
         public event EventHandler<KeyEventArgs> KeyPress;
 
         /// <summary>A tap: runs the click handlers when enabled. True when one ran.</summary>
@@ -99,17 +97,11 @@ namespace Android.Views
             return true;
         }
 
-        /// <summary>A long press: the long-click handlers, else the context menu of the activity registered for it.</summary>
+        /// <summary>A long press: the context menu of the activity registered for it.</summary>
         public bool PerformLongClick()
         {
             if (!Enabled)
                 return false;
-            if (LongClick != null)
-            {
-                var e = new LongClickEventArgs(true);
-                LongClick(this, e);
-                return e.Handled;
-            }
             if (ContextMenuActivity == null)
                 return false;
             var menu = new ContextMenu(ContextMenuActivity, this);
@@ -177,13 +169,6 @@ namespace Android.Views
             public Keycode KeyCode { get; }
 
             public KeyEvent Event { get; }
-        }
-
-        public class LongClickEventArgs : EventArgs
-        {
-            public LongClickEventArgs(bool handled) { Handled = handled; }
-
-            public bool Handled { get; set; }
         }
 
         public static class MeasureSpec
@@ -457,12 +442,6 @@ namespace Android.Views
             }
 
             public bool HasChildren { get; }
-
-            public int AttributeCount => attributes.Length;
-
-            public string GetAttributeName(int index) => attributes[index].Name.LocalName;
-
-            public string GetAttributeValue(int index) => attributes[index].Value;
 
             public string GetAttributeValue(string namespaceURI, string name) =>
                 attributes.FirstOrDefault(a => a.Name.LocalName == name && (namespaceURI == null || a.Name.NamespaceName == namespaceURI

@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using StackTrace = System.Diagnostics.StackTrace;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -49,6 +50,8 @@ namespace Lantano.Maintenance.Device
         /// <summary>Sets up the platform and starts the app's launcher activity (after closing a running app).</summary>
         public static Phone Start(string storagePath = null, TimeSpan? timeout = null)
         {
+            // The phones the app is made for run in Czech: numbers are typed with a decimal comma.
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = new CultureInfo("cs-CZ");
             AndroidPlatform.ResourceType = typeof(Lantano.Maintenance.Droid.Resource);
             AndroidPlatform.ResourcesPath = Path.Combine(AppContext.BaseDirectory, "Resources");
             AndroidPlatform.StoragePath = storagePath ?? DefaultStoragePath;

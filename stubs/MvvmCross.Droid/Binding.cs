@@ -1,4 +1,4 @@
-// Stands in for MvvmCross 5's binding engine (MvvmCross.Binding[.BindingContext|.Bindings.Target|.Binders]) as the
+// Replacement of MvvmCross 5's binding engine (MvvmCross.Binding[.BindingContext|.Bindings.Target|.Binders]) as the
 // Android part uses it: binding contexts, MvxBind text ("Text Name; Visibility IsLoading, Converter=Visibility"),
 // dotted source paths, converters by name, target bindings (TwoWay for text and checks), fluent binding sets.
 using System;
@@ -45,6 +45,7 @@ namespace MvvmCross.Binding.Binders
         {
             AddOrOverwrite("Visibility", new VisibilityConverter(false));
             AddOrOverwrite("InvertedVisibility", new VisibilityConverter(true));
+            AddOrOverwrite("RGB", new RgbConverter());
         }
 
         public void AddOrOverwrite(string name, IMvxValueConverter converter) => converters[name] = converter;
@@ -80,6 +81,20 @@ namespace MvvmCross.Binding.Binders
 
             public object Convert(object value, Type targetType, object parameter, CultureInfo culture) =>
                 IsTrue(value) != inverted ? ViewStates.Visible : ViewStates.Gone;
+
+            public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => throw new NotSupportedException();
+        }
+
+        /// <summary>The Color plugin's RGB converter: colour text "#RRGGBB" to an Android colour (none without text).</summary>
+        sealed class RgbConverter : IMvxValueConverter
+        {
+            public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+            {
+                if (string.IsNullOrEmpty(value as string))
+                    return default(Android.Graphics.Color);
+                int rgb = System.Convert.ToInt32(((string)value).TrimStart('#'), 16);
+                return Android.Graphics.Color.Argb(255, rgb >> 16 & 0xFF, rgb >> 8 & 0xFF, rgb & 0xFF);
+            }
 
             public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => throw new NotSupportedException();
         }
@@ -360,21 +375,9 @@ namespace MvvmCross.Binding.BindingContext
             Description.ConverterParameter = converterParameter;
             return this;
         }
-
-        public MvxFluentBindingDescription<TTarget, TSource> TwoWay()
-        {
-            Description.Mode = MvxBindingMode.TwoWay;
-            return this;
-        }
-
-        public MvxFluentBindingDescription<TTarget, TSource> OneWay()
-        {
-            Description.Mode = MvxBindingMode.OneWay;
-            return this;
-        }
     }
 
-    /// <summary>One binding: target view and property, source path, converter, mode.</summary>
+    /// <summary>One binding: target view and property, source path, converter.</summary>
     public class MvxBindingDescription
     {
         public object Target { get; set; }
@@ -382,10 +385,8 @@ namespace MvvmCross.Binding.BindingContext
         public string SourcePath { get; set; }
         public IMvxValueConverter Converter { get; set; }
         public object ConverterParameter { get; set; }
-        public object FallbackValue { get; set; }
-        public MvxBindingMode Mode { get; set; }
 
-        /// <summary>Parses MvxBind text: "Text Name; Visibility IsLoading, Converter=Visibility, Mode=TwoWay".</summary>
+        /// <summary>Parses MvxBind text: "Text Name; Visibility IsLoading, Converter=Visibility".</summary>
         public static IEnumerable<MvxBindingDescription> Parse(object target, string text)
         {
             foreach (var part in text.Split(';').Select(p => p.Trim()).Where(p => p.Length > 0))
@@ -401,8 +402,6 @@ namespace MvvmCross.Binding.BindingContext
                     {
                         case "Converter": d.Converter = MvxValueConverterRegistry.Instance.Find(value); break;
                         case "ConverterParameter": d.ConverterParameter = value; break;
-                        case "FallbackValue": d.FallbackValue = value; break;
-                        case "Mode": d.Mode = (MvxBindingMode)Enum.Parse(typeof(MvxBindingMode), value); break;
                     }
                 }
                 yield return d;
@@ -437,7 +436,7 @@ namespace MvvmCross.Binding.BindingContext
             d = description;
             path = string.IsNullOrEmpty(d.SourcePath) || d.SourcePath == "." ? new string[0] : d.SourcePath.Split('.');
             target = MvxTargetBindingFactoryRegistry.Instance.CreateBinding(d.Target, d.TargetName ?? MvxBindingDescription.DefaultTargetName(d.Target));
-            mode = d.Mode == MvxBindingMode.Default ? target.DefaultMode : d.Mode;
+            mode = target.DefaultMode;
             if (mode == MvxBindingMode.TwoWay || mode == MvxBindingMode.OneWayToSource)
                 target.ValueChanged += (s, value) => WriteBack(value);
         }
@@ -490,7 +489,6 @@ namespace MvvmCross.Binding.BindingContext
                 value = Read(value, name);
             if (d.Converter != null)
                 value = d.Converter.Convert(value, target.TargetType, d.ConverterParameter, CultureInfo.CurrentUICulture);
-            value ??= d.FallbackValue;
             pushing = true;
             try { target.SetValue(value); }
             finally { pushing = false; }

@@ -1,4 +1,4 @@
-// Stands in for MvvmCross 5's Android binding (MvvmCross.Binding.Droid.*): binding inflation (each layout element's
+// Replacement of MvvmCross 5's Android binding (MvvmCross.Binding.Droid.*): binding inflation (each layout element's
 // local:MvxBind becomes bindings in the owner's context), the Android target binding base, and the bound list views
 // and adapters (item templates from local:MvxItemTemplate, one bound row per item).
 using System;

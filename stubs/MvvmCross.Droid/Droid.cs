@@ -1,4 +1,4 @@
-// Stands in for MvvmCross 5's Android platform (MvvmCross.Droid.Platform, MvvmCross.Droid.Views,
+// Replacement of MvvmCross 5's Android platform (MvvmCross.Droid.Platform, MvvmCross.Droid.Views,
 // MvvmCross.Droid.FullFragging): setup run once per process, the view dispatcher that starts the activity of a view
 // model, activities and fragments with a view model and a binding context, and the tabs activity.
 using System;
@@ -256,6 +256,8 @@ namespace MvvmCross.Droid.FullFragging.Fragments
         }
 
         protected virtual void OnViewModelSet() { }
+
+        public override void OnDestroyView() => BindingContext.ClearAllBindings();
     }
 }
 
@@ -264,7 +266,8 @@ namespace MvvmCross.Droid.FullFragging.Views
     using MvvmCross.Droid.FullFragging.Fragments;
 
     /// <summary>Hosts one fragment per tab in the view tabContentId of its layout; the first tab shows at start,
-    /// OnTabChanged switches (a tab's fragment is made when first shown, then hidden and shown).</summary>
+    /// OnTabChanged switches (a tab's fragment is made when first shown, then detached and attached, which creates its
+    /// view again).</summary>
     public abstract class MvxTabsFragmentActivity : MvxActivity
     {
         readonly int layoutId;
@@ -293,7 +296,7 @@ namespace MvvmCross.Droid.FullFragging.Views
         protected abstract void AddTabs(Bundle args);
 
         protected void AddTab<TFragment>(string tagAndSpecName, string tabName, Bundle args, IMvxViewModel viewModel) where TFragment : Fragment
-            => tabs.Add(new TabInfo(tagAndSpecName, tabName, typeof(TFragment), args, viewModel));
+            => tabs.Add(new TabInfo(tagAndSpecName, tabName, typeof(TFragment), viewModel));
 
         public virtual void OnTabChanged(string tag)
         {
@@ -301,36 +304,33 @@ namespace MvvmCross.Droid.FullFragging.Views
             var transaction = FragmentManager.BeginTransaction();
             var current = tabs.FirstOrDefault(t => t.Tag == CurrentTabTag);
             if (current?.Fragment != null && current != next)
-                transaction.Hide(current.Fragment);
+                transaction.Detach(current.Fragment);
             if (next.Fragment == null)
             {
                 next.Fragment = (Fragment)Activator.CreateInstance(next.FragmentType);
-                next.Fragment.Arguments = next.Args;
                 if (next.Fragment is MvxFragment mvx)
                     mvx.ViewModel = next.ViewModel;
                 transaction.Add(tabContentId, next.Fragment, tag);
             }
-            else
-                transaction.Show(next.Fragment);
+            else if (current != next)
+                transaction.Attach(next.Fragment);
             CurrentTabTag = tag;
             transaction.Commit();
         }
 
         public sealed class TabInfo
         {
-            internal TabInfo(string tag, string title, Type fragmentType, Bundle args, IMvxViewModel viewModel)
+            internal TabInfo(string tag, string title, Type fragmentType, IMvxViewModel viewModel)
             {
                 Tag = tag;
                 Title = title;
                 FragmentType = fragmentType;
-                Args = args;
                 ViewModel = viewModel;
             }
 
             public string Tag { get; }
             public string Title { get; }
             public Type FragmentType { get; }
-            internal Bundle Args { get; }
             internal IMvxViewModel ViewModel { get; }
             public Fragment Fragment { get; internal set; }
         }

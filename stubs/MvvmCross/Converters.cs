@@ -1,4 +1,4 @@
-// Stands in for MvvmCross 5's value-converter contract (MvvmCross.Platform.Converters).
+// Replacement of MvvmCross 5's value-converter contract (MvvmCross.Platform.Converters).
 using System;
 using System.Globalization;
 

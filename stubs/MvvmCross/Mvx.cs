@@ -1,4 +1,4 @@
-// Stands in for MvvmCross 5's IoC container (MvvmCross.Platform.Mvx): called members only.
+// Replacement of MvvmCross 5's IoC container (MvvmCross.Platform.Mvx): called members only.
 using System;
 using System.Collections.Generic;
 

@@ -1,4 +1,4 @@
-// Stands in for MvvmCross 5's main-thread dispatch (MvvmCross.Platform.Core): property changes go to the UI thread.
+// Replacement of MvvmCross 5's main-thread dispatch (MvvmCross.Platform.Core): property changes go to the UI thread.
 using System;
 using System.Threading;
 

@@ -1,4 +1,4 @@
-// Stands in for MvvmCross 5's view-model layer (MvvmCross.Core.ViewModels): notification, navigation requests,
+// Replacement of MvvmCross 5's view-model layer (MvvmCross.Core.ViewModels): notification, navigation requests,
 // view-model loading by the Init/Start convention, commands and the app start. Called members only.
 using System;
 using System.Collections.Generic;

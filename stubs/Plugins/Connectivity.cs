@@ -1,24 +1,6 @@
-// Stands in for Plugin.Connectivity: connected when a network interface (other than loopback/tunnel) is up.
-using System.Net.NetworkInformation;
-using Plugin.Connectivity.Abstractions;
-
-namespace Plugin.Connectivity.Abstractions
-{
-    public interface IConnectivity
-    {
-        bool IsConnected { get; }
-    }
-}
-
+// Replacement of Plugin.Connectivity's namespace, which the app imports but takes nothing from. A referenced assembly
+// has a namespace only when a type lives in it.
 namespace Plugin.Connectivity
 {
-    public static class CrossConnectivity
-    {
-        public static IConnectivity Current { get; } = new NetworkConnectivity();
-    }
-
-    internal class NetworkConnectivity : IConnectivity
-    {
-        public bool IsConnected => NetworkInterface.GetIsNetworkAvailable();
-    }
+    internal static class NamespaceMarker { }
 }

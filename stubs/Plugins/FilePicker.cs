@@ -1,4 +1,4 @@
-// Stands in for Plugin.FilePicker: the platform (the device stand-in) chooses the file through
+// Replacement of Plugin.FilePicker: the platform (the device stand-in) chooses the file through
 // CrossFilePicker.ChooseFile; the picker reads it into a FileData.
 using System;
 using System.IO;

@@ -1,4 +1,4 @@
-// Stands in for Plugin.Settings (Xam.Plugins.Settings): values kept in an XML file in the user's data folder,
+// Replacement of Plugin.Settings (Xam.Plugins.Settings): values kept in an XML file in the user's data folder,
 // or at the path in the LANTANO_SETTINGS environment variable. Read on each get, written on each update.
 using System;
 using System.IO;

@@ -7,6 +7,7 @@ using Lantano.Maintenance.Device;
 using Microsoft.AspNetCore.Builder;
 using MmsServer;
 using Xunit;
+using Xunit.Abstractions;
 
 // One phone a process: the jobs run one after another.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -25,9 +26,11 @@ namespace LantanoMaintenance.DeviceTests
         protected readonly Plant Plant;
         protected readonly string Site;
         protected Phone Phone;
+        readonly ITestOutputHelper log;
 
-        protected DeviceTest()
+        protected DeviceTest(ITestOutputHelper log = null)
         {
+            this.log = log;
             Directory.CreateDirectory(folder);
             Environment.SetEnvironmentVariable("LANTANO_SETTINGS", Path.Combine(folder, "settings.xml"));
             Server = MmsServerHost.Start("http://127.0.0.1:0");
@@ -54,6 +57,14 @@ namespace LantanoMaintenance.DeviceTests
         }
 
         protected string Run(string command) => Phone.Run(command);
+
+        /// <summary>Runs the command and writes it with the screen to the test's output.</summary>
+        protected string Do(string command)
+        {
+            var screen = Run(command);
+            log?.WriteLine("> " + command + "\n" + screen);
+            return screen;
+        }
 
         public void Dispose()
         {

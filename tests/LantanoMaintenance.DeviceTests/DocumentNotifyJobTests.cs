@@ -12,20 +12,12 @@ using Xunit.Abstractions;
 
 namespace LantanoMaintenance.DeviceTests
 {
-    /// <summary>Documents of started work (J25, J26), the new-version download (J07) and background notifications (N1–N5).</summary>
+    /// <summary>Documents of started work, the new-version download and background notifications.</summary>
     public class DocumentNotifyJobTests : DeviceTest
     {
         const string MeterWork = "66666666-6666-6666-6666-000000000002", MeterJob = "55555555-5555-5555-5555-000000000008";
-        readonly ITestOutputHelper log;
 
-        public DocumentNotifyJobTests(ITestOutputHelper log) => this.log = log;
-
-        string Do(string command)
-        {
-            var screen = Run(command);
-            log.WriteLine("> " + command + "\n" + screen);
-            return screen;
-        }
+        public DocumentNotifyJobTests(ITestOutputHelper log) : base(log) { }
 
         string Download => Path.Combine(AndroidPlatform.StoragePath, "Download");
 
@@ -113,7 +105,8 @@ namespace LantanoMaintenance.DeviceTests
             Do("tap settingsButton");
             var s = Do("tab about");
             Assert.Contains("IDNewVersion TextView \"Je k dispozici nová verze", s);
-            Do("tap IDDownloadButton");
+            s = Do("tap IDDownloadButton");
+            Assert.Contains("intent: android.intent.action.VIEW content://lantano.maintenance.droid.provider/MMSv1.29.0.0.apk application/vnd.android.package-archive", s);
             var apk = Path.Combine(Download, "MMSv1.29.0.0.apk");
             Assert.Equal(Plant.File("MMSv1.29.0.0.apk"), File.ReadAllBytes(apk));
             Assert.Equal(100, Progress("IDDownloadProgress"));

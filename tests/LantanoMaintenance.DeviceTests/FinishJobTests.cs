@@ -6,20 +6,12 @@ using Xunit.Abstractions;
 
 namespace LantanoMaintenance.DeviceTests
 {
-    /// <summary>Finishing, cancelling and viewing started work (J13–J18), reached from the main screen.</summary>
+    /// <summary>Finishing, cancelling and viewing started work, reached from the main screen.</summary>
     public class FinishJobTests : DeviceTest
     {
         const string MeterWork = "66666666-6666-6666-6666-000000000002", StockInWork = "66666666-6666-6666-6666-000000000003";
-        readonly ITestOutputHelper log;
 
-        public FinishJobTests(ITestOutputHelper log) => this.log = log;
-
-        string Do(string command)
-        {
-            var screen = Run(command);
-            log.WriteLine("> " + command + "\n" + screen);
-            return screen;
-        }
+        public FinishJobTests(ITestOutputHelper log) : base(log) { }
 
         /// <summary>Novák's started work of a task (no order unless jobId), started minutes ago.</summary>
         void Started(string id, string taskId, string jobId = "", int minutesAgo = 5, string catQty = null, string locationId = null)
@@ -135,7 +127,7 @@ namespace LantanoMaintenance.DeviceTests
             Enter("-1", "Hodnota nesmí být záporná");
             Enter("0", "Hodnota musí být větší než 0");
             Enter("41", "Nejvyšší povolená hodnota je 40");
-            Assert.Contains("btnQuantityText TextView \"12 l\"", Enter("12"));
+            Assert.Contains("btnQuantityText TextView \"12,5 l\"", Enter("12,5"));
         }
 
         [Fact]

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace LantanoMaintenance.DeviceTests
 {
-    /// <summary>The value-picker pages on the device: writing an NFC tag (J08) and a picked value the screen refuses.</summary>
+    /// <summary>The value-picker pages on the device: writing an NFC tag and a picked value the screen refuses.</summary>
     public class PickerJobTests : DeviceTest
     {
         static string TagText => AndroidPlatform.LastTag.Message.GetRecords().Single().Text;

@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
+using Android.Widget;
 using Xunit;
 
 namespace LantanoMaintenance.DeviceTests
@@ -14,6 +15,9 @@ namespace LantanoMaintenance.DeviceTests
         XElement Row(string table, string id) => Plant.T(table).Single(r => (string)r.Attribute("ID") == id);
 
         static string Job(int n) => "55555555-5555-5555-5555-" + n.ToString("000000000000");
+
+        /// <summary>The text colour of the view, as the state's colour is given ("#RRGGBB").</summary>
+        string TextColor(string idName) => "#" + ((TextView)Phone.Find(idName)).TextColor.ToString().Substring(3);
 
         [Fact]
         public void Requests_MineAndOthers_FilteredBySearchSuggestionScanAndNfc()
@@ -57,7 +61,7 @@ namespace LantanoMaintenance.DeviceTests
         [Fact]
         public void CreateRequest_WithPhoto_IsSentAndTheFormResets()
         {
-            string photo = Path.Combine(Path.GetTempPath(), "j9-pas.jpg"), big = Path.Combine(Path.GetTempPath(), "j9-big.jpg");
+            string photo = Path.Combine(Path.GetTempPath(), "request-pas.jpg"), big = Path.Combine(Path.GetTempPath(), "request-big.jpg");
             File.WriteAllBytes(photo, new byte[] { 1, 2, 3 });
             using (var f = File.Create(big))
                 f.SetLength(40 * 1024 * 1024 + 1);
@@ -95,7 +99,7 @@ namespace LantanoMaintenance.DeviceTests
                 Assert.Contains("dialog: \"Soubor je příliš velký\"", Run("file " + big));
                 Run("dialog ok");
                 Run("tap btAttachFile");
-                Assert.Contains("txtFile TextView \"j9-pas.jpg", Run("file " + photo));
+                Assert.Contains("txtFile TextView \"request-pas.jpg", Run("file " + photo));
 
                 s = Run("tap btnMakeOrder");
                 Assert.Contains("toast: \"Úkol uložen\"", s);
@@ -108,7 +112,7 @@ namespace LantanoMaintenance.DeviceTests
                 Assert.Equal(("33333333-3333-3333-3333-000000000004", "3", "1"), ((string)job.Attribute("DefinedPartID"), (string)job.Attribute("CatQty"), (string)job.Attribute("IsDowntime")));
                 Assert.Equal(("aaaaaaaa-aaaa-aaaa-aaaa-000000000001", "abababab-abab-abab-abab-000000000002"), ((string)job.Attribute("WorkTypeID"), (string)job.Attribute("WorkReasonID")));
                 var doc = Plant.T("documents").Single(d => (string)d.Attribute("ParentID") == (string)job.Attribute("ID"));
-                Assert.Equal(("j9-pas", "jpg"), ((string)doc.Attribute("Name"), (string)doc.Attribute("FileExt")));
+                Assert.Equal(("request-pas", "jpg"), ((string)doc.Attribute("Name"), (string)doc.Attribute("FileExt")));
             }
             finally
             {
@@ -120,10 +124,16 @@ namespace LantanoMaintenance.DeviceTests
         [Fact]
         public void RequestDetail_RequestedIsOrdered_OrderedIsSaved()
         {
+            Row("jobs", Job(6)).SetAttributeValue("DefinedPartID", "33333333-3333-3333-3333-000000000004");
+            Row("jobs", Job(6)).SetAttributeValue("CatQty", "6");
             StartAs();
             Run("tap requestItem");
+            Assert.Equal("#1565C0", TextColor("RequestState"));
             string s = Run("item MoreLinearLayout 1");
             Assert.Contains("txtDocNo TextView \"PZ-0006\"", s);
+            Assert.Contains("txtUndefCat TextView \"Dopravní pás 500 mm\"", s);
+            Assert.Contains("txtCatQty TextView \"6 m\"", s);
+            Assert.Equal("#1565C0", TextColor("txtState"));
             Assert.Contains("btnStart Button \"Zahájit\" enabled", s);
 
             Run("tap btPriority"); Run("item listView 3");
@@ -161,6 +171,7 @@ namespace LantanoMaintenance.DeviceTests
             s = Run("item MoreLinearLayout 6");
             Assert.Contains("txtDocNo TextView \"PZ-0001\"", s);
             Assert.Contains("btnStart Button \"Uložit\" disabled", s);
+            Assert.Equal("#EF6C00", TextColor("txtState"));
             Run("tap btNote"); Run("type valueText Olej doplnit");
             Assert.Contains("btnStart Button \"Uložit\" enabled", Run("tap okButton"));
             s = Run("tap btnStart");

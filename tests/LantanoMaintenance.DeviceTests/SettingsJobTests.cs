@@ -65,10 +65,14 @@ namespace LantanoMaintenance.DeviceTests
         {
             StartAs();
             Assert.Contains(Connected, Run("tap settingsButton"));
+            Assert.Contains("IDUploadButton", Run("tab about"));
+            Run("tab settings");
             var screen = Run("tap IDLogoutButton");
             Assert.Contains("IDUserName TextView \"Nepřihlášen\"", screen);
             Assert.Contains("IDLogoutButton Button \"Odhlásit\" disabled", screen);
             Assert.Equal(("", "", "", Site), (Settings.UserID, Settings.UserLogin, Settings.UserName, Settings.ServiceSite));
+            // The about tab is built again: no NFC tag writing for a logged-out user.
+            Assert.DoesNotContain("IDUploadButton", Run("tab about"));
 
             screen = Run("back");
             Assert.StartsWith("(no activity: the app is closed)", screen);
@@ -82,7 +86,7 @@ namespace LantanoMaintenance.DeviceTests
             Assert.Contains("IDUserInterfaceCheckbox CheckBox \"Světlý vzhled\" unchecked", Run("tab about"));
             var screen = Run("check IDUserInterfaceCheckbox");
             Assert.Contains("IDUserInterfaceCheckbox CheckBox \"Světlý vzhled\" checked", screen);
-            Assert.Contains("toast: \"Změna se projeví po novém otevření obrazovek\"", screen);
+            Assert.Contains("toast: \"Změna se projeví po novém spuštění aplikace\"", screen);
             Assert.True(CrossSettings.Current.GetValueOrDefault("theme_light", false));
 
             // After a restart of the phone the stored choice stays, and so does the check.

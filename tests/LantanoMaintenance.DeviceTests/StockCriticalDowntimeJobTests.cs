@@ -5,19 +5,10 @@ using Xunit.Abstractions;
 
 namespace LantanoMaintenance.DeviceTests
 {
-    /// <summary>Looking up stock (J24), critical faults (J27) and downtimes (J28), from the main screen.</summary>
+    /// <summary>Looking up stock, critical faults and downtimes, from the main screen.</summary>
     public class StockCriticalDowntimeJobTests : DeviceTest
     {
-        readonly ITestOutputHelper log;
-
-        public StockCriticalDowntimeJobTests(ITestOutputHelper log) => this.log = log;
-
-        string Do(string command)
-        {
-            var screen = Run(command);
-            log.WriteLine("> " + command + "\n" + screen);
-            return screen;
-        }
+        public StockCriticalDowntimeJobTests(ITestOutputHelper log) : base(log) { }
 
         XElement Row(string table, string id) => Plant.T(table).Single(r => (string)r.Attribute("ID") == id);
 

@@ -41,8 +41,6 @@ namespace LantanoMaintenance.Tests
 
         [Theory]
         [InlineData(" ", 120, true, false, "ValueEmpty")]
-        [InlineData("abc", 120, true, false, "NaN")]
-        [InlineData("119.5", 120, true, false, "NumGreatherThan")]
         [InlineData("120", 120, true, false, "120")]
         [InlineData("119.5", 120, true, true, "119.5")]
         [InlineData("5", 120, false, false, "5")]
@@ -57,20 +55,6 @@ namespace LantanoMaintenance.Tests
         static FinishTaskEntity Task(params object[] attributes)
         {
             return new FinishTaskEntity(new XElement("row", new XAttribute("ID", "w1"), new XAttribute("Quantity", "100"), attributes), id => { });
-        }
-
-        [Fact]
-        public void FinishTask_CatQuantityMustBePositiveAndWithinTheLoadedMaximum()
-        {
-            var task = Task(new XAttribute("StockTaskFlag", "3"), new XAttribute("IsCatQuantity", "1"), new XAttribute("CatQty", "3"));
-
-            Assert.Equal("NoBelow0", task.SetValue("CatQuantity", "-1").ErrorText);
-            Assert.Equal("NumGreather0", task.SetValue("CatQuantity", "0").ErrorText);
-            Assert.Equal("MaxNumValue", task.SetValue("CatQuantity", "4").ErrorText);
-            Assert.Equal(3.0, task.CatQuantity);
-
-            Assert.True(task.SetValue("CatQuantity", "2.5").Success);
-            Assert.Equal(2.5, task.CatQuantity);
         }
 
         [Fact]

@@ -162,8 +162,7 @@ namespace Lantano.Maintenance.Core.Entities
       return null;
     }
 
-    // This older screen has no code lookups: a typed code is set as the value itself.
-    public void SetValueByCode(string valueName, string code, System.Action<ValuePickerResult> done) => done(SetValue(valueName, code));
+    public void SetValueByCode(string valueName, string code, System.Action<ValuePickerResult> done) { }
 
     public ValuePickerResult SetValue(string valueName, object value)
     {

@@ -66,7 +66,7 @@ namespace Lantano.Maintenance.Core.ViewModels
 
         internal IMmsWebService Service { get; }
 
-        public virtual void Refresh(bool isNew = false)
+        public virtual void Refresh(bool isNew)
         {
             // Do nothing
         }

@@ -77,7 +77,7 @@ namespace Lantano.Maintenance.Core.ViewModels
                         // bound once the list is complete.
                         if (entity.IsReasonMandatory)
                         {
-                            var reasonList = await service.GetWorkReasonList(null, entity.TaskId);
+                            var reasonList = await service.GetWorkReasonList(entity.ID, null);
                             foreach (var rItem in reasonList)
                             {
                                 var reason = new Item(rItem);

@@ -99,7 +99,7 @@ namespace Lantano.Maintenance.Droid.ValuePickers
                         UseNfc = true
                     });
                 },
-                s => DroidUtils.OpenDialog(this, s, () => { }));
+                s => DroidUtils.OpenDialog(this, s, () => { }), item.ID, item.SerialNo);
         }
 
         public object GetValue(string valueName)

@@ -180,7 +180,7 @@ namespace Lantano.Maintenance.Droid.Views
                 DownloadManager downloadManager  = (DownloadManager)ParentTabActivity.GetSystemService(Context.DownloadService) as DownloadManager;
                 downloadManager.AddCompletedDownload(ver.FileName, $"{ver.FileName} {ver.SizeText}", true, type, pth, ver.Size, true);
 
-                OpenNewVersion();
+                OpenNewVersion(pth, type);
 
             }
             catch (Exception exc)
@@ -189,8 +189,22 @@ namespace Lantano.Maintenance.Droid.Views
             }
         }
 
-        void OpenNewVersion()
+        /// <summary>
+        /// Opens the downloaded package with the package installer, as DroidUtils.DownloadDmsFile
+        /// opens a document: a file URI below API 24, else a FileProvider URI with read permission.
+        /// </summary>
+        void OpenNewVersion(string pth, string type)
         {
+            Intent intent = new Intent(Intent.ActionView);
+            var file = new Java.IO.File(pth);
+            if ((int)Build.VERSION.SdkInt < 24)
+                intent.SetDataAndType(Android.Net.Uri.FromFile(file), type);
+            else
+            {
+                intent.SetDataAndType(Android.Support.V4.Content.FileProvider.GetUriForFile(ParentTabActivity, ParentTabActivity.ApplicationContext.PackageName + ".provider", file), type);
+                intent.AddFlags(ActivityFlags.GrantReadUriPermission);
+            }
+            ParentTabActivity.StartActivity(intent);
         }
 
         /// <summary>
