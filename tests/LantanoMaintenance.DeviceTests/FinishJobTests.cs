@@ -161,6 +161,23 @@ namespace LantanoMaintenance.DeviceTests
             s = Do("item relatedTasksWithLine 1 btnRemove");
             Assert.Contains("relatedTasksWithLine MvxLinearLayout (0 items)", s);
             Assert.Contains("relatedSelectedText TextView \"\"", s);
+
+            // A related task's part is taken from a location that has it: Back asks nothing.
+            Started("66666666-6666-6666-6666-000000000019", "13");
+            StartAs();
+            Do("tap finishItem");
+            Do("item finishTaskList 4");
+            Do("tab related");
+            Do("item relatedTasks 1 relatedSelected");
+            Do("item relatedTasks 1 btnAssetCategory");
+            Do("tap addButton");
+            Do("type filter pás");
+            Do("enter filter");
+            Do("item listView 1");
+            Do("item listView 1 imgEditLocation");
+            Assert.Contains("1. txtName \"Dopravní pás 500 mm\", txtLocation \"Hlavní sklad\", txtPartQty \"1 m\"", Do("item listView 1"));
+            Do("back");
+            Assert.StartsWith("FinishTaskListView", Do("back"));
         }
 
         [Fact]
