@@ -1,6 +1,7 @@
 // Replacement of the MMS server, the maintenance system's back end that the app talks to and that cannot be had here.
 // An ASP.NET Core minimal API: every IMmsWebService member is answered as POST /{MethodName} with form fields
-// (wire encoding: the team's PROTOCOL.md), from in-memory tables loaded at start from data.xml, which the calls change.
+// (urlencoded; bools 1/0, numbers with '.', dates yyyy-MM-ddTHH:mm:ss; the answer is UTF-8 XML: <row/>, <rows>, <value/>, <none/> or <error/>),
+// from in-memory tables loaded at start from data.xml, which the calls change.
 // Prepared files are served as GET /files/{name} with Content-Length.
 using System;
 using System.Collections.Generic;
@@ -80,10 +81,6 @@ namespace MmsServer
 		static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
 		static readonly string[] TaskFlags = ("StockTaskFlag IsCatQuantity IsUndefPart HasSerialNo ChangeLocation IsVariant AllowDowntime IsStockImpact "
 			+ "ApproveStart ApproveFinish ApproveStorno IsReasonMandatory IsMetricsReading IsMeasurement IsRankMetricsReadings CanEndDowntime").Split(' ');
-		static readonly Dictionary<string, (string Text, string Color, int Ext)> States = new Dictionary<string, (string, string, int)>
-		{
-			["R"] = ("Požadavek", "#1565C0", 1), ["O"] = ("Objednáno", "#EF6C00", 2), ["S"] = ("Zahájeno", "#2E7D32", 0), ["D"] = ("Dokončeno", "#757575", 0)
-		};
 
 		public readonly XElement Db;
 		readonly string filesDir;
@@ -179,6 +176,7 @@ namespace MmsServer
 		XElement Get(string table, string id) => string.IsNullOrEmpty(id) ? null : T(table).FirstOrDefault(e => S(e, "ID") == id);
 		XElement Must(string table, string id) => Get(table, id) ?? throw Err("NotFound", 404, "Záznam nebyl nalezen.");
 		string PName(string id) => S(Get("persons", id), "Name");
+		string Named(string id) => S(Get("names", id), "Name");
 		string NextNo(string prefix) => prefix + (T("jobs").Concat(T("started")).Concat(T("history")).Select(e => S(e, "DocNo"))
 			.Where(d => d.StartsWith(prefix)).Select(d => int.TryParse(d.Substring(prefix.Length), out int n) ? n : 0).DefaultIfEmpty(0).Max() + 1).ToString("0000");
 
@@ -208,6 +206,9 @@ namespace MmsServer
 		XElement LocRow(XElement l, string cat, string serial) => Row(("ID", S(l, "ID")), ("Name", S(l, "Name")),
 			("AvailQty", cat == null ? 0 : Qty(cat, S(l, "ID"), N(serial))), ("IsPersonal", B(l, "IsPersonal")));
 		string CatOf(XElement task, XElement rec) => N(S(rec, "DefinedPartID")) ?? N(S(Get("nodes", S(rec, "VariantID")), "CatID")) ?? N(S(task, "PartCatID"));
+		/// <summary>The location holding the most of an item (of the serial number, when given); null when none is in stock.</summary>
+		XElement DefaultLoc(string cat, string serial) => T("stock").Where(x => S(x, "CatID") == cat && (N(serial) == null || S(x, "SerialNo") == serial) && Dbl(S(x, "Qty")) > 0)
+			.OrderByDescending(x => Dbl(S(x, "Qty"))).Select(x => Get("locations", S(x, "LocationID"))).FirstOrDefault();
 
 		void Move(Req r, string cat, string serial, string loc, double qty)
 		{
@@ -264,10 +265,11 @@ namespace MmsServer
 			var nloc = Get("locations", S(rec, "NewLocationID"));
 			string quantity = hist != null ? S(hist, "Quantity") : N(S(job, "Quantity")) ?? "100";
 			var report = Get("history", S(job, "ReportTrID"));
+			var state = Get("states", st);
 			return Row(new (string, object)[]
 			{
 				("ID", S(rec ?? job, "ID")), ("IsOrder", rec == null), ("DocNo", rec != null ? DocNo(rec) : S(job, "DocNo")),
-				("DocGroup", N(S(job, "DocGroup")) ?? "Přímé zahájení"), ("Failure", N(S(job, "Failure")) ?? "0"),
+				("DocGroup", N(S(job, "DocGroup")) ?? Named("DirectStart")), ("Failure", N(S(job, "Failure")) ?? "0"),
 				("Priority", priText ? S(pri, "Name") : N(S(pri, "Level")) ?? "0"), ("PriorityText", S(pri, "Name")), ("PriorityID", S(pri, "ID")),
 				("Deadline", D(S(job, "Deadline"))), ("ReqDeadline", D(S(job, "ReqDeadline"))), ("StartDate", D(S(job, "StartDate"))),
 				("StartTime", D(N(S(rec, "StartTime")) ?? S(job, "StartDate"))), ("Requested", D(N(S(job, "Requested")) ?? S(rec, "StartTime"))),
@@ -276,8 +278,8 @@ namespace MmsServer
 				("Coordinator", PName(S(job, "CoordinatorID"))), ("Coord", PName(S(job, "CoordinatorID"))),
 				("OrderedBy", PName(S(job, "OrderedByID"))), ("DoneBy", PName(S(job, "DoneByID"))), ("DoneWhen", D(S(job, "DoneWhen"))),
 				("WhenUpdated", D(N(S(hist, "WhenUpdated")) ?? S(job, "WhenUpdated"))), ("WhoUpdated", PName(N(S(hist, "WhoUpdatedID")) ?? S(job, "WhoUpdatedID"))),
-				("State", hist != null && Dbl(quantity) < 100 ? "Částečně dokončeno" : States[st].Text), ("IntState", st),
-				("StateTextColor", States[st].Color), ("ExtState", States[st].Ext),
+				("State", hist != null && Dbl(quantity) < 100 ? Named("PartlyDone") : S(state, "Name")), ("IntState", st),
+				("StateTextColor", S(state, "Color")), ("ExtState", S(state, "Ext")),
 				("Info", N(S(job, "Info")) ?? S(task, "Info")), ("Note", Of("Note")),
 				("WorkTypeID", S(wt, "ID")), ("WorkTypeName", S(wt, "Name")), ("WorkType", S(wt, "Name")), ("WorkTypeChar", S(wt, "FirstChar")),
 				("WorkReasonID", S(wr, "ID")), ("WorkReasonName", S(wr, "Name")), ("WorkReason", S(wr, "Name")),
@@ -295,7 +297,7 @@ namespace MmsServer
 				("Duration", hist == null ? null : F(new DateTime(1900, 1, 1).AddMinutes(Dbl(S(hist, "Duration"))))),
 				("MetricsReadings", Dbl(S(hist, "MetricsValue"))), ("MetricsReadingsPrev", Dbl(S(hist, "MetricsPrev"))),
 				("IsTsitRestricted", B(hist, "IsTsitRestricted")), ("Price", S(hist, "Price")),
-				("Tolerance", S(job, "Tolerance")), ("ToleranceUom", "h"), ("ReportDocNo", report == null ? "" : DocNo(report))
+				("Tolerance", S(job, "Tolerance")), ("ToleranceUom", Named("ToleranceUom")), ("ReportDocNo", report == null ? "" : DocNo(report))
 			}.Concat(TaskAttrs(task)));
 		}
 
@@ -389,7 +391,7 @@ namespace MmsServer
 				return Result(Mine(r).Any(w => S(w, "TaskID") == S(j, "TaskID")) ? 4 : 0);
 			},
 			["CanStartMaintenanceByCir"] = r => Result(Mine(r).Any(w => S(w, "TaskID") == S(Must("nodes", r["id"]), "ID")) ? 4 : 0),
-			["CanOrderRequest"] = r => S(Must("jobs", r["id"]), "Status") is var st && st == "R" ? Result(0) : Result(1, ("State", States[st].Text)),
+			["CanOrderRequest"] = r => S(Must("jobs", r["id"]), "Status") is var st && st == "R" ? Result(0) : Result(1, ("State", S(Get("states", st), "Name"))),
 			["CanRelateTask"] = r =>
 			{
 				XElement t = Get("nodes", r["newTaskId"]), main = Must("nodes", r["taskId"]);
@@ -403,12 +405,7 @@ namespace MmsServer
 			},
 			["IsCirValid"] = r => Get("nodes", r["id"]) is XElement n
 				? Row(("ID", S(n, "ID")), ("Name", S(n, "Name")), ("IsTask", B(n, "IsTask")), ("Path", Path(B(n, "IsTask") ? S(n, "ParentID") : S(n, "ID")))) : null,
-			["GetDefaultLocation"] = r =>
-			{
-				var b = T("stock").Where(x => S(x, "CatID") == r["catId"] && (N(r["serialNo"]) == null || S(x, "SerialNo") == r["serialNo"]) && Dbl(S(x, "Qty")) > 0)
-					.OrderByDescending(x => Dbl(S(x, "Qty"))).FirstOrDefault();
-				return b == null ? null : LocRow(Get("locations", S(b, "LocationID")), r["catId"], r["serialNo"]);
-			},
+			["GetDefaultLocation"] = r => DefaultLoc(r["catId"], r["serialNo"]) is XElement l ? LocRow(l, r["catId"], r["serialNo"]) : null,
 			["GetMaterialItem"] = r => Item(Get("nodes", S(Get("nodes", r["cirId"]), "MaterialID"))),
 			["GetPersonBarCode"] = r => N(S(Get("persons", r["id"]), "BarCode")),
 			["GetCriticalDetail"] = r => CritRow(Must("criticals", r["id"])),
@@ -546,7 +543,7 @@ namespace MmsServer
 			{
 				if (!uploads.ContainsKey(r["id"] ?? "")) throw Err("NotFound", 404, "Soubor nebyl nahrán.");
 				return DocRow(Add("documents", "doc", ("ID", r["id"]), ("ParentID", r["parentId"]), ("Name", r["fileName"]), ("FileExt", r["fileExt"]),
-					("GroupName", "Přílohy"), ("Flag", ""), ("LastUpdated", F(DateTime.Now)), ("AllowDownload", "1"), ("WhoID", r.U)));
+					("GroupName", Named("AttachmentGroup")), ("Flag", ""), ("LastUpdated", F(DateTime.Now)), ("AllowDownload", "1"), ("WhoID", r.U)));
 			},
 
 			// work
@@ -555,8 +552,13 @@ namespace MmsServer
 				var j = Must("jobs", r["id"]);
 				if (S(j, "Status") != "O") throw Err("TaskAlreadyStarted", 409, "Zakázka již byla zahájena.");
 				j.SetAttributeValue("Status", "S");
-				Add("started", "work", ("ID", NewId()), ("JobID", S(j, "ID")), ("TaskID", S(j, "TaskID")), ("UserID", r.U), ("StartTime", Now),
+				var w = Add("started", "work", ("ID", NewId()), ("JobID", S(j, "ID")), ("TaskID", S(j, "TaskID")), ("UserID", r.U), ("StartTime", Now),
 					("ApprovedByID", r["approvedBy"]), ("VariantID", N(r["variant"]) ?? S(j, "VariantID")), ("IsDowntime", S(j, "IsDowntime")));
+				// Work whose part allows no location change takes its stock where the order says, else where the stock is.
+				var task = Get("nodes", S(j, "TaskID"));
+				string cat = N(S(j, "DefinedPartID")) ?? CatOf(task, w);
+				if (!(B(task, "IsUndefPart") || B(task, "IsVariant") ? B(Get("catalog", cat), "ChangeLocation") : B(task, "ChangeLocation")))
+					Set(w, ("LocationID", N(S(j, "LocationID")) ?? N(S(DefaultLoc(cat, null), "ID"))));
 				return null;
 			},
 			["StartMaintenanceByCir"] = r =>
@@ -636,7 +638,7 @@ namespace MmsServer
 			["RequestMaintenance"] = r =>
 			{
 				Must("nodes", r["taskId"]);
-				Add("jobs", "job", ("ID", N(r["newId"]) ?? NewId()), ("DocNo", NextNo("PZ-")), ("DocGroup", "Požadavky"), ("TaskID", r["taskId"]), ("Status", "R"),
+				Add("jobs", "job", ("ID", N(r["newId"]) ?? NewId()), ("DocNo", NextNo("PZ-")), ("DocGroup", Named("RequestGroup")), ("TaskID", r["taskId"]), ("Status", "R"),
 					("PriorityID", r["priorityId"] ?? "1"), ("Failure", "0"), ("Requested", Now), ("ReqWhoID", r.U), ("WhomID", ""), ("IsResExternal", "0"),
 					("WorkTypeID", r["workTypeId"]), ("WorkReasonID", r["workReasonId"]), ("Note", r["note"]), ("DefinedPartID", r["definedPartId"]),
 					("CatQty", r.Num("catQty")), ("VariantID", r["variantId"]), ("IsDowntime", r.Bool("isDowntime")), ("ReportTrID", r["reportTrId"]), ("Quantity", "100"));
@@ -645,7 +647,7 @@ namespace MmsServer
 			["OrderRequest"] = r =>
 			{
 				var j = Must("jobs", r["id"]);
-				if (S(j, "Status") != "R") throw Err("CannotOrder", 409, "Požadavek je ve stavu " + States[S(j, "Status")].Text + ".");
+				if (S(j, "Status") != "R") throw Err("CannotOrder", 409, "Požadavek je ve stavu " + S(Get("states", S(j, "Status")), "Name") + ".");
 				Order(r, j);
 				Set(j, ("Status", "O"), ("OrderedByID", r.U), ("OrderedWhen", Now));
 				return null;
