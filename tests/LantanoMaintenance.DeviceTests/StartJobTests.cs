@@ -135,6 +135,23 @@ namespace LantanoMaintenance.DeviceTests
             Assert.Contains("toast: \"Údržba zahájena\"", screen);
             Assert.Contains("orderCount TextView \"2\"", screen);
             Assert.Equal(SvobodaId, (string)Started("55555555-5555-5555-5555-000000000002").Attribute("ApprovedByID"));
+
+            // Oil from stock, whose location may not be changed: taken where the stock is, and finished from there.
+            Assert.Contains("docNo TextView \"PZ-0001\"", Run("item noneToolbarItemsLinearLayout 1"));
+            Run("tap startMaintenanceButton");
+            Run("back");
+            Assert.Contains("4. taskDocNo \"PZ-0001\", taskCirTask \"Výměna oleje\", taskCoaction \"\"\n", Run("tap finishItem").Replace("\r", ""));
+            Assert.Contains("btnLocationText TextView \"Hlavní sklad\"", Run("item finishTaskList 4"));
+            Run("back");
+            Run("tap selectSwitchButton");
+            Assert.Contains("finishButton Button \"Dokončit\" enabled", Run("item finishTaskList 4 taskSelected"));
+            Run("tap finishButton");
+            Run("tap setDurationButton");
+            Run("time 1:00");
+            Run("dialog ok");
+            Assert.Contains("toast: \"Údržba ukončena\"", Run("tap Finish"));
+            Assert.Equal("80", (string)Plant.T("stock").Single(b => (string)b.Attribute("LocationID") == "44444444-4444-4444-4444-000000000001"
+                && (string)b.Attribute("CatID") == "33333333-3333-3333-3333-000000000001").Attribute("Qty"));
         }
 
         [Fact]
