@@ -1,6 +1,5 @@
 using Android.OS;
 using MvvmCross.Droid.FullFragging.Views;
-using Lantano.Maintenance.Core;
 using Lantano.Maintenance.Core.ViewModels;
 using System.ComponentModel;
 
@@ -13,19 +12,18 @@ namespace Lantano.Maintenance.Droid.Views
     /// </summary>
     public abstract class BaseTabsFragmentView : MvxTabsFragmentActivity
     {
-        protected BaseTabsFragmentView(int resourceId) : base(resourceId, Android.Resource.Id.TabContent) { }
+        readonly ViewLifecycle lifecycle;
+
+        protected BaseTabsFragmentView(int resourceId) : base(resourceId, Android.Resource.Id.TabContent)
+        {
+            lifecycle = new ViewLifecycle(this);
+        }
 
         public new BaseViewModel ViewModel => (BaseViewModel)base.ViewModel;
 
-        internal NfcHelper Nfc { get; private set; }
+        internal NfcHelper Nfc => lifecycle.Nfc;
 
-        protected override void OnCreate(Bundle bundle)
-        {
-            ThemeSelector.ApplyTheme(this);
-            Nfc = new NfcHelper(this);
-            base.OnCreate(bundle);
-            ViewModel.Refresh(true);
-        }
+        protected override void OnCreate(Bundle bundle) => lifecycle.OnCreate(() => base.OnCreate(bundle));
 
         protected override void OnViewModelSet()
         {
@@ -33,22 +31,12 @@ namespace Lantano.Maintenance.Droid.Views
             ViewModel.PropertyChanged += ViewModelPropertyChanged;
         }
 
-        protected virtual void ViewModelPropertyChanged(object sender, PropertyChangedEventArgs e)
-        {
-            if (e.PropertyName == "Error" && !string.IsNullOrEmpty(ViewModel.Error))
-                DroidUtils.OpenDialog(this, ViewModel.Error, () => {
-                    if ((ViewModel.ErrorWhileCreating || CoreUtils.IsReturningToRoot) && !IsTaskRoot)
-                        Finish();
-                });
-        }
+        protected virtual void ViewModelPropertyChanged(object sender, PropertyChangedEventArgs e) => lifecycle.ShowError(e);
 
         protected override void OnRestart()
         {
             base.OnRestart();
-            if (CoreUtils.IsReturningToRoot && !IsTaskRoot)
-                Finish();
-            else
-                ViewModel.Refresh(false);
+            lifecycle.OnRestart(() => ViewModel.Refresh(false));
         }
 
         protected override void OnResume()

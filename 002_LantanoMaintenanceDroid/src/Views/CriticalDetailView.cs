@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using Android.App;
-using Android.Widget;
 using Lantano.Maintenance.Core.ViewModels;
 using Lantano.Maintenance.Droid.ValuePickers;
 
@@ -12,7 +11,7 @@ namespace Lantano.Maintenance.Droid.Views
 	/// the loaded item; save is enabled once the item is ready and closes the screen when the server took the change.
 	/// </summary>
 	[Activity]
-	public class CriticalDetailView : BaseView<CriticalDetailViewModel>
+	public class CriticalDetailView : BaseFormView<CriticalDetailViewModel>
 	{
 		protected override void OnViewModelSet()
 		{
@@ -54,32 +53,15 @@ namespace Lantano.Maintenance.Droid.Views
 				CaptionPart = Resources.GetString(Resource.String.critical_comment)
 			}));
 
-			FindViewById<Button>(Resource.Id.saveButton).Click += (sender, args) =>
-			{
-				if (!SingleClickHelper.Instance.IsSingleClick())
-					return;
-
-				ViewModel.SaveCritical(() =>
-				{
-					Toast.MakeText(this, Resources.GetString(Resource.String.saved), ToastLength.Short).Show();
-					Finish();
-				});
-			};
+			OnSave(ViewModel.SaveCritical, Finish);
 		}
 
 		/// <summary>
-		/// The edit icons do nothing until the item is loaded, nor while the view model is busy.
+		/// The edit icons do nothing until the item is loaded.
 		/// </summary>
-		void OnEdit(int imageViewId, Action edit)
-		{
-			FindViewById<ImageView>(imageViewId).Click += (sender, args) =>
-			{
-				if (!SingleClickHelper.Instance.IsSingleClick() || ViewModel.Item == null || ViewModel.IsBusy)
-					return;
+		protected override bool CanEdit => ViewModel.Item != null;
 
-				edit();
-			};
-		}
+		protected override bool CanSave => ViewModel.Item != null && ViewModel.Item.IsReady;
 
 		protected override void ViewModelPropertyChanged(object sender, PropertyChangedEventArgs e)
 		{
@@ -88,14 +70,6 @@ namespace Lantano.Maintenance.Droid.Views
 			// The item tells its own changes, so the save button follows them too.
 			if (e.PropertyName == "Item")
 				ViewModel.Item.PropertyChanged += (s, a) => UpdateSaveButton();
-			UpdateSaveButton();
-		}
-
-		void UpdateSaveButton()
-		{
-			var save = FindViewById<Button>(Resource.Id.saveButton);
-			if (save != null)
-				DroidUtils.SetButtonEnabled(this, !ViewModel.IsBusy && !ViewModel.IsLoading && ViewModel.Item != null && ViewModel.Item.IsReady, save);
 		}
 	}
 }

@@ -1,7 +1,5 @@
 using System;
-using System.ComponentModel;
 using Android.App;
-using Android.Widget;
 using Lantano.Maintenance.Core.ViewModels;
 using Lantano.Maintenance.Droid.ValuePickers;
 
@@ -12,7 +10,7 @@ namespace Lantano.Maintenance.Droid.Views
 	/// cleared for the next fault when the server took it.
 	/// </summary>
 	[Activity]
-	public class CriticalNewView : BaseView<CriticalNewViewModel>
+	public class CriticalNewView : BaseFormView<CriticalNewViewModel>
 	{
 		protected override void OnViewModelSet()
 		{
@@ -54,41 +52,11 @@ namespace Lantano.Maintenance.Droid.Views
 				CaptionPart = Resources.GetString(Resource.String.critical_comment)
 			}));
 
-			FindViewById<Button>(Resource.Id.saveButton).Click += (sender, args) =>
-			{
-				if (!SingleClickHelper.Instance.IsSingleClick())
-					return;
-
-				ViewModel.CreateNewCritical(() =>
-				{
-					Toast.MakeText(this, Resources.GetString(Resource.String.saved), ToastLength.Short).Show();
-				});
-			};
+			OnSave(ViewModel.CreateNewCritical);
 		}
 
-		void OnEdit(int imageViewId, Action edit)
-		{
-			FindViewById<ImageView>(imageViewId).Click += (sender, args) =>
-			{
-				if (!SingleClickHelper.Instance.IsSingleClick() || ViewModel.IsLoading || ViewModel.IsBusy)
-					return;
+		protected override bool CanEdit => !ViewModel.IsLoading;
 
-				edit();
-			};
-		}
-
-		protected override void ViewModelPropertyChanged(object sender, PropertyChangedEventArgs e)
-		{
-			base.ViewModelPropertyChanged(sender, e);
-
-			UpdateSaveButton();
-		}
-
-		void UpdateSaveButton()
-		{
-			var save = FindViewById<Button>(Resource.Id.saveButton);
-			if (save != null)
-				DroidUtils.SetButtonEnabled(this, !ViewModel.IsBusy && !ViewModel.IsLoading && ViewModel.IsReady, save);
-		}
+		protected override bool CanSave => ViewModel.IsReady;
 	}
 }

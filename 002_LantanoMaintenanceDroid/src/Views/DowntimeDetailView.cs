@@ -1,7 +1,4 @@
-using System;
-using System.ComponentModel;
 using Android.App;
-using Android.Widget;
 using Lantano.Maintenance.Core.ViewModels;
 using Lantano.Maintenance.Droid.ValuePickers;
 
@@ -12,7 +9,7 @@ namespace Lantano.Maintenance.Droid.Views
 	/// the loaded item; save is enabled once a node is set and closes the screen when the server took the change.
 	/// </summary>
 	[Activity]
-	public class DowntimeDetailView : BaseView<DowntimeDetailViewModel>
+	public class DowntimeDetailView : BaseFormView<DowntimeDetailViewModel>
 	{
 		protected override void OnViewModelSet()
 		{
@@ -58,45 +55,14 @@ namespace Lantano.Maintenance.Droid.Views
 				CaptionPart = Resources.GetString(Resource.String.note)
 			}));
 
-			FindViewById<Button>(Resource.Id.saveButton).Click += (sender, args) =>
-			{
-				if (!SingleClickHelper.Instance.IsSingleClick())
-					return;
-
-				ViewModel.SaveDowntime(() =>
-				{
-					Toast.MakeText(this, Resources.GetString(Resource.String.saved), ToastLength.Short).Show();
-					Finish();
-				});
-			};
+			OnSave(ViewModel.SaveDowntime, Finish);
 		}
 
 		/// <summary>
-		/// The edit icons do nothing until the item is loaded, nor while the view model is busy.
+		/// The edit icons do nothing until the item is loaded.
 		/// </summary>
-		void OnEdit(int imageViewId, Action edit)
-		{
-			FindViewById<ImageView>(imageViewId).Click += (sender, args) =>
-			{
-				if (!SingleClickHelper.Instance.IsSingleClick() || ViewModel.Item == null || ViewModel.IsBusy)
-					return;
+		protected override bool CanEdit => ViewModel.Item != null;
 
-				edit();
-			};
-		}
-
-		protected override void ViewModelPropertyChanged(object sender, PropertyChangedEventArgs e)
-		{
-			base.ViewModelPropertyChanged(sender, e);
-
-			UpdateSaveButton();
-		}
-
-		void UpdateSaveButton()
-		{
-			var save = FindViewById<Button>(Resource.Id.saveButton);
-			if (save != null)
-				DroidUtils.SetButtonEnabled(this, !ViewModel.IsBusy && !ViewModel.IsLoading && ViewModel.Item != null && ViewModel.IsSaveEnabled, save);
-		}
+		protected override bool CanSave => ViewModel.Item != null && ViewModel.IsSaveEnabled;
 	}
 }
