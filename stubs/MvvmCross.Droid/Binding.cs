@@ -1,6 +1,7 @@
 // Replacement of MvvmCross 5's binding engine (MvvmCross.Binding[.BindingContext|.Bindings.Target|.Binders]) as the
 // Android part uses it: binding contexts, MvxBind text ("Text Name; Visibility IsLoading, Converter=Visibility"),
-// dotted source paths, converters by name, target bindings (TwoWay for text and checks), fluent binding sets.
+// dotted source paths, converters by name (with the Color plugin's RGB converter), target bindings (TwoWay for text and
+// checks), fluent binding sets.
 using System;
 using System.Collections;
 using System.Collections.Generic;
