@@ -109,8 +109,8 @@ namespace Lantano.Maintenance.Core
             }
 
             double numericValue;
-            // The '.' is swapped for the culture's currency decimal separator before parsing.
-            if (!Double.TryParse(value.Replace(".", NumberFormatInfo.CurrentInfo.CurrencyDecimalSeparator), out numericValue))
+            // The '.' is swapped for the culture's decimal separator before parsing.
+            if (!Double.TryParse(value.Replace(".", NumberFormatInfo.CurrentInfo.NumberDecimalSeparator), out numericValue))
             {
                 fail(LocalizedStrings.NaN);
                 return;

@@ -58,6 +58,18 @@ namespace LantanoMaintenance.DeviceTests
 
         protected string Run(string command) => Phone.Run(command);
 
+        /// <summary>Runs the commands while the server is held busy, so the loads they start overlap, then shows the
+        /// screen once all are answered.</summary>
+        protected string WhileServerBusy(params string[] commands)
+        {
+            Phone.Timeout = TimeSpan.FromSeconds(1);
+            lock (Plant.Db)
+                foreach (var command in commands)
+                    Run(command);
+            Phone.Timeout = TimeSpan.FromSeconds(60);
+            return Run("show");
+        }
+
         /// <summary>Runs the command and writes it with the screen to the test's output.</summary>
         protected string Do(string command)
         {

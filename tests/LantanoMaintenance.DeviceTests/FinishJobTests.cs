@@ -57,9 +57,19 @@ namespace LantanoMaintenance.DeviceTests
             s = Do("item finishTaskList 1 taskSelected");
             Assert.Contains("finishButton Button \"Dokončit\" disabled", s);
 
+            // A part with no stock left has no default location: picked twice, the note stays an unsaved change.
+            Plant.T("stock").Where(b => (string)b.Attribute("CatID") == "33333333-3333-3333-3333-000000000004").Remove();
             Do("item finishTaskList 2");
             Do("tap btnRemarks");
             Enter("Dodáno 10 ks");
+            for (int i = 0; i < 2; i++)
+            {
+                Do("tap btnAssetCategory");
+                Do("type filter pás");
+                Do("enter filter");
+                s = Do("item listView 1");
+            }
+            Assert.Contains("btnLocationText TextView \"\"", s);
             s = Do("back");
             Assert.Contains("FinishTaskListView", s);
             s = Do("back");
@@ -227,6 +237,35 @@ namespace LantanoMaintenance.DeviceTests
             var related = Plant.T("history").Single(h => (string)h.Attribute("MainHistoryID") == OilWork);
             Assert.Equal(("22222222-2222-2222-2222-000000000005", "719", "185", "cccccccc-cccc-cccc-cccc-000000000004"),
                 ((string)related.Attribute("TaskID"), (string)related.Attribute("Duration"), (string)related.Attribute("MetricsValue"), (string)related.Attribute("TaskParts")));
+        }
+
+        [Fact]
+        public void FinishingAgainAfterARefusalSendsOnlyTheWorkNotFinishedYet()
+        {
+            const string OilWork = "66666666-6666-6666-6666-000000000009";
+            Started(OilWork, "04", catQty: "10", locationId: "44444444-4444-4444-4444-000000000001");
+            // The server rolls its tables back on a refusal, so the oil's balance is looked up each time.
+            XElement Oil() => Plant.T("stock").First(b => (string)b.Attribute("CatID") == "33333333-3333-3333-3333-000000000001");
+            StartAs();
+            Do("tap finishItem");
+            Do("tap selectSwitchButton");
+            Do("item finishTaskList 2 taskSelected");
+            Do("item finishTaskList 3 taskSelected");
+            Do("tap finishButton");
+
+            // The oil was taken meanwhile: the stock-in is finished, the oil change refused.
+            Oil().SetAttributeValue("Qty", "5");
+            Assert.Contains("dialog: \"Nedostatek zásob na skladovém místě.\"", Do("tap Finish"));
+            Do("dialog ok");
+            Assert.Null(Work(StockInWork));
+            Assert.NotNull(Work(OilWork));
+
+            // Once the oil is back, finishing again sends the oil change alone.
+            Oil().SetAttributeValue("Qty", "120");
+            var s = Do("tap Finish");
+            Assert.Contains("toast: \"Údržba ukončena\"", s);
+            Assert.Single(Plant.T("history"), h => (string)h.Attribute("ID") == StockInWork);
+            Assert.NotNull(History(OilWork));
         }
 
         [Fact]

@@ -49,6 +49,12 @@ namespace LantanoMaintenance.DeviceTests
             Assert.Contains("MoreLinearLayout MvxLinearLayout (1 items)", s);
             Assert.Contains("RequestDocNo \"PZ-0002\"", s);
             Assert.Contains("dialog: \"Zařízení nenalezeno\"", Run("nfc 22222222-2222-2222-2222-999999999999"));
+            Run("dialog ok");
+
+            // Pulled while a search waits for a busy server: each request is listed once.
+            Run("tap RequestListSearchButton");
+            s = WhileServerBusy("type RequestListSearchEdit Kontrola", "enter RequestListSearchEdit", "pull swiperefresh");
+            Assert.Contains("MoreLinearLayout MvxLinearLayout (2 items)", s);
 
             // Without ShowSectionOthers only my requests are shown.
             Plant.T("configs").Single(c => (string)c.Attribute("SID") == "DEMO").SetAttributeValue("ShowSectionOthers", "0");
@@ -62,7 +68,9 @@ namespace LantanoMaintenance.DeviceTests
         public void CreateRequest_WithPhoto_IsSentAndTheFormResets()
         {
             string photo = Path.Combine(Path.GetTempPath(), "request-pas.jpg"), big = Path.Combine(Path.GetTempPath(), "request-big.jpg");
+            string noExtension = Path.Combine(Path.GetTempPath(), "request-foto");
             File.WriteAllBytes(photo, new byte[] { 1, 2, 3 });
+            File.WriteAllBytes(noExtension, new byte[] { 4, 5 });
             using (var f = File.Create(big))
                 f.SetLength(40 * 1024 * 1024 + 1);
             try
@@ -113,11 +121,19 @@ namespace LantanoMaintenance.DeviceTests
                 Assert.Equal(("aaaaaaaa-aaaa-aaaa-aaaa-000000000001", "abababab-abab-abab-abab-000000000002"), ((string)job.Attribute("WorkTypeID"), (string)job.Attribute("WorkReasonID")));
                 var doc = Plant.T("documents").Single(d => (string)d.Attribute("ParentID") == (string)job.Attribute("ID"));
                 Assert.Equal(("request-pas", "jpg"), ((string)doc.Attribute("Name"), (string)doc.Attribute("FileExt")));
+
+                // A photo named without an extension is attached as well.
+                Run("tap btPartId"); Run("item listView 2"); Run("item listView 1"); Run("item listView 2");
+                Run("tap imgWorkType"); Run("item listView 1");
+                Run("tap btAttachFile"); Run("file " + noExtension);
+                Assert.Contains("toast: \"Úkol uložen\"", Run("tap btnMakeOrder"));
+                Assert.Contains(Plant.T("documents"), d => (string)d.Attribute("Name") == "request-foto" && (string)d.Attribute("FileExt") == "");
             }
             finally
             {
                 File.Delete(photo);
                 File.Delete(big);
+                File.Delete(noExtension);
             }
         }
 
@@ -205,6 +221,11 @@ namespace LantanoMaintenance.DeviceTests
             Assert.Contains("extraText TextView", s);
             Assert.Contains("layoutMyList MvxLinearLayout (1 items)", s);
             Assert.Contains("historyDocNo \"PZ-0009\"", s);
+
+            // Pulled while a search waits for a busy server: each record is listed once.
+            Run("tap buttonZoneSearch");
+            s = WhileServerBusy("type searchEdit Mazání", "enter searchEdit", "pull swiper");
+            Assert.Contains("layoutMyList MvxLinearLayout (1 items)", s);
         }
 
         [Fact]

@@ -75,6 +75,12 @@ namespace LantanoMaintenance.DeviceTests
             Assert.Contains("extraTextView TextView \"Úkol: Závod Brno / Lis L1\"", screen);
             Assert.Contains("noneToolbarItemsLinearLayout MvxLinearLayout (2 items)", screen);
             Assert.Contains("dialog: \"Úkol nenalezen\"", Run("nfc 22222222-2222-2222-2222-999999999999"));
+            Run("dialog ok");
+
+            // Pulled while a search waits for a busy server: each order is listed once.
+            Run("tap searchButton");
+            screen = WhileServerBusy("type searchEdit Hydraulika", "enter searchEdit", "pull contentRefreshLayout");
+            Assert.Contains("noneToolbarItemsLinearLayout MvxLinearLayout (1 items)", screen);
         }
 
         [Fact]
@@ -192,6 +198,36 @@ namespace LantanoMaintenance.DeviceTests
                 ((string)work.Attribute("DefinedPartID"), (string)work.Attribute("CatQty"), (string)work.Attribute("LocationID"), (string)work.Attribute("NewLocationID"), (string)work.Attribute("Note")));
             string Qty(string loc) => (string)Plant.T("stock").Single(b => (string)b.Attribute("CatID") == "33333333-3333-3333-3333-000000000005" && (string)b.Attribute("LocationID") == loc).Attribute("Qty");
             Assert.Equal(("37", "3"), (Qty("44444444-4444-4444-4444-000000000001"), Qty(Dilna)));
+        }
+
+        /// <summary>Here Odečet motohodin, like Mazání ložisek, needs attendance at the workshop, and Výměna čerpadla and
+        /// Výměna oleje each replace a part of their own with serial numbers.</summary>
+        [Fact]
+        public void StartNewTask_AnotherTaskTakesNoAttendanceOrSerialNumbersOfTheTaskBefore()
+        {
+            XElement Node(string n) => Plant.T("nodes").Single(x => (string)x.Attribute("ID") == "22222222-2222-2222-2222-0000000000" + n);
+            Node("10").SetAttributeValue("AttPlaceID", Dilna);
+            Node("09").SetAttributeValue("IsVariant", "0");
+            Node("09").SetAttributeValue("PartCatID", "33333333-3333-3333-3333-000000000002");
+            Node("04").SetAttributeValue("HasSerialNo", "1");
+            Node("04").SetAttributeValue("PartCatID", "33333333-3333-3333-3333-000000000003");
+            StartAs();
+            Run("tap startMaintenance");
+            Run("tap selectTask"); Run("item listView 2"); Run("item listView 1"); Run("item listView 1");
+            Run("tap editAttendance");
+            Assert.Contains("attendanceText TextView \"Docházka potvrzena\"", Run("nfc " + Dilna));
+            Run("tap selectTask"); Run("item listView 1");
+            var s = Run("item listView 3");
+            Assert.Contains("attendanceText TextView \"Potvrďte docházku na místě: Dílna údržby\"", s);
+            Assert.Contains("startTaskButton Button \"Zahájit\" disabled", s);
+
+            Run("tap selectTask"); Run("item listView 1"); Run("item listView 2"); Run("item listView 3");
+            Assert.Contains("SN-A10-001", Run("tap editSerialNo"));
+            Run("back");
+            Run("tap selectTask"); Run("item listView 1"); Run("item listView 1"); Run("item listView 1");
+            s = Run("tap editSerialNo");
+            Assert.Contains("SN-A11-007", s);
+            Assert.DoesNotContain("SN-A10", s);
         }
     }
 }

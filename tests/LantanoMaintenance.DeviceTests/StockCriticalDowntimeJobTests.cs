@@ -22,6 +22,9 @@ namespace LantanoMaintenance.DeviceTests
             var screen = Do("enter searchEdit");
             Assert.Contains("Hydraulický olej HLP 46", screen);
             Assert.DoesNotContain("Čerpadlo", screen);
+            // Pulled while the next search waits for a busy server: the oil is listed once.
+            screen = WhileServerBusy("type searchEdit HLP", "enter searchEdit", "pull contentRefreshLayout");
+            Assert.Single(screen.Split('\n'), l => l.Contains("Hydraulický olej HLP 46"));
 
             // The search is kept as a suggestion.
             Do("tap searchButton");

@@ -123,8 +123,8 @@ namespace Lantano.Maintenance.Core.Entities
                 OnPropertyChanged(nameof(SubnodeId));
                 OnPropertyChanged(nameof(SubnodeName));
 
-                // Fire and forget; on failure NodeName keeps its old value, yet the change event
-                // is still raised.
+                // Fire and forget; on failure NodeName is emptied, so the old node's name is not
+                // shown for the new node, and the change event is still raised.
                 async void GetNodePath()
                 {
                     try
@@ -134,6 +134,7 @@ namespace Lantano.Maintenance.Core.Entities
                     }
                     catch (Exception ex)
                     {
+                        NodeName = null;
                         CoreUtils.HandleException(ex, s => { });
                     }
                     OnPropertyChanged(nameof(NodeName));

@@ -267,9 +267,9 @@ namespace Lantano.Maintenance.Core.Entities
             }
             set
             {
-                // The flag is assigned rather than ORed. Setting the same instance therefore
-                // leaves changed false whatever was edited before.
-                changed = !ReferenceEquals(locationItem, value);
+                // Another location marks the entity as changed; setting the same one again keeps
+                // what was edited before.
+                changed |= !ReferenceEquals(locationItem, value);
                 locationItem = value;
 
                 OnPropertyChanged("LocationItem");
@@ -745,10 +745,10 @@ namespace Lantano.Maintenance.Core.Entities
             if (string.Compare(valueName, "CatQuantity", StringComparison.OrdinalIgnoreCase) == 0)
             {
                 double CatQuantityInput;
-                // The "." is swapped for the culture's currency decimal separator, so "2.5" still
+                // The "." is swapped for the culture's decimal separator, so "2.5" still
                 // parses where the separator is a comma. TryParse then uses the current culture.
                 // The value must be a string, or the cast throws.
-                if (!double.TryParse(((string)value).Replace(".", NumberFormatInfo.CurrentInfo.CurrencyDecimalSeparator), out CatQuantityInput))
+                if (!double.TryParse(((string)value).Replace(".", NumberFormatInfo.CurrentInfo.NumberDecimalSeparator), out CatQuantityInput))
                 {
                     return new ValuePickerResult(false, CoreUtils.LocalizedStrings.NaN);
                 }

@@ -370,9 +370,8 @@ namespace Lantano.Maintenance.Core.Entities
             }
             else if (string.Compare(valueName, "Tolerance", StringComparison.OrdinalIgnoreCase) == 0)
             {
-                // Parsing replaces a dot with the currency decimal separator, whereas the
-                // constructor uses the number separator.
-                if (!double.TryParse(((string)value).Replace(".", NumberFormatInfo.CurrentInfo.CurrencyDecimalSeparator), out double number))
+                // Parsing replaces a dot with the number decimal separator, as the constructor uses.
+                if (!double.TryParse(((string)value).Replace(".", NumberFormatInfo.CurrentInfo.NumberDecimalSeparator), out double number))
                 {
                     return new ValuePickerResult(false, CoreUtils.LocalizedStrings.NaN);
                 }

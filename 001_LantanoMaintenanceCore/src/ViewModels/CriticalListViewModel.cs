@@ -9,12 +9,16 @@ namespace Lantano.Maintenance.Core.ViewModels
 	{
 		public override void Refresh(bool isNew)
 		{
+			// Each load takes a number; a load overtaken by a newer one stops after its await, so
+			// only the newest fills the list.
+			int load = ++loadCount;
 			Action action = async () =>
 			{				
 				try
 				{
 					await Service.CheckAccessibility();
 					var result = await Service.GetCriticalList();
+					if (load != loadCount) return;
 					// Each entry gets this delegate to open its detail page by id.
 					Action<string> show = i => ShowViewModelEx<CriticalDetailViewModel>(new { id = i });
 
@@ -29,7 +33,7 @@ namespace Lantano.Maintenance.Core.ViewModels
 				}
 				finally
 				{
-					IsLoading = false;
+					if (load == loadCount) IsLoading = false;
 				}
 			};
 
@@ -46,5 +50,7 @@ namespace Lantano.Maintenance.Core.ViewModels
 		}
 
 		public ObservableCollection<CriticalEntity> ListItems { get; } = new ObservableCollection<CriticalEntity>();
+
+		int loadCount;
 	}
 }

@@ -74,7 +74,7 @@ namespace Lantano.Maintenance.Core.ViewModels
 			get
 			{
 				var item = Item;
-				return item.FromTime != null && item.TillTime != null && item.NodeId != null;
+				return item != null && item.FromTime != null && item.TillTime != null && item.NodeId != null;
 			}
 		}
 

@@ -9,12 +9,16 @@ namespace Lantano.Maintenance.Core.ViewModels
 	{
 		public override void Refresh(bool isNew)
 		{
+			// Each load takes a number; a load overtaken by a newer one stops after its await, so
+			// only the newest fills the list.
+			int load = ++loadCount;
 			Action action = async () =>
 			{				
 				try
 				{
 					await Service.CheckAccessibility();
 					var result = await Service.GetDowntimeList();
+					if (load != loadCount) return;
 					// Each entry gets this delegate to open its detail page by id.
 					Action<string> show = i => ShowViewModelEx<DowntimeDetailViewModel>(new { id = i });
 					foreach (var item in result)
@@ -28,7 +32,7 @@ namespace Lantano.Maintenance.Core.ViewModels
 				}
 				finally
 				{
-					IsLoading = false;
+					if (load == loadCount) IsLoading = false;
 				}
 			};
 
@@ -45,5 +49,7 @@ namespace Lantano.Maintenance.Core.ViewModels
 		}
 
 		public ObservableCollection<DowntimeEntity> ListItems { get; } = new ObservableCollection<DowntimeEntity>();
+
+		int loadCount;
 	}
 }

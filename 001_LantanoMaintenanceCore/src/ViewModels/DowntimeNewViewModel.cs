@@ -200,21 +200,24 @@ namespace Lantano.Maintenance.Core.ViewModels
         RaisePropertyChanged(nameof(SubnodeId));
         RaisePropertyChanged(nameof(SubnodeName));
 
+        // The node asked for is kept, so a lookup that a later pick overtook does not set the name.
+        string nodeId = NodeId;
+
         async void action()
         {
           try
           {
             await Service.CheckAccessibility();
 
-            string path = await Service.GetNodePath(NodeId, null);
+            string path = await Service.GetNodePath(nodeId, null);
+            if (nodeId != NodeId) return;
             NodeName = path;
             RaisePropertyChanged(nameof(NodeName));
           }
           catch (Exception e)
           {
-            // Errors are swallowed here, so NodeName keeps its previous path when the lookup
-            // fails.
-            CoreUtils.HandleException(e, s => { });
+            // A failed lookup is shown, since NodeName still holds the previous node's path.
+            HandleException(e, false);
           }
           finally
           {
@@ -246,7 +249,7 @@ namespace Lantano.Maintenance.Core.ViewModels
           }
           catch (Exception e)
           {
-            CoreUtils.HandleException(e, s => { });
+            HandleException(e, false);
           }
           finally
           {

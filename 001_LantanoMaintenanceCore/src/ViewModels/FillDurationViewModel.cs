@@ -84,6 +84,8 @@ namespace Lantano.Maintenance.Core.ViewModels
                     {
                     foreach (var task in group.ListItems)
                     {
+                            // A task finished by an earlier try has left the cache and is not sent again.
+                            if (EntityCache<FinishTaskEntity>.Instance.GetEntity(task.ID) == null) continue;
                             await Service.FinishMaintenance(task.ID, task.Quantity, task.DefinedPartID, task.VariantID, task.Note, task.CatQuantity, task.Duration, task.MetricsReadingValue, task.MetricsReadingReset, task.WorkType?.ID, task.WorkReason?.ID, task.Price, task.ApproveById, task.SerialNo, task.LocationItem?.ID, task.NewLocationItem?.ID, task.EndDowntime, task.TaskParts);
 
                             foreach (var rTask in task.SelectedRelatedTaskList)
@@ -103,11 +105,12 @@ namespace Lantano.Maintenance.Core.ViewModels
                                     }
                                 }
                             }
+                            EntityCache<FinishTaskEntity>.Instance.Clear(i => i == task);
                         }
                     }
 
-                    // The selected tasks leave the cache only after every call has succeeded; a
-                    // failure goes to the catch with them still selected.
+                    // Each task leaves the cache once its calls have succeeded; a failure goes to
+                    // the catch with the unfinished tasks still selected.
                     EntityCache<FinishTaskEntity>.Instance.Clear(i => i.IsSelected);
 
                     successfullyFinished();

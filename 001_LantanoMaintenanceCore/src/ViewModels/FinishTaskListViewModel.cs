@@ -190,14 +190,14 @@ namespace Lantano.Maintenance.Core.ViewModels
                     var entities = ListItems.Where(e => e.IsSelected).ToList();
                     foreach (var entity in entities)
                     {
-                        // Cancelled one by one; if one fails, the earlier ones stay cancelled on
-                        // the server but all stay in the cache, since the removal below is
-                        // skipped.
+                        // Cancelled one by one; each leaves the cache once cancelled, so if one
+                        // fails the earlier ones are not cancelled again.
                         await Service.StornoMaintenance(entity.ID);
+                        EntityCache<FinishTaskEntity>.Instance.Clear(e => e == entity);
                     }
 
                     // remove from cache.
-                    EntityCache<FinishTaskEntity>.Instance.Clear(e => e.IsSelected);
+                    EntityCache<FinishTaskEntity>.Instance.Clear(e => entities.Contains(e));
 
                     RaisePropertyChanged(() => ListItems);
                     success();

@@ -19,6 +19,7 @@ namespace Lantano.Maintenance.Core.ViewModels
         private readonly System.Action<bool> AsyncLoad;
         private int otherHistoryCount;
         private int myHistoryCount;
+        private int loadCount;
 
         public HistoryListViewModel()
         {
@@ -26,14 +27,17 @@ namespace Lantano.Maintenance.Core.ViewModels
             // blank setting gives an empty list.
             suggestions = Settings.HistoryTaskSuggestions.Split(new[] {'\t'}, System.StringSplitOptions.RemoveEmptyEntries).ToList();
 
-            // Async lambda stored as an Action, so callers cannot await it and overlapping loads
-            // can interleave their Clear and Add calls.
+            // Async lambda stored as an Action, so callers cannot await it. Each load takes a
+            // number; a load overtaken by a newer one stops after its await, so overlapping loads
+            // do not interleave their Clear and Add calls.
             AsyncLoad = async (bool initializing) =>
             {
+                int load = ++loadCount;
                 IsLoading = true;
                 try
                 {
                     await Service.CheckAccessibility();
+                    if (load != loadCount) return;
 
                     // Both lists are cleared before any fetch, so a failed request leaves them
                     // empty rather than showing stale rows.
@@ -41,6 +45,7 @@ namespace Lantano.Maintenance.Core.ViewModels
                     OtherHistoryItems.Clear();
                 
                     var otherHistories = await Service.GetHistoryList(false, filterByText);
+                    if (load != loadCount) return;
                     // Each entity gets a navigation callback that passes my, so the detail
                     // view knows which list the row came from.
                     System.Action<string> action = (id) => ShowViewModelEx<HistoryDetailViewModel>(new { id = id, my = false });
@@ -53,6 +58,7 @@ namespace Lantano.Maintenance.Core.ViewModels
                     otherHistoryCount = otherHistories.AttributeAsInt("TotalCount");
                 
                     var myHistories = await Service.GetHistoryList(true, filterByText);
+                    if (load != loadCount) return;
                     action = (id) => ShowViewModelEx<HistoryDetailViewModel>(new { id = id, my = true});
                     foreach (var history in myHistories.Elements("row"))
                     {
@@ -74,7 +80,7 @@ namespace Lantano.Maintenance.Core.ViewModels
                 }
                 finally
                 {
-                    IsLoading = false;
+                    if (load == loadCount) IsLoading = false;
                 }
             };
         }

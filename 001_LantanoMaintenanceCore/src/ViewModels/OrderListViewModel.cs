@@ -20,6 +20,7 @@ namespace Lantano.Maintenance.Core.ViewModels
         ObservableCollection<OrderEntity> filteredCoactionList;
         ObservableCollection<OrderEntity> filteredOrderList;
 		string filterByText;
+		int loadCount;
         public OrderListViewModel()
         {
             service = Mvx.Resolve<IMmsWebService>();
@@ -29,6 +30,9 @@ namespace Lantano.Maintenance.Core.ViewModels
 		{
 			// Async void delegate: Refresh returns before loading ends, and callers learn the
 			// outcome only through IsLoading and Error.
+			// Each load takes a number; a load overtaken by a newer one stops after its await, so
+			// only the newest fills the lists.
+			int load = ++loadCount;
 			Action DoTheWork = async delegate ()
 			{
 				try
@@ -42,10 +46,12 @@ namespace Lantano.Maintenance.Core.ViewModels
                     // filled but no property change raised for it.
                     foreach (var order in (await service.GetCoactionList(null)).Elements("row"))
 					{
+                        if (load != loadCount) return;
                         coactionList.Add(new OrderEntity(order, false, viewDetail));
 					}
                     foreach (var order in (await service.GetOrderList(null)).Elements("row"))
                     {
+                        if (load != loadCount) return;
                         this.orderList.Add(new OrderEntity(order, true, viewDetail));
                     }
                     DoFilter();
@@ -62,7 +68,7 @@ namespace Lantano.Maintenance.Core.ViewModels
 				finally
 				{
 					// Runs on success and failure alike, so the loading indicator never stays on.
-					this.IsLoading = false;
+					if (load == loadCount) this.IsLoading = false;
 				}
 			};
             IsLoading = true;

@@ -15,6 +15,7 @@ namespace Lantano.Maintenance.Core.ViewModels
     {
         private string filterByText;
         private readonly Action<bool> AsyncLoad;
+        private int loadCount;
         public ObservableCollection<RequestEntity> MyRequestItems { get; } = new ObservableCollection<RequestEntity>();
         public ObservableCollection<RequestEntity> OtherRequestItems { get; } = new ObservableCollection<RequestEntity>();
         private int otherRequestsCount;
@@ -28,10 +29,14 @@ namespace Lantano.Maintenance.Core.ViewModels
             this.suggestions = Settings.RequestTaskSuggestions.Split(new[] { '\t' }, StringSplitOptions.RemoveEmptyEntries).ToList();
             this.AsyncLoad = async (bool initializing) =>
             {
+                // Each load takes a number; a load overtaken by a newer one stops after its await,
+                // so only the newest fills the lists.
+                int load = ++this.loadCount;
                 this.IsLoading = true;
                 try
                 {
                     await this.Service.CheckAccessibility();
+                    if (load != this.loadCount) return;
 
                     // Both lists are cleared before the calls, so a failed load leaves them empty
                     // rather than stale.
@@ -42,6 +47,7 @@ namespace Lantano.Maintenance.Core.ViewModels
 
                     {
                         XElement xmlRequestList = await this.Service.GetRequestList(false, this.filterByText);
+                        if (load != this.loadCount) return;
                         foreach (XElement element in xmlRequestList.Elements("row"))
                         {
                             this.OtherRequestItems.Add(new RequestEntity(element, showMethod));
@@ -54,6 +60,7 @@ namespace Lantano.Maintenance.Core.ViewModels
 
                     {
                         XElement xmlRequestList = await this.Service.GetRequestList(true, this.filterByText);
+                        if (load != this.loadCount) return;
                         foreach (XElement element in xmlRequestList.Elements("row"))
                         {
                             this.MyRequestItems.Add(new RequestEntity(element, showMethod));
@@ -74,7 +81,7 @@ namespace Lantano.Maintenance.Core.ViewModels
                 }
                 finally
                 {
-                    this.IsLoading = false;
+                    if (load == this.loadCount) this.IsLoading = false;
                 }
             };
         }

@@ -415,9 +415,9 @@ namespace Lantano.Maintenance.Core.ViewModels
 							// that id to the request id.
 							var uid = Guid.NewGuid().ToString();
 							await Service.UploadFile(uid, fileData, p => ProgressValue = p);
-							// The extension is passed without its leading dot. A file name with no
-							// extension gives an empty string, and Substring(1) then throws.
-							await Service.RegisterDmsFile(reportID, uid, Path.GetFileNameWithoutExtension(fileName), Path.GetExtension(fileName).Substring(1));
+							// The extension is passed without its leading dot; a file name with no
+							// extension gives an empty one.
+							await Service.RegisterDmsFile(reportID, uid, Path.GetFileNameWithoutExtension(fileName), Path.GetExtension(fileName).TrimStart('.'));
 						}
 						finally
 						{
@@ -506,10 +506,10 @@ namespace Lantano.Maintenance.Core.ViewModels
 			else if (string.Compare(valueName, "CatQty", StringComparison.InvariantCultureIgnoreCase) == 0)
 			{
 				double qty;
-				// A dot is swapped for the culture's currency decimal separator so that "1.5" also
+				// A dot is swapped for the culture's decimal separator so that "1.5" also
 				// parses where the comma is the separator. Negative values and text that does not
 				// parse are rejected with a message, and nothing is stored.
-				if (!double.TryParse(((string)value).Replace(".", System.Globalization.NumberFormatInfo.CurrentInfo.CurrencyDecimalSeparator), out qty) || qty < 0)
+				if (!double.TryParse(((string)value).Replace(".", System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator), out qty) || qty < 0)
 				{
 					return new ValuePickerResult(false, CoreUtils.LocalizedStrings.NaN);
 				}

@@ -253,8 +253,8 @@ namespace Lantano.Maintenance.Core.ViewModels
             {
                 return;
             }
-            // The serial list is cached until a variant or defined part is picked; picking either
-            // clears it. Reloading it for an unchanged part is not needed.
+            // The serial list is cached until a task, variant or defined part is picked; picking
+            // any of them clears it. Reloading it for an unchanged part is not needed.
             if (serialNoList.Count > 0)
             {
                 successed();
@@ -442,8 +442,9 @@ namespace Lantano.Maintenance.Core.ViewModels
 
         /// <summary>
         /// Clears the per-task selections before the server call, so nothing from a previous task
-        /// survives while the new info is loading. variantList is cleared here too, so
-        /// CanUseVariant stays false until the new variants arrive.
+        /// survives while the new info is loading: neither a confirmed attendance nor the cached
+        /// serial numbers of another part. variantList is cleared here too, so CanUseVariant
+        /// stays false until the new variants arrive.
         /// </summary>
         private void LoadTaskInfo(string taskId)
         {
@@ -453,6 +454,8 @@ namespace Lantano.Maintenance.Core.ViewModels
             locationItem = null;
             NewLocationItem = null;
             attendPlace = null;
+            AttendConfirmed = false;
+            serialNoList.Clear();
             variantList.Clear();
 
             Action load = async () =>
@@ -597,7 +600,7 @@ namespace Lantano.Maintenance.Core.ViewModels
                 // A dot typed on the keypad is turned into the culture's decimal separator before
                 // parsing; for example, "2.5" becomes "2,5" under a comma culture. TryParse uses
                 // the current culture. Negative values are rejected, and zero is accepted.
-                text = text.Replace(".", NumberFormatInfo.CurrentInfo.CurrencyDecimalSeparator);
+                text = text.Replace(".", NumberFormatInfo.CurrentInfo.NumberDecimalSeparator);
                 double n;
                 if (!double.TryParse(text, out n) || n < 0)
                 {

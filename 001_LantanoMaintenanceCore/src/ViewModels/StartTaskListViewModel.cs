@@ -25,10 +25,14 @@ namespace Lantano.Maintenance.Core.ViewModels
 			suggestions = Settings.StartTaskSuggestions.Split(new[] { '\t' }, StringSplitOptions.RemoveEmptyEntries).ToList();
 			AsyncLoad = async initializing =>
 			{
+				// Each load takes a number; a load overtaken by a newer one stops after its await,
+				// so only the newest fills the lists.
+				int load = ++loadCount;
 				IsLoading = true;
 				try
 				{
 					await Service.CheckAccessibility();
+					if (load != loadCount) return;
 
 					OrderItems.Clear();
 					CoactionItems.Clear();
@@ -40,6 +44,7 @@ namespace Lantano.Maintenance.Core.ViewModels
 
 
 					XElement root = await Service.GetCoactionList(FilterByText);
+					if (load != loadCount) return;
 					foreach (XElement xrow in root.Elements("row"))
 					{
 						var task = new StartTaskEntity(xrow, true, showMethod, this)
@@ -69,6 +74,7 @@ namespace Lantano.Maintenance.Core.ViewModels
 					coactionCount = root.AttributeAsInt("TotalCount");
 
 					root = await Service.GetOrderList(FilterByText);
+					if (load != loadCount) return;
 					foreach (XElement xrow in root.Elements("row"))
 					{
 						var task = new StartTaskEntity(xrow, false, showMethod, this)
@@ -106,12 +112,13 @@ namespace Lantano.Maintenance.Core.ViewModels
 				}
 				finally
 				{
-					IsLoading = false;
+					if (load == loadCount) IsLoading = false;
 				}
 			};
 		}
 
 		private readonly Action<bool> AsyncLoad;
+		private int loadCount;
 
 		public override void Refresh(bool isNew)
 		{

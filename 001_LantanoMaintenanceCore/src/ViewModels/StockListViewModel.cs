@@ -16,6 +16,7 @@ namespace Lantano.Maintenance.Core.ViewModels
         public ObservableCollection<StockEntity> ListItems { get; } = new ObservableCollection<StockEntity>();
 
         private readonly System.Action<bool> AsyncLoad;
+        private int loadCount;
 
         public StockListViewModel()
         {
@@ -23,14 +24,17 @@ namespace Lantano.Maintenance.Core.ViewModels
             // blank setting gives an empty list.
             suggestions = Settings.StackSuggestions.Split(new[] {'\t'}, System.StringSplitOptions.RemoveEmptyEntries).ToList();
 
-            // Async lambda stored as an Action, so callers cannot await it and overlapping loads
-            // can interleave their Clear and Add calls.
+            // Async lambda stored as an Action, so callers cannot await it. Each load takes a
+            // number; a load overtaken by a newer one stops after its await, so overlapping loads
+            // do not interleave their Clear and Add calls.
             AsyncLoad = async (bool initializing) =>
             {
+                int load = ++loadCount;
                 IsLoading = true;
                 try
                 {
                     await Service.CheckAccessibility();
+                    if (load != loadCount) return;
 
                     // Cleared before fetching, so a failed request leaves the list empty rather
                     // than stale.
@@ -38,6 +42,7 @@ namespace Lantano.Maintenance.Core.ViewModels
                     await Service.CheckAccessibility();
                 
                     var dataResults = await Service.GetStockList(filterByText);
+                    if (load != loadCount) return;
                     // Each entity gets a callback that opens the stock detail with its id.
                     System.Action<string> action = (id) => ShowViewModelEx<StockDetailViewModel>(new { id = id });
                     foreach (var data in dataResults)
@@ -52,7 +57,7 @@ namespace Lantano.Maintenance.Core.ViewModels
                 }
                 finally
                 {
-                    IsLoading = false;
+                    if (load == loadCount) IsLoading = false;
                 }
             };
         }
