@@ -118,7 +118,7 @@ namespace Lantano.Maintenance.Droid
 
                     // Notification on tap
                     Intent notifAct = new(context, typeof(NotifyActivity));
-                    notifAct.SetFlags(ActivityFlags.ClearTask);
+                    notifAct.SetFlags(ActivityFlags.NewTask | ActivityFlags.ClearTask);
                     notifAct.PutExtra("id", task.ID);
 
                     PendingIntent notifPenIntent = PendingIntent.GetActivity(context, id, notifAct, 0);

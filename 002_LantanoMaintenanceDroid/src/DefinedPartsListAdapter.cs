@@ -33,7 +33,9 @@ namespace Lantano.Maintenance.Droid
 
 		public override View GetView(int position, View convertView, ViewGroup parent)
 		{
-			View view = convertView;
+			// A recycled row is bound to the item it showed before, so every row is inflated and
+			// bound to its own item.
+			View view = null;
 			if (view == null)
 			{
 				var inflater = (LayoutInflater)context.GetSystemService("layout_inflater");
@@ -51,6 +53,8 @@ namespace Lantano.Maintenance.Droid
 						dcOwner.BindingContext.DataContext = item;
 						dcOwners[item] = dcOwner;
 					}
+					else
+						dcOwner.BindingContext.ClearAllBindings();
 
 					var bindingSet = dcOwner.CreateBindingSet<ItemBindingContextOwner, DefinedPartEntity>();
 

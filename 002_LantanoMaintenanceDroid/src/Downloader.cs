@@ -26,15 +26,18 @@ namespace Lantano.Maintenance.Droid
                 Java.Net.URLConnection urlConnection = url.OpenConnection();
                 urlConnection.Connect();
 
+                // The length is -1 when the server does not send it; the stream then keeps its
+                // default buffer and no progress is reported.
                 int totalSize = urlConnection.ContentLength;
-                Java.IO.BufferedInputStream inStream = new(url.OpenStream(), totalSize);
+                Java.IO.BufferedInputStream inStream = totalSize > 0 ? new(url.OpenStream(), totalSize) : new(url.OpenStream());
 
                 Java.IO.FileOutputStream outStream = new(Path.Combine(SDCardRoot.AbsolutePath, fileName));
                 byte[] buffer = new byte[1024];
                 while ((bytesRead = inStream.Read(buffer)) != -1)
                 {
                     progress += bytesRead;
-                    setProgress(Convert.ToInt32((Convert.ToDouble(progress) / totalSize) * 100));
+                    if (totalSize > 0)
+                        setProgress(Convert.ToInt32((Convert.ToDouble(progress) / totalSize) * 100));
                     outStream.Write(buffer, 0, bytesRead);
                 }
 

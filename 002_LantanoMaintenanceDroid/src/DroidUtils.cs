@@ -167,9 +167,8 @@ namespace Lantano.Maintenance.Droid
                             Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryDownloads).AbsolutePath, 
                             entity.LocalFileName);
                         // The extension is taken without its dot and lowercased. A name with no
-                        // extension makes Substring(1) throw. An unknown extension gives a null
-                        // MIME type.
-                        string mimeType = MimeTypeMap.Singleton.GetMimeTypeFromExtension(System.IO.Path.GetExtension(entity.LocalFileName).Substring(1).ToLower());
+                        // extension, like an unknown extension, gives a null MIME type.
+                        string mimeType = MimeTypeMap.Singleton.GetMimeTypeFromExtension(System.IO.Path.GetExtension(entity.LocalFileName).TrimStart('.').ToLower());
 
                         // Only a fresh download is registered with DownloadManager, with a
                         // notification and media scanning. This keeps a reopened file from being
@@ -281,9 +280,10 @@ namespace Lantano.Maintenance.Droid
                             {
                                 ad.Dismiss();
 
-                                // The extension is passed without its leading dot.
+                                // The extension is passed without its leading dot; a name with no
+                                // extension gives an empty one.
                                 var dmsItm = DmsEntity.UploadFile(parentId, Path.GetFileNameWithoutExtension(pickedFile.FileName),
-                                                                Path.GetExtension(pickedFile.FileName).Substring(1),
+                                                                Path.GetExtension(pickedFile.FileName).TrimStart('.'),
                                                                 fileData,
                                                                 (DmsEntity itm) =>
                                                                 {

@@ -77,6 +77,8 @@ namespace Java.IO
 
         public BufferedInputStream(Stream @in, int size) { stream = new BufferedStream(@in, Math.Max(size, 1)); }
 
+        public BufferedInputStream(Stream @in) : this(@in, 8192) { }
+
         /// <summary>Bytes read, or -1 at the end of the stream.</summary>
         public int Read(byte[] buffer)
         {

@@ -74,6 +74,12 @@ namespace LantanoMaintenance.DeviceTests
             Assert.Contains("2. dmsName \"druhy.jpg\"", Do("show"));
             Assert.Contains(Plant.T("documents"), d => (string)d.Attribute("Name") == "druhy" && (string)d.Attribute("ParentID") == MeterWork);
             Assert.Equal(2, Plant.T("documents").Count(d => (string)d.Attribute("ParentID") == MeterWork));
+
+            // A picture named without an extension is uploaded as well.
+            Do("tap UploadDmsButton");
+            Do("file " + Picture("sken", 1000));
+            Assert.Contains("toast: \"Soubor sken", Do("dialog 1"));
+            Assert.Contains(Plant.T("documents"), d => (string)d.Attribute("Name") == "sken" && (string)d.Attribute("FileExt") == "");
         }
 
         [Fact]

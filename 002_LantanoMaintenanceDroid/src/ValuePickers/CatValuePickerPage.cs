@@ -60,6 +60,7 @@ namespace Lantano.Maintenance.Droid.ValuePickers
       // Copies the static handoff into the instance, so later PickValue calls do not change this
       // page's params.
       param = tempParam;
+      if (param == null) { Finish(); return; }
 
       scanner = new MobileBarcodeScanner();
 
@@ -184,7 +185,7 @@ namespace Lantano.Maintenance.Droid.ValuePickers
         // views.
         scanner.Scan(this, MobileBarcodeScanningOptions.Default).ContinueWith(t =>
         {
-          RunOnUiThread(() => HandleScanResult(t.Result));
+          RunOnUiThread(() => HandleScanResult(t.IsCompletedSuccessfully ? t.Result : null));
         });
       };
 
@@ -204,11 +205,13 @@ namespace Lantano.Maintenance.Droid.ValuePickers
 
       filter.KeyPress += (sender, args) =>
       {
-        // Enter runs the search instead of inserting a newline; all other keys pass through.
+        // Enter runs the search, once on key down, instead of inserting a newline; all other
+        // keys pass through.
         if (args.KeyCode == Keycode.Enter)
         {
           args.Handled = true;
-          SearchCatalog();
+          if (args.Event.Action == KeyEventActions.Down)
+            SearchCatalog();
         }
         else
         {

@@ -113,6 +113,9 @@ namespace Lantano.Maintenance.Droid.ValuePickers
             // Copied in OnCreate so this instance keeps its parameters even if tempParam is later
             // replaced.
             param = tempParam;
+            // After the process was restored the static handover is empty and no caller waits
+            // for a value, so the picker closes.
+            if (param == null) { Finish(); return; }
             SetContentView(Resource.Layout.view_CirValuePickerPage);
 
             ImageView b = FindViewById<ImageView>(Resource.Id.IDSearchButton);
@@ -147,11 +150,12 @@ namespace Lantano.Maintenance.Droid.ValuePickers
                 => { 
                     if (args.KeyCode == Keycode.Enter)
                     {
-                        // Enter is consumed to start a search; all other keys go on to the text
-                        // field.
+                        // Enter is consumed to start a search, once, on key down; all other keys
+                        // go on to the text field.
                         args.Handled = true;
 
-                        SearchCir();
+                        if (args.Event.Action == KeyEventActions.Down)
+                            SearchCir();
                     }
                     else
                     {

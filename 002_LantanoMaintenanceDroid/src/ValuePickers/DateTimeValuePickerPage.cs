@@ -31,6 +31,7 @@ namespace Lantano.Maintenance.Droid.ValuePickers
         {
             base.OnCreate(bundle);
             param = tempParam;
+            if (param == null) { Finish(); return; }
             SetContentView(Resource.Layout.PickDateTimeValue);
             Title = Resources.GetString(Resource.String.picker_input) + param.CaptionPart;
 

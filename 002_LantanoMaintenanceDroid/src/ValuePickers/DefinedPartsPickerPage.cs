@@ -47,6 +47,7 @@ namespace Lantano.Maintenance.Droid.ValuePickers
         {
             base.OnCreate(bundle);
             param = tempParam;
+            if (param == null) { Finish(); return; }
             list = (IList<DefinedPartEntity>)((IListValuePickerSource)param.ValueSource).GetItemsSource(param.ValueName);
             SetContentView(Resource.Layout.PickDefinedParts);
             Title = Resources.GetString(Resource.String.picker_parts);
@@ -118,7 +119,7 @@ namespace Lantano.Maintenance.Droid.ValuePickers
             else if (String.Compare(valueName, "Quantity", StringComparison.OrdinalIgnoreCase) == 0)
             {
                 // Parsed as the part quantities elsewhere: '.' stands for the decimal separator, no negatives.
-                if (!double.TryParse(((string)value).Replace(".", NumberFormatInfo.CurrentInfo.CurrencyDecimalSeparator), out double qty) || qty < 0)
+                if (!double.TryParse(((string)value).Replace(".", NumberFormatInfo.CurrentInfo.NumberDecimalSeparator), out double qty) || qty < 0)
                     return new ValuePickerResult(false, CoreUtils.LocalizedStrings.NaN);
                 editedItem.Quantity = qty;
             }

@@ -42,6 +42,7 @@ namespace Lantano.Maintenance.Droid.ValuePickers
         {
             base.OnCreate(bundle);
             param = tempParam;
+            if (param == null) { Finish(); return; }
             source = (IListValuePickerSource)param.ValueSource;
             SetContentView(Resource.Layout.PickListValue);
             Title = Resources.GetString(Resource.String.picker_select) + param.CaptionPart;
@@ -60,9 +61,9 @@ namespace Lantano.Maintenance.Droid.ValuePickers
 
             FindViewById<EditText>(Resource.Id.filter).KeyPress += (sender, args) =>
             {
-                // Enter starts the search; other keys go on to the text field.
+                // Enter starts the search, once on key down; other keys go on to the text field.
                 args.Handled = args.KeyCode == Keycode.Enter;
-                if (args.Handled)
+                if (args.Handled && args.Event.Action == KeyEventActions.Down)
                     Search();
             };
 

@@ -36,6 +36,7 @@ namespace Lantano.Maintenance.Droid.ValuePickers
         {
             base.OnCreate(bundle);
             param = tempParam;
+            if (param == null) { Finish(); return; }
             SetContentView(Resource.Layout.PickMetricsValue);
             Title = Resources.GetString(Resource.String.picker_metrics);
 

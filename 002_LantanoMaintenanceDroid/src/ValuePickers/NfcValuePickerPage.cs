@@ -34,6 +34,7 @@ namespace Lantano.Maintenance.Droid.ValuePickers
         {
             base.OnCreate(bundle);
             param = tempParam;
+            if (param == null) { Finish(); return; }
             SetContentView(Resource.Layout.PickNfcValue);
             Title = param.CaptionPart;
             FindViewById<TextView>(Resource.Id.infoText).Text = param.ValueSource.GetValue(param.ValueName) as string;

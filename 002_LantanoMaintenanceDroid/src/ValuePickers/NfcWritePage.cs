@@ -206,20 +206,23 @@ namespace Lantano.Maintenance.Droid.ValuePickers
         DroidUtils.SetButtonEnabled(this, true, writeButton, Resource.Drawable.toolbar_nfc);
 
         // Загрузка пути для заводской детали.
+        // The path is shown only if the part is still the target when it arrives.
+        string partId = selectedId;
         Action loadPath = async () =>
         {
           string path;
 
           try
           {
-            path = await CoreUtils.GetItemPath(selectedId);
+            path = await CoreUtils.GetItemPath(partId);
           }
           catch
           {
             path = String.Empty;
           }
 
-          forPathButton.Text = path;
+          if (partId == selectedId)
+            forPathButton.Text = path;
         };
 
         loadPath();

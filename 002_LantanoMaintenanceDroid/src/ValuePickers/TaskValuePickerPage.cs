@@ -53,6 +53,7 @@ namespace Lantano.Maintenance.Droid.ValuePickers
         {
             base.OnCreate(bundle);
             param = tempParam;
+            if (param == null) { Finish(); return; }
             scanner = new MobileBarcodeScanner();
             SetContentView(Resource.Layout.PickTaskValue);
             Title = Resources.GetString(PartOnly ? Resource.String.select_defined_part : Resource.String.picker_task);
@@ -87,7 +88,7 @@ namespace Lantano.Maintenance.Droid.ValuePickers
                 {
                     RunOnUiThread(() =>
                     {
-                        if (!string.IsNullOrEmpty(t.Result?.Text))
+                        if (t.IsCompletedSuccessfully && !string.IsNullOrEmpty(t.Result?.Text))
                             OpenCode(t.Result.Text);
                     });
                 });

@@ -53,7 +53,8 @@ namespace Lantano.Maintenance.Droid.Views
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
             // Subscribed before inflation so busy and item changes raised while the layout is
-            // built are not missed; the handler guards against a missing parent activity.
+            // built are not missed, and unsubscribed in OnDestroyView; the handler guards against
+            // a missing parent activity.
             this.ParentTabActivity.ViewModel.PropertyChanged += this.ViewModelPropertyChanged;
             base.OnCreateView(inflater, container, savedInstanceState);
 
@@ -219,8 +220,8 @@ namespace Lantano.Maintenance.Droid.Views
                         return;
                     }
                     // The disabled look alone does not block taps, so the same flag is checked
-                    // again here.
-                    if (!this.ViewModel.Item.ShowSerialNo)
+                    // again here; no item loaded counts as disabled.
+                    if (!(this.ViewModel.Item?.ShowSerialNo ?? false))
                     {
                         return;
                     }
@@ -269,7 +270,7 @@ namespace Lantano.Maintenance.Droid.Views
                     {
                         return;
                     }
-                    if (this.ViewModel.Item.CanChangeLocation)
+                    if (this.ViewModel.Item?.CanChangeLocation ?? false)
                     {
                         if (!this.ViewModel.MainViewModel.IsBusy)
                         {
@@ -375,7 +376,7 @@ namespace Lantano.Maintenance.Droid.Views
                                 this.ParentTabActivity.RunOnUiThread(
                                     () =>
                                         {
-                                            this.ViewModel.Item.SetValue("Attendance", t.Result?.Text);
+                                            this.ViewModel.Item.SetValue("Attendance", t.IsCompletedSuccessfully ? t.Result?.Text : null);
                                         });
                             });
                 }
@@ -393,10 +394,18 @@ namespace Lantano.Maintenance.Droid.Views
             return this.view;
         }
 
+        /// <summary>
+        /// The view is made again each time the tab is shown, so the handler added with it goes with it.
+        /// </summary>
+        public override void OnDestroyView()
+        {
+            this.ParentTabActivity.ViewModel.PropertyChanged -= this.ViewModelPropertyChanged;
+            base.OnDestroyView();
+        }
+
         private void ViewModelPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
-            // The handler stays subscribed after the fragment is detached, so events arriving then
-            // are ignored.
+            // Events arriving once the fragment is detached from its activity are ignored.
             if (this.ParentTabActivity == null)
             {
                 return;

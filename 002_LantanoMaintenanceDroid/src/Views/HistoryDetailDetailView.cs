@@ -91,6 +91,15 @@ namespace Lantano.Maintenance.Droid.Views
             return view;
         }
 
+        /// <summary>
+        /// The view is made again each time the tab is shown, so the handler added with it goes with it.
+        /// </summary>
+        public override void OnDestroyView()
+        {
+            ParentTabActivity.ViewModel.PropertyChanged -= ViewModelPropertyChanged;
+            base.OnDestroyView();
+        }
+
         private void ViewModelPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
 			// Event can arrive after the fragment is detached from its activity, when there is

@@ -80,7 +80,7 @@ namespace Lantano.Maintenance.Droid.Views
                 // RunOnUiThread before any view is touched.
                 scanner.Scan(this, MobileBarcodeScanningOptions.Default).ContinueWith(t =>
                 {
-                    RunOnUiThread(() => HandleScanResult(t.Result));
+                    RunOnUiThread(() => HandleScanResult(t.IsCompletedSuccessfully ? t.Result : null));
                 });
             };
 
@@ -107,6 +107,9 @@ namespace Lantano.Maintenance.Droid.Views
                 // Keyboard is not popped on recreation, only when the user opens the box.
                 SetSearchBoxVisible(visibleState, false);
             }
+            else
+                // A new screen starts with the box hidden, whatever an earlier one left here.
+                visibleState = VisibleState.Hidden;
         }
 
         /// <summary>
@@ -194,11 +197,12 @@ namespace Lantano.Maintenance.Droid.Views
         // Keyevents for search box
         private void SearchEdit_KeyPress(object sender, View.KeyEventArgs e)
         {
-            // Enter runs the search; every other key is left unhandled so the text box still
-            // receives it.
+            // Enter runs the search once, on key down; every other key is left unhandled so the
+            // text box still receives it.
             if (e.KeyCode == Keycode.Enter)
             {
-                DoSearch();
+                if (e.Event.Action == KeyEventActions.Down)
+                    DoSearch();
             }
             else
             {

@@ -56,8 +56,8 @@ namespace Lantano.Maintenance.Droid.Views
 				{
 					this.RunOnUiThread(() =>
 					{
-						// t.Result throws if the scan task faulted or was cancelled.
-						HandleScanResult(t.Result);
+						// A scan that faulted or was cancelled has no result.
+						HandleScanResult(t.IsCompletedSuccessfully ? t.Result : null);
 					});
 				});
 			};
@@ -68,6 +68,9 @@ namespace Lantano.Maintenance.Droid.Views
 				searchEdit.Text = searchedText;
 				SetSearchBoxVisible(true);
 			}
+			else
+				// A new screen starts with the box hidden, whatever an earlier one left here.
+				searchBoxVisible = false;
 		}
 
 		protected override void OnViewModelSet()
@@ -140,7 +143,9 @@ namespace Lantano.Maintenance.Droid.Views
 		{
 			if (e.KeyCode == Keycode.Enter)
 			{
-				DoSearch();
+				// Enter searches once, on key down.
+				if (e.Event.Action == KeyEventActions.Down)
+					DoSearch();
 				return;
 			}
 			// Only Enter is consumed; every other key must fall through so the EditText still

@@ -63,7 +63,7 @@ namespace Lantano.Maintenance.Droid.Views
 									// back with RunOnUiThread before any view is touched.
 									this.scanner.Scan(this, MobileBarcodeScanningOptions.Default).ContinueWith(t =>
 										{
-											RunOnUiThread(() => HandleScanResult(t.Result));
+											RunOnUiThread(() => HandleScanResult(t.IsCompletedSuccessfully ? t.Result : null));
 										});
 								};
 
@@ -99,6 +99,9 @@ namespace Lantano.Maintenance.Droid.Views
                 // No keyboard on restore, so the soft keyboard does not pop up on rotation.
                 SetSearchBoxVisible(visibleState, false);
             }
+            else
+                // A new screen starts with the box hidden, whatever an earlier one left here.
+                visibleState = VisibleState.Hidden;
 		}
 
 		protected override void OnViewModelSet()
@@ -203,7 +206,9 @@ namespace Lantano.Maintenance.Droid.Views
 			// Any other key is left unhandled so normal typing still reaches the edit box.
 			if (e.KeyCode == Keycode.Enter)
 			{
-				this.DoSearch();
+				// Enter searches once, on key down.
+				if (e.Event.Action == KeyEventActions.Down)
+					this.DoSearch();
 			}
 			else
 				e.Handled = false;

@@ -31,8 +31,8 @@ namespace Lantano.Maintenance.Droid.Views
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
-            // Subscribed before the view exists; the handler returns early while ParentTabActivity
-            // is null. It is never unsubscribed, so each OnCreateView adds one more handler.
+            // Subscribed before the view exists, and unsubscribed in OnDestroyView; the handler
+            // returns early while ParentTabActivity is null.
             ParentTabActivity.ViewModel.PropertyChanged += ViewModelPropertyChanged;
             base.OnCreateView(inflater, container, savedInstanceState);
             // The view is kept in a field because the change handlers look up buttons through it
@@ -92,11 +92,20 @@ namespace Lantano.Maintenance.Droid.Views
                 // The scan task completes off the UI thread, so the result is marshalled back
                 // before any view or dialog is touched.
                 scanner.Scan(ParentTabActivity, MobileBarcodeScanningOptions.Default).ContinueWith(t => {
-                    ParentTabActivity.RunOnUiThread(() => HandleScanResult(t.Result));
+                    ParentTabActivity.RunOnUiThread(() => HandleScanResult(t.IsCompletedSuccessfully ? t.Result : null));
                 });
             };
 
             return view;
+        }
+
+        /// <summary>
+        /// The view is made again each time the tab is shown, so the handler added with it goes with it.
+        /// </summary>
+        public override void OnDestroyView()
+        {
+            ParentTabActivity.ViewModel.PropertyChanged -= ViewModelPropertyChanged;
+            base.OnDestroyView();
         }
 
         void Edit_AfterTextChanged(object sender, AfterTextChangedEventArgs e)

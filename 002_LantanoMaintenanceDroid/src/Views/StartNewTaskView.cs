@@ -197,7 +197,7 @@ namespace Lantano.Maintenance.Droid.Views
                     scanner.Scan(this, MobileBarcodeScanningOptions.Default).ContinueWith(t =>
                     {
                         // A cancelled scan passes a null text to the view model.
-                        RunOnUiThread(() => ViewModel.SetValue("Attendance", t.Result?.Text));
+                        RunOnUiThread(() => ViewModel.SetValue("Attendance", t.IsCompletedSuccessfully ? t.Result?.Text : null));
                     });
                 }
                 else

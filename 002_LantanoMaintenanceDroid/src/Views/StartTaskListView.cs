@@ -70,6 +70,9 @@ namespace Lantano.Maintenance.Droid.Views
 					et.Text = ViewModel.FilterByText;
 				SetSearchBoxVisible(visibleState, false);
 			}
+			else
+				// A new screen starts with the box hidden, whatever an earlier one left here.
+				visibleState = VisibleState.Hidden;
 		}
 
 		protected override void OnViewModelSet() {
@@ -93,7 +96,7 @@ namespace Lantano.Maintenance.Droid.Views
                 scanner.BottomText = Resources.GetString(Resource.String.scanhintbottom);
                 // The scan finishes off the UI thread, so its result is marshalled back before any
                 // view is touched.
-                scanner.Scan(this, MobileBarcodeScanningOptions.Default).ContinueWith(t => RunOnUiThread(() => HandleScanResult(t.Result)));
+                scanner.Scan(this, MobileBarcodeScanningOptions.Default).ContinueWith(t => RunOnUiThread(() => HandleScanResult(t.IsCompletedSuccessfully ? t.Result : null)));
             };
 
 			var startMaintenanceButton = FindViewById<Button>(Resource.Id.startMaintenanceButton);
@@ -154,7 +157,9 @@ namespace Lantano.Maintenance.Droid.Views
 
 		private void SearchEdit_KeyPress(object sender, View.KeyEventArgs e) {
 			if (e.KeyCode == Keycode.Enter) {
-				DoSearch();
+				// Enter searches once, on key down.
+				if (e.Event.Action == KeyEventActions.Down)
+					DoSearch();
 				return;
 			}
 			e.Handled = false;
@@ -226,7 +231,7 @@ namespace Lantano.Maintenance.Droid.Views
                     scanner.TopText = Resources.GetString(Resource.String.scanhint);
                     scanner.BottomText = Resources.GetString(Resource.String.scanhintbottom);
                     // A cancelled scan passes null to the Attendance value.
-                    scanner.Scan(this, MobileBarcodeScanningOptions.Default).ContinueWith(t => RunOnUiThread(() => { ViewModel.SetValue("Attendance", t.Result?.Text); }));
+                    scanner.Scan(this, MobileBarcodeScanningOptions.Default).ContinueWith(t => RunOnUiThread(() => { ViewModel.SetValue("Attendance", t.IsCompletedSuccessfully ? t.Result?.Text : null); }));
 				}
 				else
 					NfcValuePickerPage.PickValue(this, new ValuePickerParams(ViewModel, "Attendance") { CaptionPart = Resources.GetString(Resource.String.attendance) });

@@ -69,6 +69,9 @@ namespace Lantano.Maintenance.Droid.Views
 					et.Text = ViewModel.FilterByText;
 				SetSearchBoxVisible(visibleState, false);
 			}
+			else
+				// A new screen starts with the box hidden, whatever an earlier one left here.
+				visibleState = VisibleState.Hidden;
 		}
 
 		protected override void OnViewModelSet() {
@@ -84,7 +87,7 @@ namespace Lantano.Maintenance.Droid.Views
                 scanner.BottomText = Resources.GetString(Resource.String.scanhintbottom);
                 // The scan finishes off the UI thread, so its result is marshalled back before any
                 // view is touched.
-                scanner.Scan(this, MobileBarcodeScanningOptions.Default).ContinueWith(t => RunOnUiThread(() => HandleScanResult(t.Result)));
+                scanner.Scan(this, MobileBarcodeScanningOptions.Default).ContinueWith(t => RunOnUiThread(() => HandleScanResult(t.IsCompletedSuccessfully ? t.Result : null)));
             };
 
 			var searchButton = FindViewById<Button>(Resource.Id.searchButton);
@@ -115,7 +118,9 @@ namespace Lantano.Maintenance.Droid.Views
 
 		private void SearchEdit_KeyPress(object sender, View.KeyEventArgs e) {
 			if (e.KeyCode == Keycode.Enter) {
-				DoSearch();
+				// Enter searches once, on key down.
+				if (e.Event.Action == KeyEventActions.Down)
+					DoSearch();
 				return;
 			}
 			// Other keys are left unhandled so normal typing still reaches the text box.

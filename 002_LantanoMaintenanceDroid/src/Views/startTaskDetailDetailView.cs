@@ -114,7 +114,7 @@ namespace Lantano.Maintenance.Droid.Views
                         //Code to handle the result
                         ParentTabActivity.RunOnUiThread(() =>
                         {
-                            ViewModel.Item.SetValue("Attendance" , t.Result?.Text);
+                            ViewModel.Item.SetValue("Attendance" , t.IsCompletedSuccessfully ? t.Result?.Text : null);
                         });
                     });
                 }
@@ -125,6 +125,15 @@ namespace Lantano.Maintenance.Droid.Views
             SetStartButton();
 
             return view;
+        }
+
+        /// <summary>
+        /// The view is made again each time the tab is shown, so the handler added with it goes with it.
+        /// </summary>
+        public override void OnDestroyView()
+        {
+            ParentTabActivity.ViewModel.PropertyChanged -= ViewModelPropertyChanged;
+            base.OnDestroyView();
         }
 
         /// <summary>
