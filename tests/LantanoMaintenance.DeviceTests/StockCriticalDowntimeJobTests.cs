@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Xml.Linq;
 using Xunit;
@@ -82,8 +83,11 @@ namespace LantanoMaintenance.DeviceTests
             Assert.Equal("9c9c9c9c-9c9c-9c9c-9c9c-000000000002", (string)c.Attribute("ErrorTypeID"));
             Assert.Equal("Pohon vyměněn", (string)c.Attribute("Comment"));
 
-            // A new fault is saved only once machine, shift and error type are set.
-            Assert.Contains("saveButton Button \"Uložit\" disabled", Do("tap addCriticalButton"));
+            // A new fault is saved only once machine, shift and error type are set; its error time is now.
+            var before = DateTime.Now;
+            var s = Do("tap addCriticalButton");
+            Assert.Contains("saveButton Button \"Uložit\" disabled", s);
+            Assert.Contains(new[] { before, DateTime.Now }, t => s.Contains($"errorTimeText TextView \"{t:HH:mm}\""));
             Do("tap editMachine");
             Do("item listView 1");
             Do("tap editShift");
@@ -138,8 +142,10 @@ namespace LantanoMaintenance.DeviceTests
             Assert.Equal("d2d2d2d2-d2d2-d2d2-d2d2-000000000002", (string)d.Attribute("ClassifyByID"));
             Assert.Equal("Seřízeno", (string)d.Attribute("Note"));
 
-            // A new downtime is saved only once a node is set.
-            Assert.Contains("saveButton Button \"Uložit\" disabled", Do("tap addDowntimeButton"));
+            // A new downtime, from and till now, is saved only once a node is set.
+            screen = Do("tap addDowntimeButton");
+            Assert.Contains("saveButton Button \"Uložit\" disabled", screen);
+            Assert.DoesNotContain("01.01.0001", screen);
             Do("tap editNode");
             Do("item listView 1");
             Assert.Contains("saveButton Button \"Uložit\" enabled", Do("tap selectButton"));
