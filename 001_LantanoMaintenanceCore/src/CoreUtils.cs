@@ -36,11 +36,11 @@ namespace Lantano.Maintenance.Core
             return guid;
         }
 
-        public static double StringToDouble(String val, Double def = 0)
+        public static double StringToDouble(String value, Double def = 0)
         {
-            if (String.IsNullOrWhiteSpace(val))
+            if (String.IsNullOrWhiteSpace(value))
                 return def;
-            return Convert.ToDouble(val.Replace(".", NumberFormatInfo.CurrentInfo.NumberDecimalSeparator));
+            return Convert.ToDouble(value.Replace(".", NumberFormatInfo.CurrentInfo.NumberDecimalSeparator));
         }
 
         #region Bussiness logic
@@ -253,8 +253,8 @@ namespace Lantano.Maintenance.Core
                 {
                     IMmsWebService service = Mvx.Resolve<IMmsWebService>();
                     await service.CheckAccessibility();
-                    LocationItem li = await service.GetDefaultLocation(catID, serialNo);
-                    successed(li);
+                    LocationItem location = await service.GetDefaultLocation(catID, serialNo);
+                    successed(location);
                 }
                 catch
                 {
@@ -275,8 +275,8 @@ namespace Lantano.Maintenance.Core
                     List<LocationItem> list = new List<LocationItem>();
                     foreach (XElement el in children)
                     {
-                        LocationItem li = new LocationItem(el);
-                        list.Add(li);
+                        LocationItem location = new LocationItem(el);
+                        list.Add(location);
                     }
                     successed(list);
                 }
@@ -313,9 +313,9 @@ namespace Lantano.Maintenance.Core
                         var children = await service.GetLocationList(flag, catID, serialNo);
                         foreach (XElement el in children)
                         {
-                            LocationItem li = new LocationItem(el);
+                            LocationItem location = new LocationItem(el);
                             // A match returns without calling setLocation.
-                            if (li.ID == currentLocation.ID)
+                            if (location.ID == currentLocation.ID)
                             {
                                 return;
                             }
@@ -361,8 +361,8 @@ namespace Lantano.Maintenance.Core
                     List<Person> list = new List<Person>();
                     foreach (XElement el in children)
                     {
-                        Person li = new Person(el);
-                        list.Add(li);
+                        Person person = new Person(el);
+                        list.Add(person);
                     }
                     successed(list);
                 }

@@ -62,8 +62,7 @@ namespace Lantano.Maintenance.Core.Entities
                     shiftList.Clear();
                     foreach (var row in shiftListRows)
                     {
-                        var item = new Item(row);
-                        shiftList.Add(item);
+                        shiftList.Add(new Item(row));
                     }
 
                     successed();

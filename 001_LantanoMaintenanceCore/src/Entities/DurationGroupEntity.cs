@@ -12,9 +12,9 @@ namespace Lantano.Maintenance.Core.Entities
         private readonly int durationTotalMinutes;
         private readonly List<IDurationHolder> durationItems = new List<IDurationHolder>();
 
-        public DurationGroupEntity(string grouName, int durationTotalMinutes, List<FinishTaskEntity> items)
+        public DurationGroupEntity(string groupName, int durationTotalMinutes, List<FinishTaskEntity> items)
         {
-            GroupName = grouName;
+            GroupName = groupName;
             this.durationTotalMinutes = durationTotalMinutes;
 
             foreach (var item in items)
@@ -23,14 +23,14 @@ namespace Lantano.Maintenance.Core.Entities
                 durationItems.AddRange(item.DurationSelectedRelatedTaskList);
             }
 
-            // An empty item list divides by zero, so Duration becomes infinity or NaN and the
+            // An empty item list divides by zero, so minutesPerItem becomes infinity or NaN and the
             // FromMinutes call throws.
-            double Duration = (double)this.durationTotalMinutes / durationItems.Count;
+            double minutesPerItem = (double)this.durationTotalMinutes / durationItems.Count;
             // Rounded down to whole minutes, at least 1; 100 minutes over 3 items gives 33 each.
-            Duration = Duration < 1 ? 1 : Math.Floor(Duration);
+            minutesPerItem = minutesPerItem < 1 ? 1 : Math.Floor(minutesPerItem);
 
             foreach (var item in durationItems)
-                item.Duration = TimeSpan.FromMinutes(Duration);
+                item.Duration = TimeSpan.FromMinutes(minutesPerItem);
 
             ListItems = items;
         }

@@ -32,9 +32,9 @@ namespace Lantano.Maintenance.Core.Entities
             CirTask = row.AttributeAsString("CirTask");
 
             WorkTypeAndReason = row.AttributeAsString("WorkType");
-            var reason = row.AttributeAsString("WorkReason");
-            if (!string.IsNullOrEmpty(reason))
-                WorkTypeAndReason = WorkTypeAndReason + ", " + reason;
+            var attribute = row.AttributeAsString("WorkReason");
+            if (!string.IsNullOrEmpty(attribute))
+                WorkTypeAndReason = WorkTypeAndReason + ", " + attribute;
             Who = row.AttributeAsString("Who");
             Whom = row.AttributeAsString("Whom");
             Coordinator = row.AttributeAsString("Coord");
@@ -42,16 +42,16 @@ namespace Lantano.Maintenance.Core.Entities
             IsCoaction = row.AttributeAsBool("IsCoaction");
 
             Created = row.AttributeAsDateTimeString("WhenCreated") + ", " + row.AttributeAsString("WhoCreated");
-            // The reason local is reused for the update time and the category quantity.
-            reason = row.AttributeAsDateTimeString("WhenUpdated");
-            if (!string.IsNullOrEmpty(reason))
-                Updated = reason + ", " + row.AttributeAsString("WhoUpdated");
+            // The attribute local is reused for the update time and the category quantity.
+            attribute = row.AttributeAsDateTimeString("WhenUpdated");
+            if (!string.IsNullOrEmpty(attribute))
+                Updated = attribute + ", " + row.AttributeAsString("WhoUpdated");
 
             DocGroup = row.AttributeAsString("DocGroup");
-            reason = row.AttributeAsString("CatQty");
-            if (!string.IsNullOrEmpty(reason))
+            attribute = row.AttributeAsString("CatQty");
+            if (!string.IsNullOrEmpty(attribute))
             {
-                var catQty = CoreUtils.StringToDouble(reason, 0);
+                var catQty = CoreUtils.StringToDouble(attribute, 0);
                 CatQuantityText = catQty.ToString() + " " + row.AttributeAsString("CatQtyUom");
             }
             // Either flag gives a metrics reading, yet the object is built with IsMetricsReading

@@ -172,11 +172,11 @@ namespace Lantano.Maintenance.Core.Entities
         var code = (string)value;
         // The scanned tag code must match an approver's BarCode exactly. On failure, any earlier
         // approver stays.
-        var p = approvingPersonList.Where(p2 => p2.BarCode == code).FirstOrDefault();
-        if (p == null)
+        var person = approvingPersonList.Where(p => p.BarCode == code).FirstOrDefault();
+        if (person == null)
           return new ValuePickerResult(false, "Přiložený kód není od žádné ze schvalujících osob");
 
-        approveBy = p;
+        approveBy = person;
         OnPropertyChanged(nameof(Approved));
         OnPropertyChanged(nameof(ApproveBy));
         OnPropertyChanged("IsReady");

@@ -21,7 +21,7 @@ namespace Lantano.Maintenance.Core.Entities
         {
             // Only the first "row" element under the root is read; a reply without one leaves row
             // null and the first attribute read fails.
-            var row = (((XDocument.Parse(xml)).Root)).Element("row");
+            var row = XDocument.Parse(xml).Root.Element("row");
             IsOrder = row.AttributeAsBool("IsOrder");
             TaskID = row.AttributeAsString("TaskID");//GetTimtab ID
             DocNo = row.AttributeAsString("DocNo");

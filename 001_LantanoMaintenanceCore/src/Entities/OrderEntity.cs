@@ -33,14 +33,14 @@ namespace Lantano.Maintenance.Core.Entities
             Failure = row.AttributeAsInt("Failure");
 
             Quantity = row.AttributeAsInt("Quantity");
-            var c = row.AttributeAsInt("Coaction");
+            var coaction = row.AttributeAsInt("Coaction");
             // Coaction codes: 1 has coaction, 2 is a coaction, and any other value, including
             // missing, counts as none.
-            if (c == 1)
+            if (coaction == 1)
             {
                 Coaction = CoactionState.HasCoaction;
             }
-            else if (c == 2)
+            else if (coaction == 2)
             {
                 Coaction = CoactionState.IsCoaction;
             }

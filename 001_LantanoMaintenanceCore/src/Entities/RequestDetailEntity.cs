@@ -72,10 +72,10 @@ namespace Lantano.Maintenance.Core.Entities
             attribute = row.AttributeAsString("CatQty");
             if (!string.IsNullOrEmpty(attribute))
             {
-                double num = CoreUtils.StringToDouble(attribute, 0.0);
+                double catQty = CoreUtils.StringToDouble(attribute, 0.0);
                 // The catalog quantity is rounded to a whole number for display, e.g. "2.6" with
                 // "ks" gives "3 ks".
-                CatQuantityText = $"{Convert.ToInt32(num)} {row.AttributeAsString("CatQtyUom")}";
+                CatQuantityText = $"{Convert.ToInt32(catQty)} {row.AttributeAsString("CatQtyUom")}";
             }
 
             State = row.AttributeAsString("State");
@@ -299,8 +299,7 @@ namespace Lantano.Maintenance.Core.Entities
                     personList.Clear();
                     foreach (XElement element in resources)
                     {
-                        var person = new Person(element);
-                        personList.Add(person);
+                        personList.Add(new Person(element));
                     }
 
                     successed();

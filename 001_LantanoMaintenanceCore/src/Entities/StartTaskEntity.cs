@@ -20,8 +20,8 @@ namespace Lantano.Maintenance.Core.Entities
         public StartTaskEntity(XElement row, bool asCoaction, Action<string, bool> showViewModel, ViewModels.StartTaskListViewModel model)
         {
             this.model = model;
-            var sid = row.AttributeAsString("ID");
-            this.ID = sid;
+            var id = row.AttributeAsString("ID");
+            this.ID = id;
             this.AsCoaction = asCoaction;
             this.DocNo = row.AttributeAsString("DocNo");
             this.Priority = row.AttributeAsInt("Priority");
@@ -63,7 +63,7 @@ namespace Lantano.Maintenance.Core.Entities
             this.AttPlaceName = row.AttributeAsString("AttPlaceName");
             // The id and the mode are captured at construction, so the command always opens the
             // row as it was loaded.
-            this.ShowCommand = new MvxCommand(() => showViewModel(sid, asCoaction));
+            this.ShowCommand = new MvxCommand(() => showViewModel(id, asCoaction));
         }
 
         public string ID { get; private set; }
@@ -131,7 +131,7 @@ namespace Lantano.Maintenance.Core.Entities
                         return;
                     }
 
-                    async void doAsync()
+                    async void selectIfAllowed()
                     {
                         if (await this.model.CanSelectEntity(this))
                         {
@@ -140,7 +140,7 @@ namespace Lantano.Maintenance.Core.Entities
                         OnPropertyChanged(nameof(IsSelected));
                     }
 
-                    doAsync();
+                    selectIfAllowed();
 
                 }
                 else

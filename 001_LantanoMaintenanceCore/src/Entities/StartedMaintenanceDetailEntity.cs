@@ -37,53 +37,52 @@ namespace Lantano.Maintenance.Core.Entities
             this.ID = id;
             this.DocNo = row.AttributeAsString("DocNo");
             this.PriorityText = row.AttributeAsString("PriorityText");
-            var v = row.AttributeAsDateTimeString("Deadline");
+            var attribute = row.AttributeAsDateTimeString("Deadline");
             // With no deadline, DeadlineAndDowntime stays null; downtime is shown only next to a
             // deadline.
-            if (string.IsNullOrEmpty(v)) 
+            if (string.IsNullOrEmpty(attribute)) 
                 Deadline = "neurčeno";
             else
             {
-                Deadline = v;
+                Deadline = attribute;
                 DeadlineAndDowntime = Deadline;
-                v = row.AttributeAsString("Downtime");
-                if (!string.IsNullOrEmpty(v))
-                    DeadlineAndDowntime += ", " + v;
+                attribute = row.AttributeAsString("Downtime");
+                if (!string.IsNullOrEmpty(attribute))
+                    DeadlineAndDowntime += ", " + attribute;
             }
             
             this.StartTime = row.AttributeAsDateTimeString("StartTime");
             this.CirPath = row.AttributeAsString("CirPath");
             this.CirTask = row.AttributeAsString("CirTask");
             this.WorkTypeAndReason = row.AttributeAsString("WorkType");
-	        v = row.AttributeAsString("WorkReason");
-			if (!string.IsNullOrEmpty(v))
-				this.WorkTypeAndReason += ", " + v;
+	        attribute = row.AttributeAsString("WorkReason");
+			if (!string.IsNullOrEmpty(attribute))
+				this.WorkTypeAndReason += ", " + attribute;
             this.Who = row.AttributeAsString("Who");
             this.Whom = row.AttributeAsString("Whom");
             this.Coaction = row.AttributeAsString("Coaction");
             // Always joined with ", ", even when either part is empty.
             this.Created = row.AttributeAsDateTimeString("WhenCreated") + ", " + row.AttributeAsString("WhoCreated");
-            var d1 = row.AttributeAsDateTimeString("WhenUpdated");
+            var updated = row.AttributeAsDateTimeString("WhenUpdated");
             // Updated stays null when the order was never updated.
-            if (!string.IsNullOrEmpty(d1))
-                this.Updated = d1 + ", " + row.AttributeAsString("WhoUpdated");
+            if (!string.IsNullOrEmpty(updated))
+                this.Updated = updated + ", " + row.AttributeAsString("WhoUpdated");
             this.DocGroup = row.AttributeAsString("DocGroup");
-            var s = row.AttributeAsString("CatQty");
-            if (!string.IsNullOrEmpty(s))
+            var catQty = row.AttributeAsString("CatQty");
+            if (!string.IsNullOrEmpty(catQty))
             {
                 // Converts the quantity to a whole number, rounding to nearest via
                 // Convert.ToInt32, e.g. "2.6" gives "3 ks" when CatQtyUom is "ks".
-                var i = Convert.ToInt32(CoreUtils.StringToDouble(s));
-                this.CatQuantityText = i.ToString() + " " + row.AttributeAsString("CatQtyUom");
+                this.CatQuantityText = Convert.ToInt32(CoreUtils.StringToDouble(catQty)).ToString() + " " + row.AttributeAsString("CatQtyUom");
             }
             this.UndefCat = row.AttributeAsString("UndefCat");
             this.TaskId = row.AttributeAsString("TaskID");
             this.ParentId = row.AttributeAsString("ParentID");
-            v = row.AttributeAsString("Info");
-            if (string.IsNullOrEmpty(v))
+            attribute = row.AttributeAsString("Info");
+            if (string.IsNullOrEmpty(attribute))
                 Info = "žádná data k zobrazení";
             else
-                Info = v;
+                Info = attribute;
             this.Quantity = row.AttributeAsInt("Quantity");
         }
     }

@@ -37,10 +37,10 @@ namespace Lantano.Maintenance.Core.Entities
             this.Person = row.AttributeAsString("Person");
             // Code 1 means the order has joint work, 2 means it is joint work itself, any other
             // value means none.
-            var d = row.AttributeAsInt("Coaction");
-            if (d == 1)
+            var coaction = row.AttributeAsInt("Coaction");
+            if (coaction == 1)
                 this.Coaction = CoactionState.HasCoaction;
-            else if (d == 2)
+            else if (coaction == 2)
                 this.Coaction = CoactionState.IsCoaction;
             else
                 this.Coaction = CoactionState.NoCoaction;

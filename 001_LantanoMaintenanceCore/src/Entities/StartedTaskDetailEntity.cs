@@ -56,10 +56,10 @@ namespace Lantano.Maintenance.Core.Entities
             attribute = row.AttributeAsString("CatQty");
             if (!string.IsNullOrEmpty(attribute))
             {
-                double num = CoreUtils.StringToDouble(attribute, 0.0);
+                double catQty = CoreUtils.StringToDouble(attribute, 0.0);
                 // Unlike RequestDetailEntity, the number is not rounded and uses the default
                 // double formatting of the current culture.
-                CatQuantityText = num + " " + row.AttributeAsString("CatQtyUom");
+                CatQuantityText = catQty + " " + row.AttributeAsString("CatQtyUom");
             }
             UndefCat = row.AttributeAsString("UndefCat");
             TaskId = row.AttributeAsString("TaskID");

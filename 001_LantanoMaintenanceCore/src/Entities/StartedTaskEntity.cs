@@ -25,12 +25,12 @@ namespace Lantano.Maintenance.Core.Entities
             Person = row.AttributeAsString("Person");
             // The server code 1 maps to HasCoaction and 2 to IsCoaction; any other value,
             // including a missing one, means NoCoaction.
-            int num = row.AttributeAsInt("Coaction");
-            if (num == 1)
+            int coaction = row.AttributeAsInt("Coaction");
+            if (coaction == 1)
             {
                 Coaction = CoactionState.HasCoaction;
             }
-            else if (num == 2)
+            else if (coaction == 2)
             {
                 Coaction = CoactionState.IsCoaction;
             }

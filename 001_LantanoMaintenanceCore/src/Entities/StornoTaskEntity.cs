@@ -20,18 +20,18 @@ namespace Lantano.Maintenance.Core.Entities
 			this.DocNo = row.AttributeAsString("DocNo");
 			this.Priority = row.AttributeAsInt("Priority");
 			this.PriorityText = row.AttributeAsString("PriorityText");
-			string temp = row.AttributeAsDateTimeString("Deadline");
-			if (String.IsNullOrEmpty(temp))
+			string attribute = row.AttributeAsDateTimeString("Deadline");
+			if (String.IsNullOrEmpty(attribute))
 				this.Deadline = "neurčeno";
 			else
 			{
-				this.Deadline = temp;
+				this.Deadline = attribute;
 				// DeadlineAndDowntime stays null when there is no deadline. Downtime is only
 				// appended after a real deadline.
 				this.DeadlineAndDowntime = this.Deadline;
-				temp = row.AttributeAsString("Downtime");
-				if (!String.IsNullOrEmpty(temp))
-					this.DeadlineAndDowntime += ", " + temp;
+				attribute = row.AttributeAsString("Downtime");
+				if (!String.IsNullOrEmpty(attribute))
+					this.DeadlineAndDowntime += ", " + attribute;
 			}
 			this.StartTime = row.AttributeAsDateTimeString("StartTime");
 			this.CirPath = row.AttributeAsString("CirPath");
@@ -39,33 +39,33 @@ namespace Lantano.Maintenance.Core.Entities
 			this.Failure = row.AttributeAsInt("Failure");
 			this.WorkTypeChar = row.AttributeAsString("WorkTypeChar");
 			this.WorkTypeAndReason = row.AttributeAsString("WorkType");
-			temp = row.AttributeAsString("WorkReason");
-			if (!String.IsNullOrEmpty(temp))
-				this.WorkTypeAndReason += ", " + temp;
+			attribute = row.AttributeAsString("WorkReason");
+			if (!String.IsNullOrEmpty(attribute))
+				this.WorkTypeAndReason += ", " + attribute;
 			this.Who = row.AttributeAsString("Who");
 			this.Whom = row.AttributeAsString("Whom");
 			this.Coaction = row.AttributeAsString("Coaction");
 			this.Created = row.AttributeAsDateTimeString("WhenCreated") + ", " + row.AttributeAsString("WhoCreated");
-			temp = row.AttributeAsDateTimeString("WhenUpdated");
-			if (!String.IsNullOrEmpty(temp))
-				this.Updated = temp + ", " + row.AttributeAsString("WhoUpdated");
+			attribute = row.AttributeAsDateTimeString("WhenUpdated");
+			if (!String.IsNullOrEmpty(attribute))
+				this.Updated = attribute + ", " + row.AttributeAsString("WhoUpdated");
 			this.UndefCat = row.AttributeAsString("UndefCatName");
 			this.DocGroup = row.AttributeAsString("DocGroup");
 			this.Quantity = row.AttributeAsInt("Quantity");
-			temp = row.AttributeAsString("Info");
-			if (String.IsNullOrEmpty(temp))
+			attribute = row.AttributeAsString("Info");
+			if (String.IsNullOrEmpty(attribute))
 				this.Info = "žádná data k zobrazení";
 			else
-				this.Info = temp;
-			temp = row.AttributeAsString("CatQty");
-			if (!String.IsNullOrEmpty(temp))
+				this.Info = attribute;
+			attribute = row.AttributeAsString("CatQty");
+			if (!String.IsNullOrEmpty(attribute))
 			{
 				// CatQty is parsed with a fallback of 0 and rounded to even. For example, "12.7"
 				// with "kg" gives "13 kg" and "2.5" gives "2". A value outside the Int32 range
 				// throws OverflowException.
 				this.CatQuantityText = String.Format(
 					"{0} {1}",
-					Convert.ToInt32(CoreUtils.StringToDouble(temp, 0)),
+					Convert.ToInt32(CoreUtils.StringToDouble(attribute, 0)),
 					row.AttributeAsString("CatQtyUom"));
 			}
 			this.HasCoaction = row.AttributeAsBool("HasCoaction");
