@@ -147,9 +147,9 @@ namespace Lantano.Maintenance.Core.ViewModels
 			{
 				// Quantity must be a non-negative integer string; otherwise the value is rejected
 				// and nothing changes.
-				if (!int.TryParse((string)value, out var iq) || iq < 0)
+				if (!int.TryParse((string)value, out var quantity) || quantity < 0)
 					return new ValuePickerResult(false, "neplatná číselná hodnota");
-				DefinedPart.Quantity = iq;
+				DefinedPart.Quantity = quantity;
 				RaisePropertyChanged(() => DefinedPart);
 			}
 			else if (string.Compare(valueName, "WorkType", System.StringComparison.OrdinalIgnoreCase) == 0)

@@ -37,33 +37,33 @@ namespace Lantano.Maintenance.Core.ViewModels
                 {
                     await this.Service.CheckAccessibility();
 
-                    var xelement = await this.Service.GetCriticalDetail(id);
-                    this.Item = new CriticalDetailEntity(id, xelement);
+                    var row = await this.Service.GetCriticalDetail(id);
+                    this.Item = new CriticalDetailEntity(id, row);
 
                     var machinesList = await this.Service.GetMachineList();
 
-                    foreach (var tempItem in machinesList)
+                    foreach (var machineRow in machinesList)
                     {
-                        Item tmpI = new Item(tempItem);
-                        this.Item.AddMachine(tmpI);
+                        Item machine = new Item(machineRow);
+                        this.Item.AddMachine(machine);
                     }
 
                     //Shift
                     var shiftList = await this.Service.GetShiftList(this.Item.Machine?.ID, this.Item.ShiftId);
 
-                    foreach (var tempItem in shiftList)
+                    foreach (var shiftRow in shiftList)
                     {
-                        Item tmpI = new Item(tempItem);
-                        this.Item.AddShift(tmpI);
+                        Item shift = new Item(shiftRow);
+                        this.Item.AddShift(shift);
                     }
 
                     //ErrorType        
                     var errorList = await this.Service.GetErrorTypeList();
 
-                    foreach (var tempItem in errorList)
+                    foreach (var errorTypeRow in errorList)
                     {
-                        Item tmpI = new Item(tempItem);
-                        this.Item.AddErrorType(tmpI);
+                        Item errorType = new Item(errorTypeRow);
+                        this.Item.AddErrorType(errorType);
                     }
 
                     // Raised once after all option lists are filled, so the view binds to a

@@ -33,16 +33,16 @@ namespace Lantano.Maintenance.Core.ViewModels
 						}
 					};
 
-					foreach (var it in await Service.GetDowntimeReasonList())
+					foreach (var row in await Service.GetDowntimeReasonList())
 					{
-						var item = new Item(it);
-						Item.AddReason(item);
+						var reason = new Item(row);
+						Item.AddReason(reason);
 					}
 
-					foreach (var it in await Service.GetClassifyByList())
+					foreach (var row in await Service.GetClassifyByList())
 					{
-						var item = new Item(it);
-						Item.AddClassifyBy(item);
+						var classifyBy = new Item(row);
+						Item.AddClassifyBy(classifyBy);
 					}
 
 					// Raised after reasons and classifications are added, so bindings see complete

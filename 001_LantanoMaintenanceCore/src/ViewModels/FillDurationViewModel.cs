@@ -88,20 +88,20 @@ namespace Lantano.Maintenance.Core.ViewModels
                             if (EntityCache<FinishTaskEntity>.Instance.GetEntity(task.ID) == null) continue;
                             await Service.FinishMaintenance(task.ID, task.Quantity, task.DefinedPartID, task.VariantID, task.Note, task.CatQuantity, task.Duration, task.MetricsReadingValue, task.MetricsReadingReset, task.WorkType?.ID, task.WorkReason?.ID, task.Price, task.ApproveById, task.SerialNo, task.LocationItem?.ID, task.NewLocationItem?.ID, task.EndDowntime, task.TaskParts);
 
-                            foreach (var rTask in task.SelectedRelatedTaskList)
+                            foreach (var relatedTask in task.SelectedRelatedTaskList)
                             {
                                 // A related task with no defined parts is reported once with its
                                 // own variant and readings; otherwise there is one call per part,
                                 // with no variant, reading, work type or reason.
-                                if (rTask.DefinedPartList.Count == 0)                       
+                                if (relatedTask.DefinedPartList.Count == 0)                       
                                 {
-                                    await Service.FinishMaintenanceRelated(task.ID, rTask.ID, rTask.VariantID, null, null, rTask.Duration, rTask.MetricsReadingValue, rTask.MetricsReadingReset, rTask.Price, task.ApproveById, rTask.SerialNo, rTask.LocationItem?.ID, rTask.Note, rTask.WorkType?.ID, rTask.WorkReason?.ID, rTask.TaskParts, rTask.QuantityByTaskParts);
+                                    await Service.FinishMaintenanceRelated(task.ID, relatedTask.ID, relatedTask.VariantID, null, null, relatedTask.Duration, relatedTask.MetricsReadingValue, relatedTask.MetricsReadingReset, relatedTask.Price, task.ApproveById, relatedTask.SerialNo, relatedTask.LocationItem?.ID, relatedTask.Note, relatedTask.WorkType?.ID, relatedTask.WorkReason?.ID, relatedTask.TaskParts, relatedTask.QuantityByTaskParts);
                             }
                                 else
                                 {
-                                    foreach (var pItem in rTask.DefinedPartList)
+                                    foreach (var part in relatedTask.DefinedPartList)
                                     {
-                                        await Service.FinishMaintenanceRelated(task.ID, rTask.ID, null, pItem.ID, pItem.Quantity, pItem.Duration, null, false, pItem.Price, task.ApproveById, pItem.SerialNo, pItem.LocationItem?.ID, rTask.Note, null, null, rTask.TaskParts, rTask.QuantityByTaskParts);
+                                        await Service.FinishMaintenanceRelated(task.ID, relatedTask.ID, null, part.ID, part.Quantity, part.Duration, null, false, part.Price, task.ApproveById, part.SerialNo, part.LocationItem?.ID, relatedTask.Note, null, null, relatedTask.TaskParts, relatedTask.QuantityByTaskParts);
                                     }
                                 }
                             }

@@ -71,8 +71,7 @@ namespace Lantano.Maintenance.Core.ViewModels
                     {
                         MetricsReading reading = Item.MetricsReadingItem;
                         // The previous reading is fetched so the new one can be shown beside it.
-                        double prevValue = await Service.GetLastMetrics(Item.TaskId);
-                        reading.PrevValue = prevValue;
+                        reading.PrevValue = await Service.GetLastMetrics(Item.TaskId);
                     }
 
                     // Child models are linked only after loading, so their Item stays null until
@@ -118,8 +117,8 @@ namespace Lantano.Maintenance.Core.ViewModels
                     {
                         // Work types are built with "FirstChar" as the second argument; reasons
                         // and serial numbers are built without it.
-                        Item wt = new Item(x, "FirstChar");
-                        Item.WorkTypeList.Add(wt);
+                        Item workType = new Item(x, "FirstChar");
+                        Item.WorkTypeList.Add(workType);
                     }
 
                     successed();
@@ -302,20 +301,20 @@ namespace Lantano.Maintenance.Core.ViewModels
                             return;
                         }
 
-                        var el = await Service.GetTaskExtInfo(task.ID);
-                        var relatedTask = new RelatedTaskEntity(Item, el, true);
+                        var extInfo = await Service.GetTaskExtInfo(task.ID);
+                        var relatedTask = new RelatedTaskEntity(Item, extInfo, true);
                         if (relatedTask.HasTaskPart)
                         {
                             var list = await Service.GetTaskPartList(relatedTask.ID, String.Empty, false);
-                            foreach (XElement y in list)
-                                relatedTask.TaskPartList.Add(new TaskPartEntity(Item, y));
+                            foreach (XElement row in list)
+                                relatedTask.TaskPartList.Add(new TaskPartEntity(Item, row));
                         }
 
                         if (relatedTask.IsVariant)
                         {
                             var list = await Service.GetVariantList(relatedTask.ParentCirId);
-                            foreach (XElement y in list)
-                                relatedTask.VariantList.Add(new VariantItem(y));
+                            foreach (XElement row in list)
+                                relatedTask.VariantList.Add(new VariantItem(row));
                         }
 
                         // The related task is added only once its parts and variants are filled,

@@ -97,8 +97,7 @@ namespace Lantano.Maintenance.Core.ViewModels
 
                             if (task.LocationItem == null && task.ShowLocation && !task.IsStockIn && task.CanChangeLocation)
                             {
-                                var location = await Service.GetDefaultLocation(task.CatID, task.SerialNo);
-                                task.LocationItem = location;
+                                task.LocationItem = await Service.GetDefaultLocation(task.CatID, task.SerialNo);
                             }
 
                             if (task.ApproveNeeded)
@@ -112,8 +111,8 @@ namespace Lantano.Maintenance.Core.ViewModels
 
                             // Parts for the task itself are always loaded, also for stock-in or
                             // move tasks that skip related tasks.
-                            var taskPartListxx = await Service.GetTaskPartList(task.TaskId, task.ID, false);
-                            foreach (var tp in taskPartListxx)
+                            var ownTaskPartList = await Service.GetTaskPartList(task.TaskId, task.ID, false);
+                            foreach (var tp in ownTaskPartList)
                             {
                                 task.TaskPartList.Add(new TaskPartEntity(task, tp));
                             }

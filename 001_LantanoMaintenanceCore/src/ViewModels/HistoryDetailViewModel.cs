@@ -50,20 +50,20 @@ namespace Lantano.Maintenance.Core.ViewModels
 
           var list = await Service.GetDMSList(id);
           
-          var task = WorkInfo.Instance.ParentId == id ? WorkInfo.Instance.Item : null;
+          var dms = WorkInfo.Instance.ParentId == id ? WorkInfo.Instance.Item : null;
           
           foreach (var x in list)
           {
             var entity = new DmsEntity(x);
-            // Swap in the live entity of the task currently in progress for this record, so its
+            // Swap in the live entity of the document in progress for this record, so its
             // unsaved state is shown instead of the server copy.
-            if (entity.Id == task?.Id)
-              entity = task;
+            if (entity.Id == dms?.Id)
+              entity = dms;
             Item.DmsList.Add(entity);
           }
-          // The task in progress may not be on the server list yet; append it so it still appears.
-          if (task != null && !Item.DmsList.Any(e => e.Id == task.Id))
-            Item.DmsList.Add(task);
+          // The document in progress may not be on the server list yet; append it so it still appears.
+          if (dms != null && !Item.DmsList.Any(e => e.Id == dms.Id))
+            Item.DmsList.Add(dms);
 
           DetailViewModel.MainViewModel = this;
           DmsViewModel.MainViewModel = this;

@@ -48,10 +48,10 @@ namespace Lantano.Maintenance.Core.ViewModels
                     if (load != loadCount) return;
                     // Each entity gets a navigation callback that passes my, so the detail
                     // view knows which list the row came from.
-                    System.Action<string> action = (id) => ShowViewModelEx<HistoryDetailViewModel>(new { id = id, my = false });
+                    System.Action<string> showDetail = (id) => ShowViewModelEx<HistoryDetailViewModel>(new { id = id, my = false });
                     foreach (var history in otherHistories.Elements("row"))
                     {
-                        OtherHistoryItems.Add(new HistoryEntity(history, action));
+                        OtherHistoryItems.Add(new HistoryEntity(history, showDetail));
                     }
                     // TotalCount is read from the response, not counted from the rows, because the
                     // server may return only part of the matches.
@@ -59,10 +59,10 @@ namespace Lantano.Maintenance.Core.ViewModels
                 
                     var myHistories = await Service.GetHistoryList(true, filterByText);
                     if (load != loadCount) return;
-                    action = (id) => ShowViewModelEx<HistoryDetailViewModel>(new { id = id, my = true});
+                    showDetail = (id) => ShowViewModelEx<HistoryDetailViewModel>(new { id = id, my = true});
                     foreach (var history in myHistories.Elements("row"))
                     {
-                        MyHistoryItems.Add(new HistoryEntity(history, action));
+                        MyHistoryItems.Add(new HistoryEntity(history, showDetail));
                     }
                     myHistoryCount = myHistories.AttributeAsInt("TotalCount");
 

@@ -38,42 +38,42 @@ namespace Lantano.Maintenance.Core.ViewModels
 
 					var info = new StartInfoEntity(await Service.GetStartInfo());
 
-					int value = info.RequestCount;
+					int count = info.RequestCount;
 					Action showMethod = () => { ShowViewModelEx<RequestListViewModel>(null); };
-					RequestItem = new InfoItem(value, showMethod, Settings.AllowTranRequest);
+					RequestItem = new InfoItem(count, showMethod, Settings.AllowTranRequest);
 
-					value = info.OrderCount;
+					count = info.OrderCount;
 					showMethod = () => { ShowViewModelEx<StartTaskListViewModel>(null); };
-					StartItem = new InfoItem(value, showMethod, Settings.AllowTranStart);
+					StartItem = new InfoItem(count, showMethod, Settings.AllowTranStart);
 
-					value = info.ReportCount;
+					count = info.ReportCount;
 					showMethod = () => { ShowViewModelEx<FinishTaskListViewModel>(null); };
 					// The reports tile is enabled only when there are reports, so an empty list
 					// cannot be opened.
-					FinishItem = new InfoItem(value, showMethod, info.ReportCount > 0);
+					FinishItem = new InfoItem(count, showMethod, info.ReportCount > 0);
 
-					value = info.StartedCount;
+					count = info.StartedCount;
 					showMethod = () => { ShowViewModelEx<StartedTaskListViewModel>(null); };
 					// The started tile needs both a started task and the AllowStartedTran setting.
-					StartedItem = new InfoItem(value, showMethod, info.StartedCount > 0 && Settings.AllowStartedTran);
+					StartedItem = new InfoItem(count, showMethod, info.StartedCount > 0 && Settings.AllowStartedTran);
 
-					value = info.CriticalCount;
+					count = info.CriticalCount;
 					showMethod = () => { ShowViewModelEx<CriticalListViewModel>(null); };
-					CriticalItem = new InfoItem(value, showMethod, true);
+					CriticalItem = new InfoItem(count, showMethod, true);
 
-					value = info.DowntimeCount;
+					count = info.DowntimeCount;
 					showMethod = () => { ShowViewModelEx<DowntimeListViewModel>(null); };
-					DowntimeItem = new InfoItem(value, showMethod, true);
+					DowntimeItem = new InfoItem(count, showMethod, true);
 
 					// Stock and history have no count in StartInfoEntity, so their tiles always
 					// show 0.
-					value = 0;
+					count = 0;
 					showMethod = () => { ShowViewModelEx<StockListViewModel>(null); };
-					StockItem = new InfoItem(value, showMethod, true);
+					StockItem = new InfoItem(count, showMethod, true);
 
-					value = 0;
+					count = 0;
 					showMethod = () => { ShowViewModelEx<HistoryListViewModel>(null); };
-					HistoryItem = new InfoItem(value, showMethod, Settings.AllowHistory);
+					HistoryItem = new InfoItem(count, showMethod, Settings.AllowHistory);
 
 					IsProduction = info.IsProduction;
 

@@ -67,8 +67,8 @@ namespace Lantano.Maintenance.Core.ViewModels
                             var variantList = await service.GetVariantList(entity.ParentCirId);
                             foreach (var vItem in variantList)
                             {
-                                var var = new Item(vItem);
-                                entity.VariantList.Add(var);
+                                var variant = new Item(vItem);
+                                entity.VariantList.Add(variant);
                             }
                             entity.BindSelectedVariant();
                         }

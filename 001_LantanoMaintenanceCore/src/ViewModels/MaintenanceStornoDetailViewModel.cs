@@ -99,7 +99,7 @@ namespace Lantano.Maintenance.Core.ViewModels
             }
             // This runs without being awaited, so every failure is caught here and shown through
             // Error instead of reaching the caller.
-            async void Action()
+            async void Stop()
             {
                 try
                 {
@@ -121,7 +121,7 @@ namespace Lantano.Maintenance.Core.ViewModels
 
             // Busy is set before the call so it is already on while the first await is pending.
             IsBusy = true;
-            Action();
+            Stop();
         }
     }
 

@@ -44,18 +44,18 @@ namespace Lantano.Maintenance.Core.ViewModels
                 try
                 {
                     await service.CheckAccessibility(); // to pro lepsi reakci appky pri zruseni sitoveho pripojeni
-                    string result = new XElement("rows", await service.GetOrderDetail(id)).ToString();
-                    var item = new OrderDetailEntity(result);
+                    string xml = new XElement("rows", await service.GetOrderDetail(id)).ToString();
+                    var item = new OrderDetailEntity(xml);
 
                     // Approvers are fetched separately only when approval is needed and the order
                     // detail brought none.
                     if (item.ApproveNeeded && item.ApprovingPersonList.Count == 0)
                     {
                         var approvingPersonList = await service.GetApprovingPersonList(item.TaskID, true);
-                        foreach (var person in approvingPersonList)
+                        foreach (var element in approvingPersonList)
                         {
-                            Person newPerson = new Person(person);
-                            item.ApprovingPersonList.Add(newPerson);
+                            Person person = new Person(element);
+                            item.ApprovingPersonList.Add(person);
                         }
                     }
 

@@ -38,7 +38,7 @@ namespace Lantano.Maintenance.Core.ViewModels
 
             // An async lambda is used so Refresh can stay synchronous; errors are caught inside,
             // since nothing awaits the call.
-            Action wr = async () =>
+            Action load = async () =>
             {
                 try
                 {
@@ -58,10 +58,10 @@ namespace Lantano.Maintenance.Core.ViewModels
                     // then can one be picked.
                     if (this.Item.AllowEdit)
                     {
-                        foreach (XElement item in await this.Service.GetPriorityList())
+                        foreach (XElement element in await this.Service.GetPriorityList())
                         {
-                            Item it = new Item(item);
-                            this.Item.AddPriority(it);
+                            Item priority = new Item(element);
+                            this.Item.AddPriority(priority);
                         }
                     }
 
@@ -69,30 +69,30 @@ namespace Lantano.Maintenance.Core.ViewModels
                     {
                         // Variants come from the parent request's list, not from this request's
                         // id.
-                        foreach (XElement item in await this.Service.GetVariantList(this.Item.ParentCirId))
+                        foreach (XElement element in await this.Service.GetVariantList(this.Item.ParentCirId))
                         {
-                            VariantItem it = new VariantItem(item);
-                            this.Item.AddVariant(it);
+                            VariantItem variant = new VariantItem(element);
+                            this.Item.AddVariant(variant);
                         }
                     }
 
                     {
-                        var variantList = await this.Service.GetDMSList(this.id);
+                        var dmsList = await this.Service.GetDMSList(this.id);
                         // A document currently being worked on for this same request replaces the
                         // server copy with the same Id, so local changes stay visible.
-                        var im = WorkInfo.Instance.ParentId == this.id ? WorkInfo.Instance.Item : null;
-                        foreach (var i in variantList)
+                        var workingDms = WorkInfo.Instance.ParentId == this.id ? WorkInfo.Instance.Item : null;
+                        foreach (var element in dmsList)
                         {
-                            var item = new DmsEntity(i);
-                            if (item.Id == im?.Id)
-                                item = im;
-                            Item.DmsList.Add(item);
+                            var dms = new DmsEntity(element);
+                            if (dms.Id == workingDms?.Id)
+                                dms = workingDms;
+                            Item.DmsList.Add(dms);
                         }
                         // If that document is not on the server yet, it is appended so it is not
                         // lost from the list.
-                        if (im != null && !Item.DmsList.Any(e => e.Id == im.Id))
+                        if (workingDms != null && !Item.DmsList.Any(e => e.Id == workingDms.Id))
                         {
-                            Item.DmsList.Add(im);
+                            Item.DmsList.Add(workingDms);
                         }
                     }
                     // The children are linked only after the entity is complete, so their Item
@@ -113,7 +113,7 @@ namespace Lantano.Maintenance.Core.ViewModels
                 }
             };
             this.IsLoading = true;
-            wr();
+            load();
         }
 
         public RequestDetailEntity Item { get; private set; }
@@ -135,7 +135,7 @@ namespace Lantano.Maintenance.Core.ViewModels
 
         public void OrderRequest(Action successfullyOrdered, Action<string> showInfoMsg)
         {
-            Action r = async () =>
+            Action order = async () =>
             {
                 try
                 {
@@ -164,12 +164,12 @@ namespace Lantano.Maintenance.Core.ViewModels
                 }
             };
             this.IsBusy = true;
-            r();
+            order();
         }
 
         public void SaveOrder(Action successed)
         {
-            Action r = async () =>
+            Action save = async () =>
             {
                 try
                 {
@@ -191,7 +191,7 @@ namespace Lantano.Maintenance.Core.ViewModels
                 }
             };
             this.IsBusy = true;
-            r();
+            save();
         }
 
         public void LoadWorkTypeList(Action successed)
@@ -204,7 +204,7 @@ namespace Lantano.Maintenance.Core.ViewModels
                 return;
             }
 
-            Action r = async () =>
+            Action load = async () =>
             {
                 try
                 {
@@ -228,7 +228,7 @@ namespace Lantano.Maintenance.Core.ViewModels
                 }
             };
             this.IsBusy = true;
-            r();
+            load();
         }
 
         public void LoadWorkReasonList(Action successed)
@@ -247,7 +247,7 @@ namespace Lantano.Maintenance.Core.ViewModels
                 return;
             }
 
-            Action r = async () =>
+            Action load = async () =>
             {
                 try
                 {
@@ -270,7 +270,7 @@ namespace Lantano.Maintenance.Core.ViewModels
                 }
             };
             this.IsBusy = true;
-            r();
+            load();
         }
     }
 

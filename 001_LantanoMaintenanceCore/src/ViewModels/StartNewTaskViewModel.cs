@@ -271,9 +271,9 @@ namespace Lantano.Maintenance.Core.ViewModels
                         await Service.CheckAccessibility();
 
                         var xItems = await Service.GetSerialNoList(CatID);
-                        foreach (XElement xLoc in xItems)
+                        foreach (XElement xSerialNo in xItems)
                         {
-                            var item = new Item(xLoc);
+                            var item = new Item(xSerialNo);
                             serialNoList.Add(item);
                         }
                         successed();
@@ -365,8 +365,8 @@ namespace Lantano.Maintenance.Core.ViewModels
 
                     // The server is asked first whether this task can be started. A refusal is
                     // reported through failed with the server message, and no state is changed.
-                    var m = await Service.CanStartMaintenanceByCir(Task.ID);
-                    if (m.Success)
+                    var result = await Service.CanStartMaintenanceByCir(Task.ID);
+                    if (result.Success)
                     {
                         await Service.StartMaintenanceByCir(
                             Task.ID,
@@ -421,7 +421,7 @@ namespace Lantano.Maintenance.Core.ViewModels
                     }
                     else
                     {
-                        failed(m.Message);
+                        failed(result.Message);
                     }
                 }
                 catch (Exception e)
@@ -601,14 +601,14 @@ namespace Lantano.Maintenance.Core.ViewModels
                 // parsing; for example, "2.5" becomes "2,5" under a comma culture. TryParse uses
                 // the current culture. Negative values are rejected, and zero is accepted.
                 text = text.Replace(".", NumberFormatInfo.CurrentInfo.NumberDecimalSeparator);
-                double n;
-                if (!double.TryParse(text, out n) || n < 0)
+                double quantity;
+                if (!double.TryParse(text, out quantity) || quantity < 0)
                 {
                     return new ValuePickerResult(false, CoreUtils.LocalizedStrings.NaN);
                 }
                 else
                 {
-                    DefinedPart.Quantity = n;
+                    DefinedPart.Quantity = quantity;
                     RaisePropertyChanged(() => DefinedPart);
                 }
             }

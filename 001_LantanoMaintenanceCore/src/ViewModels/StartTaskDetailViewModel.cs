@@ -43,8 +43,8 @@ namespace Lantano.Maintenance.Core.ViewModels
                 {
                     await this.Service.CheckAccessibility();
 
-                    var xelement = await this.Service.GetOrderDetail(id);
-                    this.Item = new StartTaskDetailEntity(xelement, id, asCoaction);
+                    var xOrder = await this.Service.GetOrderDetail(id);
+                    this.Item = new StartTaskDetailEntity(xOrder, id, asCoaction);
 
                     // Approvers are fetched only when approval is needed and the order itself
                     // brought none, so existing entries are never duplicated.
@@ -52,10 +52,10 @@ namespace Lantano.Maintenance.Core.ViewModels
                     {
                         var approvingPersonList = await this.Service.GetApprovingPersonList(this.Item.TaskID, true);
 
-                        foreach (var tempItem in approvingPersonList)
+                        foreach (var element in approvingPersonList)
                         {
-                            Person tmpPerson = new Person(tempItem);
-                            this.Item.ApprovingPersonList.Add(tmpPerson);
+                            Person person = new Person(element);
+                            this.Item.ApprovingPersonList.Add(person);
                         }
                     }
 
@@ -65,36 +65,36 @@ namespace Lantano.Maintenance.Core.ViewModels
                     {
                         var variantList = await this.Service.GetVariantList(this.Item.ParentCirId);
                         
-                        foreach(var tempItem in variantList)
+                        foreach(var element in variantList)
                         {
-                            VariantItem variantItem = new VariantItem(tempItem);
+                            VariantItem variantItem = new VariantItem(element);
                             this.Item.AddVariant(variantItem);
                         }
                     }
 
-                    var dmsIter = await this.Service.GetDMSList(id);
+                    var dmsList = await this.Service.GetDMSList(id);
 
                     // A document held in WorkInfo belongs to this order only when its ParentId
-                    // matches; otherwise temp is null and no list entry is replaced.
-                    var temp = WorkInfo.Instance.ParentId == id ? WorkInfo.Instance.Item : null;
+                    // matches; otherwise workingDms is null and no list entry is replaced.
+                    var workingDms = WorkInfo.Instance.ParentId == id ? WorkInfo.Instance.Item : null;
 
-                    foreach (var tempItem in dmsIter)
+                    foreach (var element in dmsList)
                     {
-                        var prep = new DmsEntity(tempItem);
-                        if (prep.Id == temp?.Id)
+                        var dms = new DmsEntity(element);
+                        if (dms.Id == workingDms?.Id)
                         {
                             // The held instance replaces the freshly built one with the same Id,
                             // keeping its state in the list.
-                            prep = temp;
+                            dms = workingDms;
                         }
-                        this.Item.DmsList.Add(prep);
+                        this.Item.DmsList.Add(dms);
                     }
 
                     // A held document not yet returned by the server is still shown, appended at
                     // the end.
-                    if (temp != null && !this.Item.DmsList.Any(e => e.Id == temp.Id))
+                    if (workingDms != null && !this.Item.DmsList.Any(e => e.Id == workingDms.Id))
                     {
-                        this.Item.DmsList.Add(temp);
+                        this.Item.DmsList.Add(workingDms);
                     }
 
                     // Child view models are linked only after Item is fully built; each setter

@@ -172,7 +172,7 @@ namespace Lantano.Maintenance.Core.ViewModels
 			{
 				StartTaskEntity entity = StartSelectionList.FirstOrDefault(i => !string.IsNullOrEmpty(i.AttPlaceID));
 
-				return entity == null ? (Item)null : new Item(entity.AttPlaceID, entity.AttPlaceName);
+				return entity == null ? null : new Item(entity.AttPlaceID, entity.AttPlaceName);
 			}
 		}
 
@@ -323,8 +323,8 @@ namespace Lantano.Maintenance.Core.ViewModels
 
 						foreach (XElement xrow in await Service.GetApprovingPersonList(entity.TaskID, true))
 						{
-							var xv = new Person(xrow);
-							entity.ApprovingPersonList.Add(xv);
+							var person = new Person(xrow);
+							entity.ApprovingPersonList.Add(person);
 						}
 					}
 					catch (Exception e)

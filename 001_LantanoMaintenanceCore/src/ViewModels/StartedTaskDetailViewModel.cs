@@ -31,7 +31,7 @@ namespace Lantano.Maintenance.Core.ViewModels
         /// </summary>
         public override void Refresh(bool isNew)
         {
-            Action r = async () =>
+            Action load = async () =>
             {
                 try
                 {
@@ -39,20 +39,20 @@ namespace Lantano.Maintenance.Core.ViewModels
                     XElement xml = await this.Service.GetStartedMaintenanceDetail(this.id);
                     this.Item = new StartedTaskDetailEntity(this.id, xml);
                     {
-                        var variantList = await this.Service.GetDMSList(this.id);
+                        var dmsList = await this.Service.GetDMSList(this.id);
                         // A document being worked on for this task replaces the server copy with
                         // the same Id, or is appended if the server does not list it.
-                        var im = WorkInfo.Instance.ParentId == this.id ? WorkInfo.Instance.Item : null;
-                        foreach (var i in variantList)
+                        var workingDms = WorkInfo.Instance.ParentId == this.id ? WorkInfo.Instance.Item : null;
+                        foreach (var element in dmsList)
                         {
-                            var item = new DmsEntity(i);
-                            if (item.Id == im?.Id)
-                                item = im;
-                            Item.DmsList.Add(item);
+                            var dms = new DmsEntity(element);
+                            if (dms.Id == workingDms?.Id)
+                                dms = workingDms;
+                            Item.DmsList.Add(dms);
                         }
-                        if (im != null && !Item.DmsList.Any(e => e.Id == im.Id))
+                        if (workingDms != null && !Item.DmsList.Any(e => e.Id == workingDms.Id))
                         {
-                            Item.DmsList.Add(im);
+                            Item.DmsList.Add(workingDms);
                         }
                     }
                     // The children get the entity directly and each raises its own Item
@@ -71,7 +71,7 @@ namespace Lantano.Maintenance.Core.ViewModels
                 }
             };
             this.IsLoading = true;
-            r();
+            load();
         }
 
         public StartedTaskDetailEntity Item { get; private set; }

@@ -45,8 +45,8 @@ namespace Lantano.Maintenance.Core.ViewModels
                 {
                     // Each location takes the item's unit of measure, so the item must be built
                     // before the locations.
-                    var item = new LocationItem(location, Item.Uom);
-                    Item.LocationList.Add(item);
+                    var locationItem = new LocationItem(location, Item.Uom);
+                    Item.LocationList.Add(locationItem);
                 }
 
                 // Children are assigned only after the item and locations are complete, so their

@@ -45,8 +45,8 @@ namespace Lantano.Maintenance.Core.ViewModels
                 if (item.ApproveNeeded && item.ApprovingPersonList.Count == 0)
                 {
                     await service.CheckAccessibility();
-                    foreach (var person in await service.GetApprovingPersonList(item.TaskId, true))
-                        item.AddApprovingPerson(new Person(person));
+                    foreach (var element in await service.GetApprovingPersonList(item.TaskId, true))
+                        item.AddApprovingPerson(new Person(element));
                 }
 
                 // Item and both child view models are set only after the approvers are loaded, so
