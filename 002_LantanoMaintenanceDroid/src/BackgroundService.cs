@@ -22,7 +22,7 @@ namespace Lantano.Maintenance.Droid
 
         public static void CreateNotificationChannel(Context context)
         {
-            if ((int)Build.VERSION.SdkInt >= 26)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {
                 NotificationChannel notificationChannel = new(ChannelID, "MMS Notification", NotificationImportance.High)
                 {
@@ -30,7 +30,7 @@ namespace Lantano.Maintenance.Droid
                 };
                 notificationChannel.EnableVibration(true);
                 notificationChannel.SetVibrationPattern(VibrationPattern);
-                Android.App.NotificationManager notificationManager = (Android.App.NotificationManager)Android.App.NotificationManager.FromContext(context);
+                Android.App.NotificationManager notificationManager = Android.App.NotificationManager.FromContext(context);
                 notificationManager.CreateNotificationChannel(notificationChannel);
             }
         }
@@ -42,7 +42,7 @@ namespace Lantano.Maintenance.Droid
                 return;
             }
 
-            if ((int)Build.VERSION.SdkInt >= 26)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {
                 JobScheduler jobScheduler = (JobScheduler)context.GetSystemService(Context.JobSchedulerService);
                 if (jobScheduler.GetPendingJob(JobID) != null)
@@ -57,7 +57,7 @@ namespace Lantano.Maintenance.Droid
                     .SetMinimumLatency(OneMinute)
                     .SetOverrideDeadline(2 * OneMinute)
                     .SetRequiredNetworkType(NetworkType.NotRoaming);
-                if ((int)Build.VERSION.SdkInt >= 28)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.P)
                 {
                     builder.SetEstimatedNetworkBytes(900, 330);
                 }
@@ -82,7 +82,7 @@ namespace Lantano.Maintenance.Droid
 
         public static void CancelAlarm(Context context)
         {
-            if ((int)Build.VERSION.SdkInt >= 26)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {
                 JobScheduler jobScheduler = (JobScheduler)context.GetSystemService(Context.JobSchedulerService);
                 jobScheduler.Cancel(JobID);

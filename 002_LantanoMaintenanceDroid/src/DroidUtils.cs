@@ -182,13 +182,13 @@ namespace Lantano.Maintenance.Droid
                                 true,
                                 mimeType,
                                 path,
-                                (long)entity.Size,
+                                entity.Size,
                                 true);
                         }
 
                         Intent intent = new Intent(Intent.ActionView);
                         var file = new Java.IO.File(path);
-                        if ((int)Build.VERSION.SdkInt < 24)
+                        if (Build.VERSION.SdkInt < BuildVersionCodes.N)
                         {
                             Android.Net.Uri uri = Android.Net.Uri.FromFile(file);
                             intent.SetDataAndType(uri, mimeType);

@@ -230,8 +230,7 @@ namespace Lantano.Maintenance.Droid
             if (payload.Length - languageCodeLength - 1 < 0)
                 return NfcResult.WrongLangCodeLength;
 
-            var readedValue = encoding.GetString(payload, languageCodeLength + 1, payload.Length - languageCodeLength - 1);
-            ReadedValue = readedValue;
+            ReadedValue = encoding.GetString(payload, languageCodeLength + 1, payload.Length - languageCodeLength - 1);
             return NfcResult.ReadSuccess;
         }
 

@@ -9,8 +9,7 @@ namespace Lantano.Maintenance.Droid
 		{
 			// The value must be a non-null bool, or the cast throws. Returns a drawable resource
 			// id.
-			bool bval = (bool)value;
-			return bval ? Resource.Drawable.Images_button_yes : Resource.Drawable.Images_button_no;
+			return (bool)value ? Resource.Drawable.Images_button_yes : Resource.Drawable.Images_button_no;
 		}
 
 		/// <summary>

@@ -32,22 +32,22 @@ namespace Lantano.Maintenance.Droid
                 // keeps its old text if the item is null.
                 view = ((LayoutInflater)context.GetSystemService(Context.LayoutInflaterService)).Inflate(Resource.Layout.SimpleListItem, null);
             }
-            object obj = list[position];
-            if (obj != null)
+            object item = list[position];
+            if (item != null)
             {
                 TextView txtName = (TextView)view.FindViewById(Resource.Id.txtName);
                 if (txtName != null)
                 {
                     if (string.IsNullOrEmpty(displayMemberPath))
                     {
-                        txtName.Text = obj.ToString();
+                        txtName.Text = item.ToString();
                     }
                     else 
                     {
                         // GetProperty returns null when no public property has this name, so a
                         // wrong displayMemberPath throws here. A null property value shows as
                         // empty text.
-                        object value = obj.GetType().GetProperty(displayMemberPath).GetValue(obj);
+                        object value = item.GetType().GetProperty(displayMemberPath).GetValue(item);
                         txtName.Text = value != null ? value.ToString() : "";
                     }
                 }                

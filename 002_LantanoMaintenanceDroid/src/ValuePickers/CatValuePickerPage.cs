@@ -108,9 +108,9 @@ namespace Lantano.Maintenance.Droid.ValuePickers
         // Loads locations, then opens the list picker with this page as source; the pick comes
         // back through SetValue or SetValueByCode under the name "Location".
         CoreUtils.LoadLocationList(6,
-          list =>
+          locations =>
           {
-            locationList = list;
+            locationList = locations;
             busyIndicator.Visibility = ViewStates.Gone;
             ListValuePickerPage.PickValue(this, new ListValuePickerParams(this, "Location")
             {
@@ -288,8 +288,7 @@ namespace Lantano.Maintenance.Droid.ValuePickers
 
     private void LoadList(ListView listView)
     {
-      var adapter = new SimpleListAdapter(this, list, "LongName");
-      listView.Adapter = adapter;
+      listView.Adapter = new SimpleListAdapter(this, list, "LongName");
     }
 
     private void FilterChanged(bool doSearch = true)

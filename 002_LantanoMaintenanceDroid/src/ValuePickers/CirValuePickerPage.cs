@@ -118,7 +118,7 @@ namespace Lantano.Maintenance.Droid.ValuePickers
             if (param == null) { Finish(); return; }
             SetContentView(Resource.Layout.view_CirValuePickerPage);
 
-            ImageView b = FindViewById<ImageView>(Resource.Id.IDSearchButton);
+            ImageView searchButton = FindViewById<ImageView>(Resource.Id.IDSearchButton);
 
             ListView listView = FindViewById<ListView>(Resource.Id.IDCirList);
 
@@ -130,7 +130,7 @@ namespace Lantano.Maintenance.Droid.ValuePickers
                 LoadList(listView);
 
 
-            b.Click += (sender, args) =>
+            searchButton.Click += (sender, args) =>
             {
                 if (!SingleClickHelper.Instance.IsSingleClick())
                     return;
@@ -210,9 +210,7 @@ namespace Lantano.Maintenance.Droid.ValuePickers
         void LoadList(ListView listView)
         {
             // Items are shown through their Name property.
-            SimpleListAdapter adap = new SimpleListAdapter(this, list, "Name");
-
-            listView.Adapter = adap;
+            listView.Adapter = new SimpleListAdapter(this, list, "Name");
         }
     }
 }

@@ -105,7 +105,7 @@ namespace Lantano.Maintenance.Droid.ValuePickers
           list =>
           {
             personList = list;
-            var p = new ListValuePickerParams(this, "Person")
+            var pickerParams = new ListValuePickerParams(this, "Person")
             {
               CaptionPart = Resources.GetString(Resource.String.caption_person),
               AllowSearch = true,
@@ -124,7 +124,7 @@ namespace Lantano.Maintenance.Droid.ValuePickers
               }
             };
 
-            ListValuePickerPage.PickValue(this, p);
+            ListValuePickerPage.PickValue(this, pickerParams);
           },
           s =>
           {
