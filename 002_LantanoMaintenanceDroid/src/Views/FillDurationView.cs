@@ -23,7 +23,7 @@ namespace Lantano.Maintenance.Droid.Views
 		/// Maps the id stored in a price view's Tag to that row's data context, for the context
 		/// menu.
 		/// </summary>
-		private Dictionary<int, object> durationTextDict;
+		private Dictionary<int, object> priceViewContexts;
 
 		private IDurationHolder currentDataContext;
 		
@@ -59,7 +59,7 @@ namespace Lantano.Maintenance.Droid.Views
 			                                                     };
 			                                        };
 
-			this.durationTextDict = new Dictionary<int, object>();
+			this.priceViewContexts = new Dictionary<int, object>();
 			
                 var durationList = FindViewById<MvxListView>(Resource.Id.DurationListView);
                          
@@ -68,8 +68,8 @@ namespace Lantano.Maintenance.Droid.Views
     			                                                var priceTextView = view.FindViewById<TextView>(Resource.Id.durationItemPriceTextView);
     			                                                
     			                                                // Save key for text view and dataContext
-    			                                                int id = this.durationTextDict.Count;
-    			                                                this.durationTextDict[id] = dataContext;
+    			                                                int id = this.priceViewContexts.Count;
+    			                                                this.priceViewContexts[id] = dataContext;
     			                                                
     			                                                // Save id to tag so we will be able to use a dataContext later in the context menu item's selected handler
     			                                                priceTextView.Tag = new Java.Lang.Integer(id);
@@ -100,14 +100,14 @@ namespace Lantano.Maintenance.Droid.Views
 							int count = relatedTask.Adapter.Count;
 							for (int i = 0; i < count; i++)
 							{
-								var view1 = relatedTask.GetChildAt(i);
-								var dtContext1 = relatedTask.Adapter.GetRawItem(i);
-								setDurationClick(view1, dtContext1);
+								var relatedView = relatedTask.GetChildAt(i);
+								var relatedContext = relatedTask.Adapter.GetRawItem(i);
+								setDurationClick(relatedView, relatedContext);
 								
 								// Show context menu for price editing
 								if (this.ViewModel.AllowEditPrice)
 								{
-									registerContextMenu(view1, dtContext1);
+									registerContextMenu(relatedView, relatedContext);
 								}
 							}
 						});
@@ -159,7 +159,7 @@ namespace Lantano.Maintenance.Droid.Views
 		   menu.Add(0/*groupId*/, 1/*itemId*/, 0/*order*/, this.Resources.GetString(Resource.String.FillDuration_EditPrice));
 			// The tag set at registration picks the row whose price the menu item will edit.
 			int id = ((Java.Lang.Integer)v.Tag).IntValue();
-			this.currentDataContext = (IDurationHolder)this.durationTextDict[id];
+			this.currentDataContext = (IDurationHolder)this.priceViewContexts[id];
 		}
 
 		public override bool OnContextItemSelected(IMenuItem item)

@@ -62,8 +62,8 @@ namespace Lantano.Maintenance.Droid.Views
             // reference when the click handler is attached.
             this.view = this.BindingInflate(Resource.Layout.tab_FinishTaskDetail_detail, null);
 
-            var btnBarcode = this.view.FindViewById<ImageView>(Resource.Id.btnBarcode);
-            btnBarcode.Click += (sender, args) =>
+            var button = this.view.FindViewById<ImageView>(Resource.Id.btnBarcode);
+            button.Click += (sender, args) =>
                 {
                     // Each handler starts with the shared single-click gate so a quick double tap
                     // cannot open two pickers on top of each other.
@@ -81,8 +81,8 @@ namespace Lantano.Maintenance.Droid.Views
                             });
                 };
 
-            btnBarcode = this.view.FindViewById<ImageView>(Resource.Id.btnRemarks);
-            btnBarcode.Click += (sender, args) =>
+            button = this.view.FindViewById<ImageView>(Resource.Id.btnRemarks);
+            button.Click += (sender, args) =>
                 {
                     if (!SingleClickHelper.Instance.IsSingleClick())
                     {
@@ -96,8 +96,8 @@ namespace Lantano.Maintenance.Droid.Views
                             });
                 };
 
-            btnBarcode = this.view.FindViewById<ImageView>(Resource.Id.btnVariant);
-            btnBarcode.Click += (sender, args) =>
+            button = this.view.FindViewById<ImageView>(Resource.Id.btnVariant);
+            button.Click += (sender, args) =>
                 {
                     if (!SingleClickHelper.Instance.IsSingleClick())
                     {
@@ -111,8 +111,8 @@ namespace Lantano.Maintenance.Droid.Views
                             });
                 };
 
-            btnBarcode = this.view.FindViewById<ImageView>(Resource.Id.btnAssetCategory);
-            btnBarcode.Click += (sender, args) =>
+            button = this.view.FindViewById<ImageView>(Resource.Id.btnAssetCategory);
+            button.Click += (sender, args) =>
                 {
                     if (!SingleClickHelper.Instance.IsSingleClick())
                     {
@@ -123,8 +123,8 @@ namespace Lantano.Maintenance.Droid.Views
                         new CatValuePickerParams(this.ViewModel.Item, "DefinedPart") { OnStockOnly = this.ViewModel.Item.IsStockMove });
                 };
 
-            btnBarcode = this.view.FindViewById<ImageView>(Resource.Id.btnQuantity);
-            btnBarcode.Click += (sender, args) =>
+            button = this.view.FindViewById<ImageView>(Resource.Id.btnQuantity);
+            button.Click += (sender, args) =>
                 {
                     if (!SingleClickHelper.Instance.IsSingleClick())
                     {
@@ -138,8 +138,8 @@ namespace Lantano.Maintenance.Droid.Views
                             });
                 };
 
-            btnBarcode = this.view.FindViewById<ImageView>(Resource.Id.btnMetricsReading);
-            btnBarcode.Click += (sender, args) =>
+            button = this.view.FindViewById<ImageView>(Resource.Id.btnMetricsReading);
+            button.Click += (sender, args) =>
                 {
                     if (!SingleClickHelper.Instance.IsSingleClick())
                     {
@@ -150,8 +150,8 @@ namespace Lantano.Maintenance.Droid.Views
                         new ValuePickerParams(this.ViewModel.Item, "MetricsReading"));
                 };
 
-            btnBarcode = this.view.FindViewById<ImageView>(Resource.Id.btnWorkType);
-            btnBarcode.Click += (sender, args) =>
+            button = this.view.FindViewById<ImageView>(Resource.Id.btnWorkType);
+            button.Click += (sender, args) =>
                 {
                     if (!SingleClickHelper.Instance.IsSingleClick())
                     {
@@ -173,8 +173,8 @@ namespace Lantano.Maintenance.Droid.Views
                     }
                 };
 
-            btnBarcode = this.view.FindViewById<ImageView>(Resource.Id.btnWorkReason);
-            btnBarcode.Click += (sender, args) =>
+            button = this.view.FindViewById<ImageView>(Resource.Id.btnWorkReason);
+            button.Click += (sender, args) =>
                 {
                     if (!SingleClickHelper.Instance.IsSingleClick())
                     {
@@ -194,8 +194,8 @@ namespace Lantano.Maintenance.Droid.Views
                     }
                 };
 
-            btnBarcode = this.view.FindViewById<ImageView>(Resource.Id.btnApprovedBy);
-            btnBarcode.Click += (sender, args) =>
+            button = this.view.FindViewById<ImageView>(Resource.Id.btnApprovedBy);
+            button.Click += (sender, args) =>
                 {
                     if (!SingleClickHelper.Instance.IsSingleClick())
                     {
@@ -209,11 +209,11 @@ namespace Lantano.Maintenance.Droid.Views
                             });
                 };
 
-            btnBarcode = this.view.FindViewById<ImageView>(Resource.Id.btnSerialNo);
+            button = this.view.FindViewById<ImageView>(Resource.Id.btnSerialNo);
             // The initial enabled state is set here and refreshed whenever the item changes; a
             // null item shows the button disabled.
-            DroidUtils.SetImageViewEnabled(this.ParentTabActivity, this.ViewModel.Item?.ShowSerialNo ?? false, btnBarcode, Resource.Color.defaultText);
-            btnBarcode.Click += (sender, args) =>
+            DroidUtils.SetImageViewEnabled(this.ParentTabActivity, this.ViewModel.Item?.ShowSerialNo ?? false, button, Resource.Color.defaultText);
+            button.Click += (sender, args) =>
                 {
                     if (!SingleClickHelper.Instance.IsSingleClick())
                     {
@@ -262,9 +262,9 @@ namespace Lantano.Maintenance.Droid.Views
                     }
                 };
 
-            btnBarcode = this.view.FindViewById<ImageView>(Resource.Id.btnLocation);
-            DroidUtils.SetImageViewEnabled(this.ParentTabActivity, this.ViewModel.Item?.CanChangeLocation ?? false, btnBarcode, Resource.Color.defaultText);
-            btnBarcode.Click += (sender, args) =>
+            button = this.view.FindViewById<ImageView>(Resource.Id.btnLocation);
+            DroidUtils.SetImageViewEnabled(this.ParentTabActivity, this.ViewModel.Item?.CanChangeLocation ?? false, button, Resource.Color.defaultText);
+            button.Click += (sender, args) =>
                 {
                     if (!SingleClickHelper.Instance.IsSingleClick())
                     {
@@ -293,8 +293,8 @@ namespace Lantano.Maintenance.Droid.Views
                     }
                 };
 
-            btnBarcode = this.view.FindViewById<ImageView>(Resource.Id.btnNewLocation);
-            btnBarcode.Click += (sender, args) =>
+            button = this.view.FindViewById<ImageView>(Resource.Id.btnNewLocation);
+            button.Click += (sender, args) =>
                 {
                     if (!SingleClickHelper.Instance.IsSingleClick())
                     {
@@ -317,8 +317,8 @@ namespace Lantano.Maintenance.Droid.Views
                     }
                 };
 
-            btnBarcode = this.view.FindViewById<ImageView>(Resource.Id.btnLocationAssembleApprovePersonal);
-            btnBarcode.Click += (sender, args) =>
+            button = this.view.FindViewById<ImageView>(Resource.Id.btnLocationAssembleApprovePersonal);
+            button.Click += (sender, args) =>
                 {
                     if (!SingleClickHelper.Instance.IsSingleClick())
                     {
@@ -354,8 +354,8 @@ namespace Lantano.Maintenance.Droid.Views
                     }
                 };
 
-            btnBarcode = this.view.FindViewById<ImageView>(Resource.Id.btnAttendance);
-            btnBarcode.Click += (sender, args) =>
+            button = this.view.FindViewById<ImageView>(Resource.Id.btnAttendance);
+            button.Click += (sender, args) =>
             {
                 if (!SingleClickHelper.Instance.IsSingleClick())
                 {
@@ -414,21 +414,21 @@ namespace Lantano.Maintenance.Droid.Views
             if (e.PropertyName == "IsBusy")
             {
                 // The progress bar is optional in the layout, hence the null check.
-                var btnBarcode = this.view.FindViewById<ProgressBar>(Resource.Id.progressBar);
-                if (btnBarcode != null)
+                var progressBar = this.view.FindViewById<ProgressBar>(Resource.Id.progressBar);
+                if (progressBar != null)
                 {
-                    btnBarcode.Visibility = this.ViewModel.MainViewModel.IsBusy ? ViewStates.Visible : ViewStates.Gone;
+                    progressBar.Visibility = this.ViewModel.MainViewModel.IsBusy ? ViewStates.Visible : ViewStates.Gone;
                 }
             }
 
             // A new item can change both flags, so both buttons are re-evaluated.
             if (e.PropertyName == "Item")
             {
-                var btnBarcode = this.view.FindViewById<ImageView>(Resource.Id.btnSerialNo);
-                DroidUtils.SetImageViewEnabled(this.ParentTabActivity, this.ViewModel.Item?.ShowSerialNo ?? false, btnBarcode, Resource.Color.defaultText);
+                var button = this.view.FindViewById<ImageView>(Resource.Id.btnSerialNo);
+                DroidUtils.SetImageViewEnabled(this.ParentTabActivity, this.ViewModel.Item?.ShowSerialNo ?? false, button, Resource.Color.defaultText);
 
-                btnBarcode = this.view.FindViewById<ImageView>(Resource.Id.btnLocation);
-                DroidUtils.SetImageViewEnabled(this.ParentTabActivity, this.ViewModel.Item?.CanChangeLocation ?? false, btnBarcode, Resource.Color.defaultText);
+                button = this.view.FindViewById<ImageView>(Resource.Id.btnLocation);
+                DroidUtils.SetImageViewEnabled(this.ParentTabActivity, this.ViewModel.Item?.CanChangeLocation ?? false, button, Resource.Color.defaultText);
             }
         }
     }

@@ -34,8 +34,8 @@ namespace Lantano.Maintenance.Droid.Views
             this.view = this.BindingInflate(Resource.Layout.tab_finishtask_dms, null);
 
             // add dms attachment 
-            var btnBarcode = this.view.FindViewById<Button>(Resource.Id.btnAddDms);
-            btnBarcode.Click += async (sender, args) =>
+            var addDmsButton = this.view.FindViewById<Button>(Resource.Id.btnAddDms);
+            addDmsButton.Click += async (sender, args) =>
                 {
                     // Without a loaded item there is no id to attach the file to.
                     if (!SingleClickHelper.Instance.IsSingleClick() || this.ViewModel.Item == null)
@@ -59,7 +59,7 @@ namespace Lantano.Maintenance.Droid.Views
 
                             // From API 23 storage access is granted at run time; older versions
                             // grant it at install, so the download starts at once.
-                            if ((int)Android.OS.Build.VERSION.SdkInt >= 23 &&
+                            if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.M &&
                                 Android.App.Application.Context.PackageManager.CheckPermission("android.permission.WRITE_EXTERNAL_STORAGE", Android.App.Application.Context.PackageName) !=
                                 Permission.Granted)
                             {
@@ -67,7 +67,7 @@ namespace Lantano.Maintenance.Droid.Views
                                 // in a separate callback that has no other way to know which file
                                 // was asked for.
                                 this.currentEntity = entity;
-                                this.RequestPermissions(new[] { "android.permission.WRITE_EXTERNAL_STORAGE" }, 1977);
+                                this.RequestPermissions(new[] { "android.permission.WRITE_EXTERNAL_STORAGE" }, DroidUtils.RequestWriteExternalStorage);
                             }
                             else
                             {
@@ -88,7 +88,7 @@ namespace Lantano.Maintenance.Droid.Views
         {
             // Codes other than this fragment's own request are passed on to the base class; a
             // denial or an empty result downloads nothing.
-            if (requestCode == 1977)
+            if (requestCode == DroidUtils.RequestWriteExternalStorage)
             {
                 if (grantResults.Length == 1 && grantResults[0] == Permission.Granted)
                 {

@@ -59,8 +59,8 @@ namespace Lantano.Maintenance.Droid.Views
                     var entity = (RelatedTaskEntity)dataContext;
 
                     // metrics reading
-                    var btnBarcode = v.FindViewById<ImageView>(Resource.Id.btnMetricsReading);
-                    btnBarcode.Click +=
+                    var button = v.FindViewById<ImageView>(Resource.Id.btnMetricsReading);
+                    button.Click +=
                         (sender, args) =>
                             {
                                 if (!SingleClickHelper.Instance.IsSingleClick())
@@ -80,8 +80,8 @@ namespace Lantano.Maintenance.Droid.Views
                             };
 
                     // defined part
-                    btnBarcode = v.FindViewById<ImageView>(Resource.Id.btnAssetCategory);
-                    btnBarcode.Click += (sender, args) =>
+                    button = v.FindViewById<ImageView>(Resource.Id.btnAssetCategory);
+                    button.Click += (sender, args) =>
                     {
                         if (!SingleClickHelper.Instance.IsSingleClick())
                         {
@@ -93,8 +93,8 @@ namespace Lantano.Maintenance.Droid.Views
                     };
 
                     // variant
-                    btnBarcode = v.FindViewById<ImageView>(Resource.Id.btnVariant);
-                    btnBarcode.Click += (sender, args) =>
+                    button = v.FindViewById<ImageView>(Resource.Id.btnVariant);
+                    button.Click += (sender, args) =>
                         {
                             if (!SingleClickHelper.Instance.IsSingleClick())
                             {
@@ -109,8 +109,8 @@ namespace Lantano.Maintenance.Droid.Views
                         };
 
                     // location
-                    btnBarcode = v.FindViewById<ImageView>(Resource.Id.btnLocation);
-                    btnBarcode.Click += (sender, args) =>
+                    button = v.FindViewById<ImageView>(Resource.Id.btnLocation);
+                    button.Click += (sender, args) =>
                         {
                             if (!SingleClickHelper.Instance.IsSingleClick())
                             {
@@ -130,8 +130,8 @@ namespace Lantano.Maintenance.Droid.Views
                         };
 
                     // work type
-                    btnBarcode = v.FindViewById<ImageView>(Resource.Id.btnWorkType);
-                    btnBarcode.Click += (sender, args) =>
+                    button = v.FindViewById<ImageView>(Resource.Id.btnWorkType);
+                    button.Click += (sender, args) =>
                         {
                             if (!SingleClickHelper.Instance.IsSingleClick())
                             {
@@ -149,8 +149,8 @@ namespace Lantano.Maintenance.Droid.Views
                         };
 
                     // work reason
-                    btnBarcode = v.FindViewById<ImageView>(Resource.Id.btnWorkReason);
-                    btnBarcode.Click += (sender, args) =>
+                    button = v.FindViewById<ImageView>(Resource.Id.btnWorkReason);
+                    button.Click += (sender, args) =>
                         {
                             if (!SingleClickHelper.Instance.IsSingleClick())
                             {
@@ -168,8 +168,8 @@ namespace Lantano.Maintenance.Droid.Views
                         };
 
                     // remarks
-                    btnBarcode = v.FindViewById<ImageView>(Resource.Id.btnRemarks);
-                    btnBarcode.Click += (sender, args) =>
+                    button = v.FindViewById<ImageView>(Resource.Id.btnRemarks);
+                    button.Click += (sender, args) =>
                         {
                             if (!SingleClickHelper.Instance.IsSingleClick())
                             {
@@ -184,12 +184,12 @@ namespace Lantano.Maintenance.Droid.Views
                         };
 
                     // remove
-                    btnBarcode = v.FindViewById<ImageView>(Resource.Id.btnRemove);
+                    button = v.FindViewById<ImageView>(Resource.Id.btnRemove);
                     // Only some row layouts have a remove button, so its absence is allowed here,
                     // unlike the other buttons.
-                    if (btnBarcode != null)
+                    if (button != null)
                     {
-                        btnBarcode.Click += (sender, args) =>
+                        button.Click += (sender, args) =>
                             {
                                 if (!SingleClickHelper.Instance.IsSingleClick())
                                 {

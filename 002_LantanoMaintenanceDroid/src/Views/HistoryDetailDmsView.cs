@@ -49,13 +49,13 @@ namespace Lantano.Maintenance.Droid.Views
 
                     // From API 23 the write permission is asked at run time; older versions grant
                     // it at install.
-                    if ((int)Build.VERSION.SdkInt >= 23 && Application.Context.PackageManager.CheckPermission(Manifest.Permission.WriteExternalStorage, Application.Context.PackageName) != Permission.Granted)
+                    if (Build.VERSION.SdkInt >= BuildVersionCodes.M && Application.Context.PackageManager.CheckPermission(Manifest.Permission.WriteExternalStorage, Application.Context.PackageName) != Permission.Granted)
                     {
                         // Entity is kept so the permission callback knows which file to download.
                         currentEntity = entity;
                         // The request code must match the one checked in
                         // OnRequestPermissionsResult.
-                        RequestPermissions(new[] { Manifest.Permission.WriteExternalStorage }, 1977);
+                        RequestPermissions(new[] { Manifest.Permission.WriteExternalStorage }, DroidUtils.RequestWriteExternalStorage);
                     }
                     else
                     {
@@ -68,7 +68,7 @@ namespace Lantano.Maintenance.Droid.Views
 
         public override void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults)
         {
-            if (requestCode == 1977)
+            if (requestCode == DroidUtils.RequestWriteExternalStorage)
             {
                 // Denial or an empty result downloads nothing and shows nothing.
                 if (grantResults.Length == 1 && grantResults[0] == Permission.Granted)

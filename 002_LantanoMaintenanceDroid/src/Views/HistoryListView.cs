@@ -312,10 +312,10 @@ namespace Lantano.Maintenance.Droid.Views
 
             var searchTable = FindViewById<TableLayout>(Resource.Id.searchZoneInTable);
             AutoCompleteTextView searchEdit = FindViewById<AutoCompleteTextView>(Resource.Id.searchEdit);
-            TextView extraLayout = FindViewById<TextView>(Resource.Id.extraText);
+            TextView extraTextView = FindViewById<TextView>(Resource.Id.extraText);
 
             searchTable.Visibility = visible == VisibleState.SearchVisible ? ViewStates.Visible : ViewStates.Gone;
-            extraLayout.Visibility = visible == VisibleState.ExtraTextVisible ? ViewStates.Visible : ViewStates.Gone;
+            extraTextView.Visibility = visible == VisibleState.ExtraTextVisible ? ViewStates.Visible : ViewStates.Gone;
 
             if (visible == VisibleState.SearchVisible)
             {
@@ -345,10 +345,8 @@ namespace Lantano.Maintenance.Droid.Views
                 return;
             }
 
-            string text = result.Text;
-
             // This is valid item's id
-            FindViewById<AutoCompleteTextView>(Resource.Id.searchEdit).Text = CoreUtils.CheckGuid(text);
+            FindViewById<AutoCompleteTextView>(Resource.Id.searchEdit).Text = CoreUtils.CheckGuid(result.Text);
 
             // Keyboard stays closed because the scanned text is searched at once.
             SetSearchBoxVisible(VisibleState.SearchVisible, false);

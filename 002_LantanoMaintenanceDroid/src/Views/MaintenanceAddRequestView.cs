@@ -70,12 +70,12 @@ namespace Lantano.Maintenance.Droid.Views
         protected override void ViewModelPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             base.ViewModelPropertyChanged(sender, e);
-            var b = FindViewById<Button>(Resource.Id.b_add_allowed);
+            var addButton = FindViewById<Button>(Resource.Id.b_add_allowed);
             // The button can be absent if a change arrives before SetContentView has inflated the
             // layout.
-            if (b != null)
+            if (addButton != null)
             {
-                DroidUtils.SetButtonEnabled(this, !ViewModel.IsBusy && !ViewModel.IsLoading && ViewModel.IsReady, b, Resource.Drawable.maintenance_btn);
+                DroidUtils.SetButtonEnabled(this, !ViewModel.IsBusy && !ViewModel.IsLoading && ViewModel.IsReady, addButton, Resource.Drawable.maintenance_btn);
             }
             // Only a Task change can alter IsTask, so the work type icon is refreshed just then.
             if (e.PropertyName == "Task")

@@ -35,13 +35,13 @@ namespace Lantano.Maintenance.Droid.Views
         protected override void ViewModelPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             base.ViewModelPropertyChanged(sender, e);
-            var b = FindViewById<Button>(Resource.Id.b_finish_allowed);
-            if (b != null)
+            var finishButton = FindViewById<Button>(Resource.Id.b_finish_allowed);
+            if (finishButton != null)
             {
                 // Re-evaluated on every property change, which can enable the button again after
                 // the click disabled it.
                 DroidUtils.SetButtonEnabled(this, !ViewModel.IsLoading && ViewModel.FinishAllowed(),
-                    b, Resource.Drawable.maintenance_btn);
+                    finishButton, Resource.Drawable.maintenance_btn);
             }
         }
 

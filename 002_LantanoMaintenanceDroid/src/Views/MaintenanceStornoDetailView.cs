@@ -81,10 +81,10 @@ namespace Lantano.Maintenance.Droid.Views
         protected override void ViewModelPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             base.ViewModelPropertyChanged(sender, e);
-            var b = FindViewById<Button>(Resource.Id.b_stop_allowed);
-            if (b != null)
+            var stopButton = FindViewById<Button>(Resource.Id.b_stop_allowed);
+            if (stopButton != null)
             {
-                DroidUtils.SetButtonEnabled(this, !ViewModel.IsBusy && !ViewModel.IsLoading, b, Resource.Drawable.maintenance_storno);
+                DroidUtils.SetButtonEnabled(this, !ViewModel.IsBusy && !ViewModel.IsLoading, stopButton, Resource.Drawable.maintenance_storno);
             }
         }
     }

@@ -87,10 +87,10 @@ namespace Lantano.Maintenance.Droid.Views
         protected override void ViewModelPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             base.ViewModelPropertyChanged(sender, e);
-            var b = FindViewById<Button>(Resource.Id.b_start_allowed);
-            if (b != null)
+            var startButton = FindViewById<Button>(Resource.Id.b_start_allowed);
+            if (startButton != null)
             {
-                DroidUtils.SetButtonEnabled(this, !ViewModel.IsBusy && !ViewModel.IsLoading, b, Resource.Drawable.maintenance_start);
+                DroidUtils.SetButtonEnabled(this, !ViewModel.IsBusy && !ViewModel.IsLoading, startButton, Resource.Drawable.maintenance_start);
             }
         }
     }

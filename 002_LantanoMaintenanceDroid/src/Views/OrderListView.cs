@@ -109,8 +109,8 @@ namespace Lantano.Maintenance.Droid.Views
 					MvxLinearLayout box = FindViewById<MvxLinearLayout>(Resource.Id.listFilterAutorBox);
 					bool isvisible = (box.Visibility != ViewStates.Visible);
 					box.Visibility = isvisible ? ViewStates.Visible : ViewStates.Gone;
-					int idx = isvisible ? Resource.Drawable.minus : Resource.Drawable.plus;
-					DroidUtils.SetImageViewEnabled(this, true, Resource.Id.listFilterAutorShowBtn, idx);
+					int icon = isvisible ? Resource.Drawable.minus : Resource.Drawable.plus;
+					DroidUtils.SetImageViewEnabled(this, true, Resource.Id.listFilterAutorShowBtn, icon);
 				};
 
 			ImageView listFilterWorkplaceShowBtn = FindViewById<ImageView>(Resource.Id.listFilterWorkplaceShowBtn);
@@ -119,8 +119,8 @@ namespace Lantano.Maintenance.Droid.Views
 					MvxLinearLayout box = FindViewById<MvxLinearLayout>(Resource.Id.listFilterWorkplaceBox);
 					bool isvisible = (box.Visibility != ViewStates.Visible);
 					box.Visibility = isvisible ? ViewStates.Visible : ViewStates.Gone;
-					int idx = isvisible ? Resource.Drawable.minus : Resource.Drawable.plus;
-					DroidUtils.SetImageViewEnabled(this, true, Resource.Id.listFilterWorkplaceShowBtn, idx);
+					int icon = isvisible ? Resource.Drawable.minus : Resource.Drawable.plus;
+					DroidUtils.SetImageViewEnabled(this, true, Resource.Id.listFilterWorkplaceShowBtn, icon);
 				};
 
 
@@ -169,8 +169,8 @@ namespace Lantano.Maintenance.Droid.Views
 
 		private void SetTitle()
 		{
-			string nfcSt = (Nfc.State == NfcState.DoesNotExist) ? "" : ((Nfc.State == NfcState.Ready) ? " [NFC]" : " [NFC vypnuto]");
-			Title = "Zahájení" + nfcSt;
+			string nfcSuffix = (Nfc.State == NfcState.DoesNotExist) ? "" : ((Nfc.State == NfcState.Ready) ? " [NFC]" : " [NFC vypnuto]");
+			Title = "Zahájení" + nfcSuffix;
 		}
 
 		private void NfcStateChanged(object sender, EventArgs e)
@@ -236,10 +236,8 @@ namespace Lantano.Maintenance.Droid.Views
 			if (result == null || string.IsNullOrEmpty(result.Text))
 				return;
 
-			string value = result.Text;
-
 			EditText searchEdit = FindViewById<EditText>(Resource.Id.searchEdit);
-			searchEdit.Text = value;
+			searchEdit.Text = result.Text;
 			// The keyboard stays hidden because the text came from the scanner, not from typing.
 			SetSearchBoxVisible(true, false);
 			DoSearch();

@@ -286,7 +286,7 @@ namespace Lantano.Maintenance.Droid.Views
 
             if (e.PropertyName == "WorkType")
             {
-                DroidUtils.SetImageViewEnabled(ParentTabActivity, ViewModel.Item.IsWorkType, Resource.Id.imgWorkReason, 2131099746);
+                DroidUtils.SetImageViewEnabled(ParentTabActivity, ViewModel.Item.IsWorkType, Resource.Id.imgWorkReason, Resource.Drawable.maintenance_valuepicker);
             }
 
             // Visibility is only recalculated when loading changes; other changes update just the
@@ -395,7 +395,7 @@ namespace Lantano.Maintenance.Droid.Views
         /// Request code used to recognise this fragment's permission answer in
         /// OnRequestPermissionsResult.
         /// </summary>
-        private const int DownloadDmsFileRequest = 1977;
+        private const int DownloadDmsFileRequest = DroidUtils.RequestWriteExternalStorage;
 
         public new Core.ViewModels.RequestDetailDmsViewModel ViewModel
         {
@@ -420,9 +420,9 @@ namespace Lantano.Maintenance.Droid.Views
                 await DroidUtils.UploadDmsFile(ViewModel.Item.ID, ViewModel.Item.DmsList);
             };
 
-            var refPart = view.FindViewById<MvxListView>(Resource.Id.list_TransDocSend);
+            var dmsListView = view.FindViewById<MvxListView>(Resource.Id.list_TransDocSend);
             // The download handler is attached to each row view as it is bound to its document.
-            AdapterReplacer.ReplaceAdapterOfMvxListView(refPart, (v, dataContext) =>
+            AdapterReplacer.ReplaceAdapterOfMvxListView(dmsListView, (v, dataContext) =>
             {
                 var entity = (DmsEntity)dataContext;
                 v.FindViewById<ImageView>(Resource.Id.btDownload).Click += (sender, args) =>
@@ -433,7 +433,7 @@ namespace Lantano.Maintenance.Droid.Views
                     }
                     // From API 23 the storage permission is requested at run time. The document is
                     // remembered so the download can go ahead once the user answers.
-                    if ((int)Build.VERSION.SdkInt >= 23)
+                    if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
                     {
                         if (Application.Context.PackageManager.CheckPermission(
                             Android.Manifest.Permission.WriteExternalStorage, Application.Context.PackageName) != Android.Content.PM.Permission.Granted)

@@ -36,8 +36,8 @@ namespace Lantano.Maintenance.Droid.Views
 
             // The work type image depends on a task being chosen and the work reason image on a
             // work type being chosen, so the user fills them in that order.
-            DroidUtils.SetImageViewEnabled(this, ViewModel.IsTask, Resource.Id.imgWorkType, 2131099746);
-            DroidUtils.SetImageViewEnabled(this, ViewModel.IsWorkType, Resource.Id.imgWorkReason, 2131099746);
+            DroidUtils.SetImageViewEnabled(this, ViewModel.IsTask, Resource.Id.imgWorkType, Resource.Drawable.maintenance_valuepicker);
+            DroidUtils.SetImageViewEnabled(this, ViewModel.IsWorkType, Resource.Id.imgWorkReason, Resource.Drawable.maintenance_valuepicker);
 
             FindViewById<ImageView>(Resource.Id.btPriority).Click += (sender, args) =>
             {
@@ -230,12 +230,12 @@ namespace Lantano.Maintenance.Droid.Views
 
             if (e.PropertyName == "Task")
             {
-                DroidUtils.SetImageViewEnabled(this, ViewModel.IsTask, Resource.Id.imgWorkType, 2131099746);
+                DroidUtils.SetImageViewEnabled(this, ViewModel.IsTask, Resource.Id.imgWorkType, Resource.Drawable.maintenance_valuepicker);
             }
 
             if (e.PropertyName == "WorkType")
             {
-                DroidUtils.SetImageViewEnabled(this, ViewModel.IsWorkType, Resource.Id.imgWorkReason, 2131099746);
+                DroidUtils.SetImageViewEnabled(this, ViewModel.IsWorkType, Resource.Id.imgWorkReason, Resource.Drawable.maintenance_valuepicker);
             }
         }
 

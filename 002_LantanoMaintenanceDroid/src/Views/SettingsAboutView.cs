@@ -118,11 +118,10 @@ namespace Lantano.Maintenance.Droid.Views
                     return;
 
                 // Android verze vyssi jak 22
-                if ((int)Build.VERSION.SdkInt >= 23 && Application.Context.PackageManager.CheckPermission(Android.Manifest.Permission.WriteExternalStorage, Application.Context.PackageName) != Permission.Granted)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.M && Application.Context.PackageManager.CheckPermission(Android.Manifest.Permission.WriteExternalStorage, Application.Context.PackageName) != Permission.Granted)
                 {
-                    // 1977 is the request code matched in OnRequestPermissionsResult; the two must
-                    // stay equal.
-                    RequestPermissions(new string[] { Android.Manifest.Permission.WriteExternalStorage }, 1977);
+                    // The same request code is matched in OnRequestPermissionsResult.
+                    RequestPermissions(new string[] { Android.Manifest.Permission.WriteExternalStorage }, DroidUtils.RequestWriteExternalStorage);
                 }
                 else
                 {
@@ -136,7 +135,7 @@ namespace Lantano.Maintenance.Droid.Views
 
         public override void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] Permission[] grantResults)
         {
-            if (requestCode == 1977)
+            if (requestCode == DroidUtils.RequestWriteExternalStorage)
             {
                 // Only an explicit single grant starts the download; a denial or an empty result
                 // does nothing.
@@ -173,14 +172,14 @@ namespace Lantano.Maintenance.Droid.Views
 
                 // The path is built in the public Downloads directory under the entity's file name
                 // and is passed as the file's location.
-                var pth = Path.Combine(Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryDownloads).AbsolutePath, ver.FileName);
+                var filePath = Path.Combine(Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryDownloads).AbsolutePath, ver.FileName);
 
                 string type = "application/vnd.android.package-archive";
 
-                DownloadManager downloadManager  = (DownloadManager)ParentTabActivity.GetSystemService(Context.DownloadService) as DownloadManager;
-                downloadManager.AddCompletedDownload(ver.FileName, $"{ver.FileName} {ver.SizeText}", true, type, pth, ver.Size, true);
+                DownloadManager downloadManager  = (DownloadManager)ParentTabActivity.GetSystemService(Context.DownloadService);
+                downloadManager.AddCompletedDownload(ver.FileName, $"{ver.FileName} {ver.SizeText}", true, type, filePath, ver.Size, true);
 
-                OpenNewVersion(pth, type);
+                OpenNewVersion(filePath, type);
 
             }
             catch (Exception exc)
@@ -193,11 +192,11 @@ namespace Lantano.Maintenance.Droid.Views
         /// Opens the downloaded package with the package installer, as DroidUtils.DownloadDmsFile
         /// opens a document: a file URI below API 24, else a FileProvider URI with read permission.
         /// </summary>
-        void OpenNewVersion(string pth, string type)
+        void OpenNewVersion(string filePath, string type)
         {
             Intent intent = new Intent(Intent.ActionView);
-            var file = new Java.IO.File(pth);
-            if ((int)Build.VERSION.SdkInt < 24)
+            var file = new Java.IO.File(filePath);
+            if (Build.VERSION.SdkInt < BuildVersionCodes.N)
                 intent.SetDataAndType(Android.Net.Uri.FromFile(file), type);
             else
             {

@@ -154,9 +154,7 @@ namespace Lantano.Maintenance.Droid.Views
             if (result == null || string.IsNullOrEmpty(result.Text))
                 return;
 
-            string newID = result.Text;
-
-            ViewModel.VerifyByID(newID, (s) => {
+            ViewModel.VerifyByID(result.Text, (s) => {
                 s = ParentTabActivity.Resources.GetString(Resource.String.CirConnectionOKCaptionPrefix) + s;
                 DroidUtils.OpenDialog(ParentTabActivity, s, () => { ParentTabActivity.Recreate(); });
             }, (s) => {

@@ -218,20 +218,20 @@ namespace Lantano.Maintenance.Droid.Views
         {
             base.ViewModelPropertyChanged(sender, e);
 
-            var startTask = FindViewById<Button>(Resource.Id.startTaskButton);
-            if (startTask != null)
+            var startTaskButton = FindViewById<Button>(Resource.Id.startTaskButton);
+            if (startTaskButton != null)
             {
                 // Start is enabled only when neither busy nor loading and the view model reports
                 // ready.
                 var toTurnOn = !ViewModel.IsBusy && !ViewModel.IsLoading && ViewModel.IsReady;
-                DroidUtils.SetButtonEnabled(this, toTurnOn, startTask, Resource.Drawable.button_history_rounded_border);
+                DroidUtils.SetButtonEnabled(this, toTurnOn, startTaskButton, Resource.Drawable.button_history_rounded_border);
             }
 
-            var serialNo = FindViewById<ImageView>(Resource.Id.editCount);
-            if (serialNo != null)
+            var countImageView = FindViewById<ImageView>(Resource.Id.editCount);
+            if (countImageView != null)
             {
                 var toTurnOn = ViewModel.DefinedPartFilled;
-                DroidUtils.SetImageViewEnabled(this, toTurnOn, serialNo, Resource.Drawable.button);
+                DroidUtils.SetImageViewEnabled(this, toTurnOn, countImageView, Resource.Drawable.button);
             }
         }
     }

@@ -54,8 +54,8 @@ namespace Lantano.Maintenance.Droid.Views
 
                         // From API 23 storage permission is granted at runtime; the tapped entity
                         // is kept so the download can continue in OnRequestPermissionsResult.
-                        if ((int)Build.VERSION.SdkInt >= 23 &&
-                                (int)Application.Context.PackageManager.CheckPermission(Android.Manifest.Permission.WriteExternalStorage, Application.Context.PackageName) != (int)Android.Content.PM.Permission.Granted)
+                        if (Build.VERSION.SdkInt >= BuildVersionCodes.M &&
+                                Application.Context.PackageManager.CheckPermission(Android.Manifest.Permission.WriteExternalStorage, Application.Context.PackageName) != Android.Content.PM.Permission.Granted)
                         {
                             currentEntity = entity;
 
@@ -77,7 +77,7 @@ namespace Lantano.Maintenance.Droid.Views
         /// </summary>
         private DmsEntity currentEntity;
 
-        private const int requestCodeDownloadFile = 1977;
+        private const int requestCodeDownloadFile = DroidUtils.RequestWriteExternalStorage;
 
         public override void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] Android.Content.PM.Permission[] grantResults)
         {

@@ -359,14 +359,14 @@ namespace Lantano.Maintenance.Droid.Views
 			// Runs as a fire-and-forget async lambda; errors are caught inside and shown as a
 			// dialog.
 			new Action(async () => {
-				string s = "";
+				string path = "";
 				id = CoreUtils.CheckGuid(id);
 				try {
 					await CoreUtils.CheckAccessibility();
-					s = await CoreUtils.GetItemPath(id);
+					path = await CoreUtils.GetItemPath(id);
 
 					// An empty or null item path means the task was not found.
-					if (string.IsNullOrEmpty(s)) {
+					if (string.IsNullOrEmpty(path)) {
 						showMsg(msg);
 						return;
 					}
@@ -380,7 +380,7 @@ namespace Lantano.Maintenance.Droid.Views
 					busyIndicator.Visibility = ViewStates.Invisible;
 				}
 
-				extraText = Resources.GetString(Resource.String.extratitle_task) + s;
+				extraText = Resources.GetString(Resource.String.extratitle_task) + path;
 				textView.Text = extraText;
 				SetSearchBoxVisible(VisibleState.ExtraTextVisible);
 				// The list is filtered by the tag id, while the caption shows the item path.

@@ -50,7 +50,7 @@ namespace Lantano.Maintenance.Droid.Views
         /// <summary>
         /// Grant request code
         /// </summary>
-        private const int RQ_GRANT = 1977;
+        private const int RQ_GRANT = DroidUtils.RequestWriteExternalStorage;
 
 		/// <summary>
 		/// Root view
