@@ -1,4 +1,4 @@
-// Namespaces that first-commit files import but take nothing from.
+// Namespaces that the app's files import but take nothing from.
 namespace Lantano.Maintenance.Core.Databaze { }
 namespace Lantano.Maintenance.Core.Extensions { }
 namespace Lantano.Maintenance.Core.Converters { }
