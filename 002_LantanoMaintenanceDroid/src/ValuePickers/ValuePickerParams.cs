@@ -1,7 +1,3 @@
-// Some screens qualify the parameter classes as ValuePickerModule.X / CatValuePickerModule.X; both name this namespace.
-global using ValuePickerModule = Lantano.Maintenance.Droid;
-global using CatValuePickerModule = Lantano.Maintenance.Droid;
-
 using System;
 
 namespace Lantano.Maintenance.Droid

@@ -108,7 +108,7 @@ namespace Lantano.Maintenance.Droid.Views
                     return;
                 }
                 ValuePickers.ListValuePickerPage.PickValue(ParentTabActivity,
-                    new ValuePickerModule.ListValuePickerParams(ViewModel.Item, "Priority")
+                    new ListValuePickerParams(ViewModel.Item, "Priority")
                     {
                         CaptionPart = Resources.GetString(Resource.String.priority)
                     });
@@ -122,7 +122,7 @@ namespace Lantano.Maintenance.Droid.Views
                 }
 
                 ValuePickers.TextValuePickerPage.PickValue(ParentTabActivity,
-                    new ValuePickerModule.ValuePickerParams(ViewModel.Item, "Tolerance")
+                    new ValuePickerParams(ViewModel.Item, "Tolerance")
                     {
                         CaptionPart = Resources.GetString(Resource.String.tolerance_level)
                     });
@@ -144,7 +144,7 @@ namespace Lantano.Maintenance.Droid.Views
                 ViewModel.Item.LoadPersonList(null, () =>
                 {
                     ValuePickers.ListValuePickerPage.PickValue(ParentTabActivity,
-                        new ValuePickerModule.ListValuePickerParams(ViewModel.Item, "Whom")
+                        new ListValuePickerParams(ViewModel.Item, "Whom")
                         {
                             CaptionPart = Resources.GetString(Resource.String.coordinator_whom),
                             AllowSearch = true,
@@ -170,7 +170,7 @@ namespace Lantano.Maintenance.Droid.Views
                 ViewModel.Item.LoadPersonList(null, () =>
                 {
                     ValuePickers.ListValuePickerPage.PickValue(ParentTabActivity,
-                        new ValuePickerModule.ListValuePickerParams(ViewModel.Item, "Coordinator")
+                        new ListValuePickerParams(ViewModel.Item, "Coordinator")
                         {
                             CaptionPart = Resources.GetString(Resource.String.coordinator),
                             AllowSearch = true,
@@ -193,7 +193,7 @@ namespace Lantano.Maintenance.Droid.Views
                 }
 
                 ValuePickers.DateTimeValuePickerPage.PickValue(ParentTabActivity,
-                    new ValuePickerModule.DateTimeValuePickerParams(ViewModel.Item, "Deadline")
+                    new DateTimeValuePickerParams(ViewModel.Item, "Deadline")
                     {
                         CaptionPart = Resources.GetString(Resource.String.deadline)
                     });
@@ -207,7 +207,7 @@ namespace Lantano.Maintenance.Droid.Views
                 }
                 
                 ValuePickers.TextValuePickerPage.PickValue(ParentTabActivity,
-                    new ValuePickerModule.ValuePickerParams(ViewModel.Item, "Note")
+                    new ValuePickerParams(ViewModel.Item, "Note")
                     {
                         CaptionPart = Resources.GetString(Resource.String.note)
                     });
@@ -221,7 +221,7 @@ namespace Lantano.Maintenance.Droid.Views
                 }
 
                 ValuePickers.ListValuePickerPage.PickValue(ParentTabActivity,
-                    new ValuePickerModule.ListValuePickerParams(ViewModel.Item, "VariantList")
+                    new ListValuePickerParams(ViewModel.Item, "VariantList")
                     {
                         CaptionPart = Resources.GetString(Resource.String.variant)
                     });
@@ -240,7 +240,7 @@ namespace Lantano.Maintenance.Droid.Views
                     ViewModel.MainViewModel.LoadWorkTypeList(() =>
                     {
                         ValuePickers.ListValuePickerPage.PickValue(ParentTabActivity,
-                            new ValuePickerModule.ListValuePickerParams(ViewModel.Item, "WorkType")
+                            new ListValuePickerParams(ViewModel.Item, "WorkType")
                             {
                                 CaptionPart = Resources.GetString(Resource.String.work_type_full)
                             });
@@ -261,7 +261,7 @@ namespace Lantano.Maintenance.Droid.Views
                     ViewModel.MainViewModel.LoadWorkReasonList(() =>
                     {
                         ValuePickers.ListValuePickerPage.PickValue(ParentTabActivity,
-                            new ValuePickerModule.ListValuePickerParams(ViewModel.Item, "WorkReason")
+                            new ListValuePickerParams(ViewModel.Item, "WorkReason")
                             {
                                 CaptionPart = Resources.GetString(Resource.String.work_reason)
                             });

@@ -51,7 +51,7 @@ namespace Lantano.Maintenance.Droid.Views
                 // The string names the view model property the picker writes back, so it must
                 // match that property name exactly.
                 ValuePickers.ListValuePickerPage.PickValue(this,
-                    new ValuePickerModule.ListValuePickerParams(ViewModel, "Priority")
+                    new ListValuePickerParams(ViewModel, "Priority")
                     {
                         CaptionPart = Resources.GetString(Resource.String.priority)
                     });
@@ -67,7 +67,7 @@ namespace Lantano.Maintenance.Droid.Views
                 // The picker opens at the level of the reported part's parent instead of the top
                 // of the tree.
                 ValuePickers.TaskValuePickerPage.PickValue(this,
-                    new ValuePickerModule.TaskValuePickerParams(ViewModel, "Task")
+                    new TaskValuePickerParams(ViewModel, "Task")
                     {
                         InitLevel = ViewModel.ReportTaskParentPartId
                     });
@@ -81,7 +81,7 @@ namespace Lantano.Maintenance.Droid.Views
                 }
 
                 ValuePickers.ListValuePickerPage.PickValue(this,
-                    new ValuePickerModule.ListValuePickerParams(ViewModel, "VariantList")
+                    new ListValuePickerParams(ViewModel, "VariantList")
                     {
                         CaptionPart = Resources.GetString(Resource.String.variant)
                     });
@@ -95,7 +95,7 @@ namespace Lantano.Maintenance.Droid.Views
                 }
 
                 ValuePickers.CatValuePickerPage.PickValue(this,
-                    new CatValuePickerModule.CatValuePickerParams(ViewModel, "DefinedPart"));
+                    new CatValuePickerParams(ViewModel, "DefinedPart"));
             };
 
             FindViewById<ImageView>(Resource.Id.btCatQty).Click += (sender, args) =>
@@ -106,7 +106,7 @@ namespace Lantano.Maintenance.Droid.Views
                 }
 
                 ValuePickers.TextValuePickerPage.PickValue(this,
-                    new ValuePickerModule.ValuePickerParams(ViewModel, "CatQty")
+                    new ValuePickerParams(ViewModel, "CatQty")
                     {
                         CaptionPart = Resources.GetString(Resource.String.cat_qty)
                     });
@@ -123,7 +123,7 @@ namespace Lantano.Maintenance.Droid.Views
                 // blocks the picker until a task exists.
                 if (ViewModel.IsTask) {
                     ValuePickers.ListValuePickerPage.PickValue(this,
-                        new ValuePickerModule.ListValuePickerParams(ViewModel, "WorkType")
+                        new ListValuePickerParams(ViewModel, "WorkType")
                         {
                             CaptionPart = Resources.GetString(Resource.String.work_type_full)
                         });
@@ -160,7 +160,7 @@ namespace Lantano.Maintenance.Droid.Views
                     ViewModel.LoadWorkReasonList(() =>
                     {
                         ValuePickers.ListValuePickerPage.PickValue(this,
-                            new ValuePickerModule.ListValuePickerParams(ViewModel, "WorkReason")
+                            new ListValuePickerParams(ViewModel, "WorkReason")
                             {
                                 CaptionPart = Resources.GetString(Resource.String.work_reason)
                             });
@@ -176,7 +176,7 @@ namespace Lantano.Maintenance.Droid.Views
                 }
                 
                 ValuePickers.TextValuePickerPage.PickValue(this,
-                    new ValuePickerModule.ValuePickerParams(ViewModel, "Note")
+                    new ValuePickerParams(ViewModel, "Note")
                     {
                         CaptionPart = Resources.GetString(Resource.String.note)
                     });
