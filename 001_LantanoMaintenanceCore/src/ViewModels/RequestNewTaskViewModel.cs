@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using System.Xml.Linq;
 using Lantano.Maintenance.Core.Services;
 using Lantano.Maintenance.Core.Entities;
-using CoreUtils = Lantano.Maintenance.Core;
 using System.IO;
 
 namespace Lantano.Maintenance.Core.ViewModels
